@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RoundResultsConfetti : MonoBehaviour
+{
+    [SerializeField] private RoundResultsWinner _winner;
+    public void ConfettiAnimationComplete()
+    {
+    }
+}
