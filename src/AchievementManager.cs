@@ -42,7 +42,7 @@ public class AchievementManager
         // the event is sent.
         if (notifyRemoteClients && GameDataHelper.Instance != null && GameDataHelper.Instance.IsHostWithStreamingClients())
         {
-            int type = (int)StreamingClientEventType.HostToClient_UnlockAchievement;
+            int type = (int)StreamingClientEventType.UnlockAchievement;
             var payload = new StreamingClientUnlockAchievementEvent();
             payload.achievement = achievement;
             var gameEvent = new StreamingClientEvent((StreamingClientEventType) type, payload);

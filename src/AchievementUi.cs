@@ -102,7 +102,7 @@ public class AchievementUi : Singleton<AchievementUi>
         
         // MyBtn5 is checked before MyBtn4, so it wins when both are held. A held button steps once
         // per completed move, because its flag clears only when LerpToIndex finishes.
-        if (InputDeviceManager.Input.GetButton(CButtons.MyBtn5) && !_movingDown) {
+        if (InputDeviceManager.Input.GetButton(RewiredConsts.Action.MenuDown) && !_movingDown) {
             // The largest index is Length - 4, which is 26 for the 30 entries. That is content y =
             // 26 × 170 = 4420, so the last entries stay in view.
             if (_index >= _achievements.Length - 4) {
@@ -115,7 +115,7 @@ public class AchievementUi : Singleton<AchievementUi>
             StopAllCoroutines();
             StartCoroutine(LerpToIndex());
             
-        } else if (InputDeviceManager.Input.GetButton(CButtons.MyBtn4) && !_movingUp) {
+        } else if (InputDeviceManager.Input.GetButton(RewiredConsts.Action.MenuUp) && !_movingUp) {
             if (_index == 0) {
                 return;
             }

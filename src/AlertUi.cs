@@ -341,7 +341,7 @@ public class AlertUi : MonoBehaviour
         return _isOpen;
     }
 
-    public void Open(AlertType type, OnConfirmCallback callback, string additionalMessageInfo = null, OnConfirmCallback yesCallback = null, OnConfirmCallback noCallback = null)
+    public void Open(AlertType type, OnConfirmCallback callback = null, string additionalMessageInfo = null, OnConfirmCallback yesCallback = null, OnConfirmCallback noCallback = null)
     {
         // Reopening the alert that is already open is ignored, so its callbacks are not
         // overwritten. A different type replaces the text and callbacks of the open alert without

@@ -552,7 +552,7 @@ public class AudioManager : MonoBehaviour
         AudioSource source = PlayAudioClip(clip, GetVoiceOverMixerGroup());
         if (raiseClientVoiceOverEvent && GameDataHelper.Instance != null && GameDataHelper.Instance.IsHostWithStreamingClients())
         {
-            var streamingClientEvent = (int)StreamingClientEventType.PlayVo;
+            var streamingClientEvent = (int)StreamingClientEventType.PlayVoiceOver;
             PlayVoEvent localClipEvent = new PlayVoEvent();
             localClipEvent.vo = clip.name;
             StreamingClientEvent eventUpdate = new StreamingClientEvent((StreamingClientEventType)streamingClientEvent, localClipEvent);
@@ -895,7 +895,7 @@ public class AudioManager : MonoBehaviour
 
     public AudioClip GetHowToPlayVox(GameMode mode)
     {
-        if (mode == GameMode.RIFF)
+        if (mode == GameMode.EnterRiff)
         {
             return howToWriteVox;
         }
@@ -909,7 +909,7 @@ public class AudioManager : MonoBehaviour
 
     public AudioClip GetHowToPlayMusic(GameMode mode)
     {
-        if (mode == GameMode.RIFF)
+        if (mode == GameMode.EnterRiff)
         {
             return howToWriteMux;
         }

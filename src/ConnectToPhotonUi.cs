@@ -445,7 +445,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
                 }
 
                 // remote player only supports one version of the remote play protocol, this client supports both.  We need to disconnect since there is a remote player version mismatch.
-                AlertUi.AlertType alertType = (remotePlayerVersion > 2) ? AlertUi.AlertType.SwitchAppUpdate : AlertUi.AlertType.SwitchUpdateApp;
+                AlertUi.AlertType alertType = (remotePlayerVersion > 2) ? AlertUi.AlertType.ClientVersionTooOld : AlertUi.AlertType.HostVersionTooOld;
                 AlertUi.Instance.Open(alertType);
                 LocalPlayWebGameManager.Instance.Quit(false);
             }
@@ -470,7 +470,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
                     GameDataHelper.Instance.SetShouldRepeatClip((bool)PhotonNetwork.CurrentRoom.CustomProperties.Get("repeat_clip", false));
                     GameDataHelper.Instance.SetDelayBetweenRiffs((bool)PhotonNetwork.CurrentRoom.CustomProperties.Get("delay_between_riffs", false));
                     GameDataHelper.Instance.SetStreamingClientUsers((string[])PhotonNetwork.CurrentRoom.CustomProperties.Get("rcui", new string[] { })); // remote client user ids
-                    ProfanityFilterType profanityFilterType = ((bool)PhotonNetwork.CurrentRoom.CustomProperties.Get("bad_word_filter", false)) ? ProfanityFilterType.Strict : ProfanityFilterType.Mature;
+                    ProfanityFilterType profanityFilterType = ((bool)PhotonNetwork.CurrentRoom.CustomProperties.Get("bad_word_filter", false)) ? ProfanityFilterType.Strict : ProfanityFilterType.None;
                     GameDataHelper.Instance.SetProfanityFilterType((ProfanityFilterType)PhotonNetwork.CurrentRoom.CustomProperties.Get("profanity_filter", profanityFilterType));
 
                     if (SearchForRandomRoom())

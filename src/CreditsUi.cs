@@ -121,7 +121,7 @@ public class CreditsUi : MonoBehaviour
 		try
 		{
 			Singleton<CreditsMusic>.Instance.FadeOut(0.5f);
-			Singleton<ObvotixPostProcessingCamera>.Instance.Reset();
+			Singleton<WtdPostProcessingCamera>.Instance.Reset();
 		}
 		catch (Exception)
 		{

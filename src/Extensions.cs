@@ -269,7 +269,7 @@ public static class Extensions {
         rect.localEulerAngles = angle;
     }
 
-    public static T Get<U, T>(this Dictionary<U, T> dict, U key, T defaultValue) {
+    public static T Get<U, T>(this Dictionary<U, T> dict, U key, T defaultValue = default) {
         if (key == null || !dict.ContainsKey(key)) {
             return defaultValue;
         }
@@ -295,7 +295,7 @@ public static class Extensions {
         return list.Where(x => x.color.a > 0.0f).ToList();
     }
 
-    public static K GetOrElse<T, K>(this Dictionary<T, K> dict, T key, K defaultValue) {
+    public static K GetOrElse<T, K>(this Dictionary<T, K> dict, T key, K defaultValue = default) {
         if(dict.ContainsKey(key)) {
             return dict[key];
         }
@@ -310,7 +310,7 @@ public static class Extensions {
         return (Dictionary<string, T>) photonEvent.CustomData;
     }
 
-    public static T GetEventDictData<T>(this EventData photonEvent, string key, T defaultValue) {
+    public static T GetEventDictData<T>(this EventData photonEvent, string key, T defaultValue = default) {
         if (photonEvent.CustomData == null) {
             return defaultValue;
         }
@@ -392,7 +392,7 @@ public static class Extensions {
     }
     
     public static GameMode GetGameMode(this ExitGames.Client.Photon.Hashtable customProperties) {
-        return (GameMode)customProperties.Get("game_mode", (int)GameMode.Standard);
+        return (GameMode)customProperties.Get("game_mode", (int)GameMode.EnterRiff);
     }
     
     public static ProfanityFilterType GetProfanityFilter(this ExitGames.Client.Photon.Hashtable customProperties) {

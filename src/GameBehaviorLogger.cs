@@ -45,7 +45,7 @@ public class GameBehaviorLogger : MonoBehaviour
             remoteClientCount = GameDataHelper.Instance.GetStreamingClientUserCount()
         };
 
-        string[] remoteClientPlatforms = GameDataHelper.Instance.GetRemotePlayPlatforms();
+        var remoteClientPlatforms = GameDataHelper.Instance.GetRemotePlayPlatforms();
         foreach (var platform in remoteClientPlatforms)
         {
             SetRemotePlatformConnected(platform);

@@ -1207,7 +1207,7 @@ public class GameDataHelper
 
         if (IsHostWithStreamingClients())
         {
-            var hostType = StreamingClientEventType.SendEndOfGameAchievements;
+            var hostType = StreamingClientEventType.EndOfGame;
             var sendEvent = new StreamingClientEndOfGameEvent() {achievements = _endOfGameRemoteClientAchievements};
             sendEvent.samePlayerCount = _playerUserIds.Count > 1
                 ? _samePlayersGameCount
@@ -1431,7 +1431,7 @@ public class GameDataHelper
                 if (HasStreamingClientUsers())
                 {
                     submission.dub = dub;
-                    var hostType = StreamingClientEventType.HandleWriteARiffSubmission;
+                    var hostType = StreamingClientEventType.WriteARiffSubmission;
                     var sendEvent = new WriteARiffSubmissionEvent() {sub = submission};
 
                     new StreamingClientEvent(hostType, sendEvent).RaiseEvent();
@@ -1514,7 +1514,7 @@ public class GameDataHelper
 
                 if (HasStreamingClientUsers() || HasModerator())
                 {
-                    var hostType = StreamingClientEventType.HandlePickARiffSubmission;
+                    var hostType = StreamingClientEventType.PickARiffSubmission;
                     var sendEvent = new RiffForMeSubmissionEvent() {sub = request};
 
                     new StreamingClientEvent(hostType, sendEvent).RaiseEvent();
@@ -1670,7 +1670,7 @@ public class GameDataHelper
 
             if (HasStreamingClientUsers())
             {
-                var hostType = StreamingClientEventType.HandleRiffForMeSubmission;
+                var hostType = StreamingClientEventType.RiffForMeSubmission;
                 var sendEvent = new RiffForMeSubmissionEvent() {sub = request};
 
                 new StreamingClientEvent(hostType, sendEvent).RaiseEvent();
@@ -1995,7 +1995,7 @@ public class GameDataHelper
             Singleton<WaitingForPlayersUi>.Instance.InitPlayers(_players, true);
             PunCallbackSingleton<LocalPlayWebGameManager>.Instance.StoreBeginningOfGameRoomProperties();
             LocalPlayWebGameManager.RaiseEvent(
-                LocalPlayWebGameManager.LocalPlayEventType.PlayersAddedMidMatchmaking,
+                LocalPlayWebGameManager.LocalPlayEventType.PlayersAddedMidGame,
                 new Dictionary<string, object>() {{"playerIDs", newPlayerIds.ToArray()}});
         }
 
@@ -2047,7 +2047,7 @@ public class GameDataHelper
         _joinMidGameToProcessPlayers.Add(newPlayer);
 
         LocalPlayWebGameManager.RaiseEvent(
-            LocalPlayWebGameManager.LocalPlayEventType.MaxMatchmakingReached,
+            LocalPlayWebGameManager.LocalPlayEventType.PlayerQueuedForMidGameAdd,
             new Dictionary<string, string>() {{"playerID", internalId}});
         return true;
     }
@@ -2119,7 +2119,7 @@ public class GameDataHelper
                     return;
                 }
 
-                LocalPlayWebGameManager.RaiseEvent(LocalPlayWebGameManager.LocalPlayEventType.AudienceMemberJoined,
+                LocalPlayWebGameManager.RaiseEvent(LocalPlayWebGameManager.LocalPlayEventType.PlayerAddedToAudience,
                     new Dictionary<string, string>() {{"playerID", userId}});
                 _audienceUserIds.Add(userId);
                 _lifetimeAudienceIds.Add(userId);
@@ -2233,7 +2233,7 @@ public class GameDataHelper
         }
 
         BANNED_REMOTE_CLIENT_IDS.Add(id);
-        var hostType = StreamingClientEventType.HandleKickPlayer;
+        var hostType = StreamingClientEventType.KickStreamingClientUser;
         var sendEvent = new StreamingClientKickClientEvent()
             {playerId = id, kickType = StreamingClientKickClientType.KickedByHost};
 
@@ -2490,7 +2490,7 @@ public class GameDataHelper
     {
         if (_moderator != null && _moderator.GetInternalPlayerID() != player.GetInternalPlayerID())
         {
-            var hostType = ModerationEventType.ModeratorAlreadySelected;
+            var hostType = ModerationEventType.ModExists;
             var sendEvent = new ModerationPlayerEvent() {playerId = player.GetInternalPlayerID()};
 
             new ModerationEvent(hostType, sendEvent).RaiseEvent();
@@ -2499,7 +2499,7 @@ public class GameDataHelper
 
         _moderator = player;
 
-        var hostType1 = ModerationEventType.ModeratorSelected;
+        var hostType1 = ModerationEventType.ValidLogin;
         var sendEvent1 = new ModerationPlayerEvent() {playerId = player.GetInternalPlayerID()};
 
         new ModerationEvent(hostType1, sendEvent1).RaiseEvent();
@@ -2566,7 +2566,7 @@ public class GameDataHelper
 
         if (IsHostWithStreamingClients())
         {
-            var hostType = StreamingClientEventType.HandleRemoteClientRejectRiff;
+            var hostType = StreamingClientEventType.RiffRejected;
             var sendEvent = new RiffRejectedEvent() {id = id};
 
             new StreamingClientEvent(hostType, sendEvent).RaiseEvent();

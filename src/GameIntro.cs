@@ -111,6 +111,12 @@ public class GameIntro : MonoBehaviour
 		_canStartFirstRound = true;
 	}
 
+	public void PrepareToSkipVideos()
+	{
+		SkipIntro();
+		DisposeVideoPlayer();
+	}
+
 	private void PlayIntroVideo()
 	{
 		StartCoroutine(DoTheIntro());

@@ -40,12 +40,12 @@ public class GameModeSelection : MonoBehaviour {
         if (!_canSelect)
             return;
 
-        if (InputDeviceManager.Input.GetButtonDown(ButtonId.DefaultButton4))
+        if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.ToggleHideRoomCode))
         {
             ToggleInfo();
         }
-        else if (InputDeviceManager.Input.GetButtonDown(ButtonId.Arrows_Horizontal_LStickHoriz_DPadHoriz) ||
-                 InputDeviceManager.Input.GetButtonDown(ButtonId.Arrows_Horizontal_MoveHoriz))
+        else if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuLeft) ||
+                 InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuRight))
         {
             AudioManager.Instance.PlayUiSfx(AudioManager.UiSfx.MenuMovement);
             var temp = _selected;

@@ -314,7 +314,7 @@ public class GameSettingsPanel : GameSettingsPanelBase {
 
     private void Update()
     {
-        if (_canHide && !_isCrossFading && InputDeviceManager.Input.GetButtonDown(ButtonId.Back))
+        if (_canHide && !_isCrossFading && InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuBack))
         {
             
             if (_inSubMenu)

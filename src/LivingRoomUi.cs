@@ -113,7 +113,7 @@ public class LivingRoomUi : Singleton<LivingRoomUi> {
     private void MainMenuOptionsOpenComplete()
     {
         _options.gameObject.SetActive(true);
-        _options.Open(CloseMainMenuOptions, quitBecomesSkip: false, showGameLoadout: _showGameLoadout);
+        _options.Open(CloseMainMenuOptions, showGameLoadout: _showGameLoadout);
     }
 
     public void CloseMainMenuOptions()

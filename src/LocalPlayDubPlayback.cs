@@ -3,24 +3,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Crosstales.RTVoice.Model.Enum;
-using UI.Component;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using UnityEngine.Profiling;
-using WTD.Translation;
 using Object = UnityEngine.Object;
-using WTD.localNotification;
-using UI.View;
-using WTD.enums;
-using WTD.localPlayData;
-using WTD.quest;
-using WTD.quest.startingQuestLine;
-using IVideoPlayerWrapper = WTD.Core.Playback.IVideoPlayerWrapper;
-using VideoLoopPointReachedCallback = WTD.Core.Playback.VideoLoopPointReachedCallback;
-using VideoPlayerHelper = WTD.Core.Playback.VideoPlayerHelper;
 
 public class LocalPlayDubPlayback : MonoBehaviour {
 
@@ -141,7 +130,7 @@ public class LocalPlayDubPlayback : MonoBehaviour {
     
     private void PrepareComplete(IVideoPlayerWrapper videoPlayer) {
         if (GameDataHelper.Instance.IsHost() && GameDataHelper.Instance.HasSyncingClientUserIds()) {
-            StreamingClientEvent eventData = new StreamingClientEvent(StreamingClientEventType.RemoteClientPlayDub, new RemoteClientPlaySubmissionEvent {id = _dubsToPlay[0].id});
+            StreamingClientEvent eventData = new StreamingClientEvent(StreamingClientEventType.SubmissionPlaybackById, new RemoteClientPlaySubmissionEvent {id = _dubsToPlay[0].id});
             eventData.RaiseEvent();
         }
         StopAllCoroutines();

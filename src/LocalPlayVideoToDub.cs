@@ -1,13 +1,9 @@
 using System;
 using System.Collections;
-using UI.Component;
-using UI.View;
 using UnityEngine;
-using WTD.localNotification;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Object = UnityEngine.Object;
-using WTD.Core.Playback;
 
 public class LocalPlayVideoToDub : MonoBehaviour {
 
@@ -220,7 +216,7 @@ public class LocalPlayVideoToDub : MonoBehaviour {
                     _videoAudioSource.volume = 0;
                     if (SaveDataManager.Instance.GetGameSettings().showAllSubtitles) {
                         string trimmedText = block.Text.Trim();
-                        Singleton<VideoPlaybackSubtitles>.Instance.SetText(trimmedText + "[Insert Riff Here]", italicize: true);     
+                        Singleton<VideoPlaybackSubtitles>.Instance.SetText(trimmedText + "[Insert Riff Here]", isDubText: true);     
                     } else {
                         Singleton<VideoPlaybackSubtitles>.Instance.SetText("");
                     }

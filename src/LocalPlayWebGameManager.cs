@@ -509,7 +509,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
 
     private void CloseWaitingForPlayersAndPlayIntro()
     {
-        _waitingToJoinUi.LowerPizzaBox(OnPizzaBoxLoweredPlayIntro);
+        _waitingToJoinUi.LowerPizzaBox(OnPizzaBoxLoweredPlayIntro, false);
     }
 
     private void OnPizzaBoxLoweredPlayIntro()
@@ -716,7 +716,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
 
             switch (_gameDataHelper.GetGameMode())
             {
-                case GameMode.WriteARiff:
+                case GameMode.EnterRiff:
                     SetRoomProperty("script", scriptHtml);
                     break;
                 case GameMode.PickARiff:
@@ -786,7 +786,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
             while (firstLoop || _gameDataHelper.IsWaitingForAllPlayers())
             {
                 firstLoop = false;
-                _waitingForPlayerCountdown = Singleton<SaveDataManager>.Instance.GetGameSettings().enterRiffTime;
+                _waitingForPlayerCountdown = SaveDataManager.Instance.GetGameSettings().enterRiffTime;
                 _waitingForPlayerTimeAllotted = _waitingForPlayerCountdown;
                 bool playedTimeRunningOut = false;
                 while
@@ -1107,7 +1107,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
 
         if (_gameDataHelper.IsHost())
         {
-            _waitingForPlayerCountdown = Singleton<SaveDataManager>.Instance.GetGameSettings().voteTime;
+            _waitingForPlayerCountdown = SaveDataManager.Instance.GetGameSettings().voteTime;
             _waitingForPlayerTimeAllotted = _waitingForPlayerCountdown;
             bool playedTimeRunningOut = false;
             int timeRunningOutStart = 5;
@@ -1427,7 +1427,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
                 return;
             }
 
-            if (!Singleton<SaveDataManager>.Instance.GetGameSettings().AllowModerator())
+            if (!SaveDataManager.Instance.GetGameSettings().AllowModerator())
             {
                 var eventData = new ModerationEvent(ModerationEventType.NotEnabled, null);
                 eventData.RaiseEvent();
@@ -1590,7 +1590,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
         if (_waitingModerationLogin.Contains(player))
         {
             _waitingModerationLogin.Remove(player);
-            new ModerationEvent(ModerationEventType.NotLoggedInOffsitePassword, new ModerationPlayerEvent
+            new ModerationEvent(ModerationEventType.InvalidPassword, new ModerationPlayerEvent
                 {
                     playerId = player.GetInternalPlayerID()
                 }).RaiseEvent();
@@ -1968,7 +1968,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
             case LocalPlayEventType.ClientTriggeredStartGame:
                 ScreenDimmingManager.Instance.ReportUserActivity();
 
-                if (!Singleton<SaveDataManager>.Instance.GetGameSettings().allowClientManagement)
+                if (!SaveDataManager.Instance.GetGameSettings().allowClientManagement)
                 {
                     return;
                 }
@@ -1986,7 +1986,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
             case LocalPlayEventType.ClientCancelledStartGame:
                 ScreenDimmingManager.Instance.ReportUserActivity();
 
-                if (!Singleton<SaveDataManager>.Instance.GetGameSettings().allowClientManagement)
+                if (!SaveDataManager.Instance.GetGameSettings().allowClientManagement)
                 {
                     return;
                 }
@@ -2002,7 +2002,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
                 break;
             case LocalPlayEventType.ClientTriggeredNewRoom:
                 ScreenDimmingManager.Instance.ReportUserActivity();
-                if (!Singleton<SaveDataManager>.Instance.GetGameSettings().allowClientManagement)
+                if (!SaveDataManager.Instance.GetGameSettings().allowClientManagement)
                 {
                     return;
                 }
@@ -2016,7 +2016,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
                 break;
             case LocalPlayEventType.SkipIntro:
                 ScreenDimmingManager.Instance.ReportUserActivity();
-                if (!Singleton<SaveDataManager>.Instance.GetGameSettings().allowClientManagement)
+                if (!SaveDataManager.Instance.GetGameSettings().allowClientManagement)
                 {
                     return;
                 }
@@ -2269,7 +2269,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
                 VerifyModerationPasswordEvent verifyPasswordEventData = eventData.GetEventObject<VerifyModerationPasswordEvent>();
                 if (!verifyPasswordEventData.IsPasswordValid())
                 {
-                    new ModerationEvent(ModerationEventType.NotLoggedInOffsitePassword, new ModerationPlayerEvent {playerId = verifyPasswordEventData.playerId}).RaiseEvent();
+                    new ModerationEvent(ModerationEventType.InvalidPassword, new ModerationPlayerEvent {playerId = verifyPasswordEventData.playerId}).RaiseEvent();
                     return;
                 }
 
@@ -2311,7 +2311,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
                 }
 
                 GameDataHelper.CheckSamePlayersAchievements(endOfGameEventData.samePlayerCount);
-                Singleton<SaveDataManager>.Instance.CompletedGame();
+                SaveDataManager.Instance.CompletedGame();
                 break;
             case StreamingClientEventType.UnlockAchievement:
                 if (GameDataHelper.Instance.IsHost())

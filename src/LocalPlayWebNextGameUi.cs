@@ -89,7 +89,7 @@ public class LocalPlayWebNextGameUi : MonoBehaviour
             return;
         }
 
-        LocalPlayWebGameManager.Instance.StartNewGame();
+        LocalPlayWebGameManager.Instance.StartNewGame(false);
     }
 
     public void StartGameSamePlayers()
@@ -167,7 +167,7 @@ public class LocalPlayWebNextGameUi : MonoBehaviour
                 {
                     StreamingStartingGameCountEvent eventData = new StreamingStartingGameCountEvent();
                     eventData.countdown = curTime;
-                    StreamingClientEvent countdownEvent = new StreamingClientEvent(StreamingClientEventType.StreamingCountdown, eventData);
+                    StreamingClientEvent countdownEvent = new StreamingClientEvent(StreamingClientEventType.NewGameSamePlayersCountdown, eventData);
                     countdownEvent.RaiseEvent();
                 }
             }

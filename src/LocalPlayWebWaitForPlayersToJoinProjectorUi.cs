@@ -730,7 +730,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
                 {
                     StreamingStartingGameCountEvent eventData = new StreamingStartingGameCountEvent();
                     eventData.countdown = iCountdown;
-                    StreamingClientEvent startEvent = new StreamingClientEvent(StreamingClientEventType.StartingGameCount, eventData);
+                    StreamingClientEvent startEvent = new StreamingClientEvent(StreamingClientEventType.StartingGameCountdown, eventData);
                     startEvent.RaiseEvent();
                 }
             }

@@ -22,8 +22,8 @@ public class MenuButtonGroup : MonoBehaviour
 
     private void Awake()
     {
-        _decreaseIndexAction = _isVertical ? (int)Rewired.Consts.Action.MenuNavigateUp : (int)Rewired.Consts.Action.MenuNavigateLeft;
-        _increaseIndexAction = _isVertical ? (int)Rewired.Consts.Action.MenuNavigateDown : (int)Rewired.Consts.Action.MenuNavigateRight;
+        _decreaseIndexAction = _isVertical ? (int)RewiredConsts.Action.MenuUp : (int)RewiredConsts.Action.MenuLeft;
+        _increaseIndexAction = _isVertical ? (int)RewiredConsts.Action.MenuDown : (int)RewiredConsts.Action.MenuRight;
 
         StoreButtons();
         if (_autoLayout)
@@ -149,8 +149,8 @@ public class MenuButtonGroup : MonoBehaviour
         }
         else if (InputDeviceManager.Input.GetButton(_decreaseIndexAction)
             || InputDeviceManager.Input.GetButton(_increaseIndexAction)
-            || InputDeviceManager.Input.GetButton((int)Rewired.Consts.Action.MenuNavigateLeft)
-            || InputDeviceManager.Input.GetButton((int)Rewired.Consts.Action.MenuNavigateRight))
+            || InputDeviceManager.Input.GetButton((int)RewiredConsts.Action.MenuLeft)
+            || InputDeviceManager.Input.GetButton((int)RewiredConsts.Action.MenuRight))
         {
             _holdDownCountdown -= Time.unscaledDeltaTime;
         }
@@ -185,8 +185,8 @@ public class MenuButtonGroup : MonoBehaviour
             _holdDownCountdown = _holdDownTimeout;
             UpdateDisplay();
         }
-        else if (InputDeviceManager.Input.GetButtonDown((int)Rewired.Consts.Action.MenuNavigateLeft)
-                    || (InputDeviceManager.Input.GetButton((int)Rewired.Consts.Action.MenuNavigateLeft) && _holdDownCountdown <= 0))
+        else if (InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.MenuLeft)
+                    || (InputDeviceManager.Input.GetButton((int)RewiredConsts.Action.MenuLeft) && _holdDownCountdown <= 0))
         {
             if (_selectedIndex >= _buttons.Length)
             {
@@ -195,8 +195,8 @@ public class MenuButtonGroup : MonoBehaviour
             _holdDownCountdown = _holdDownTimeout;
             _buttons[_selectedIndex].MenuLeftPressed();
         }
-        else if (InputDeviceManager.Input.GetButtonDown((int)Rewired.Consts.Action.MenuNavigateRight)
-                || (InputDeviceManager.Input.GetButton((int)Rewired.Consts.Action.MenuNavigateRight) && _holdDownCountdown <= 0))
+        else if (InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.MenuRight)
+                || (InputDeviceManager.Input.GetButton((int)RewiredConsts.Action.MenuRight) && _holdDownCountdown <= 0))
         {
             if (_selectedIndex >= _buttons.Length)
             {

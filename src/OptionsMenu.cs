@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using Unity.ItemizedClips.App;
 using UnityEngine;
 
 public class OptionsMenu : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Unity.ItemizedClips.Networking;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;

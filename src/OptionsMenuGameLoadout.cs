@@ -118,7 +118,7 @@ public class OptionsMenuGameLoadout : OptionsSubMenu
 
     void GameModeValueChanged(bool value)
     {
-        SaveDataManager.Instance.GetGameSettings().gameMode = value ? GameMode.PickARiff : GameMode.Write;
+        SaveDataManager.Instance.GetGameSettings().gameMode = value ? GameMode.PickARiff : GameMode.EnterRiff;
     }
 
     private void RoundLengthValueChanged(object value)

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Unity.ItemizedClips.App;
 using UnityEngine;
 using Newtonsoft.Json;
-using Unity.ItemizedClips.Networking;
 
 public class OptionsMenuGameplay : OptionsSubMenu
 {

@@ -49,7 +49,7 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
 
     private void Update()
     {
-        if (InputDeviceManager.Input.GetButtonDown((int)SwitchIndexes.UI_HIDE_ROOM_CODE))
+        if (InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.ToggleHideRoomCode))
         {
             float buttonTime = Time.time;
             if (Mathf.Abs(buttonTime - _lastButtonToggle) < 0.03)

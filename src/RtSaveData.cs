@@ -243,7 +243,7 @@ public class SaveDataGameSettings
     public void Init()
     {
         // NotVisible is treated as unset and replaced using the remote play flag.
-        if (this.visibility == GameVisibility.NotVisible)
+        if (this.visibility == GameVisibility.Unknown)
         {
             this.visibility = this.allowRemotePlay ? GameVisibility.Public : GameVisibility.Local;
         }

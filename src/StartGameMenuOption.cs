@@ -8,7 +8,7 @@ public class StartGameMenuOption : MenuButton
     public override string GetHelpText()
     {
         var mode = SaveDataManager.Instance.GetGameSettings().gameMode ==
-                   GameSettings.GameMode.Country_Mode ? "WRITE" : "PICK";
+                   GameMode.EnterRiff ? "WRITE" : "PICK";
         return $"INICIAR UNA PARTIDA DE {mode}-A-RIFF.";
     }
 }

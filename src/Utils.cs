@@ -113,7 +113,7 @@ public class Utils : MonoBehaviour {
     return playerIds;
   }
 
-  public static (float, float?) GetMovieDubStartAndEndTimes(string movieName) {
+  public static (float start, float? end) GetMovieDubStartAndEndTimes(string movieName) {
     ClipInfo clipInfo = GetClipInfo(movieName);
     return (clipInfo.startTime, clipInfo.endTime);
   }

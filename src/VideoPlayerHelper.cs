@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Video;
 
-public class VideoPlayerHelper
+public static class VideoPlayerHelper
 {
     public static string GetMoviePath(string moviePath, string folder = "VideoClips")
     {
@@ -14,7 +14,7 @@ public class VideoPlayerHelper
         return Utils.FormatFilePath(Application.streamingAssetsPath + Path.DirectorySeparatorChar + folder + moviePath);
     }
 
-    public static IVideoPlayerWrapper SetupVideoPlayer(GameObject gameObject, string moviePath, string folder = "VideoClips", int width = 1920, int height = 1080, bool? loops = null,
+    public static IVideoPlayerWrapper SetupVideoPlayer(this GameObject gameObject, string moviePath, string folder = "VideoClips", int width = 1920, int height = 1080, bool? loops = null,
         VideoAspectRatio aspectRatio = VideoAspectRatio.FitInside)
     {
         var rawMovie = moviePath;

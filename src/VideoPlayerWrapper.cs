@@ -29,7 +29,7 @@ public interface IVideoPlayerWrapper
     void Pause();
     void Unpause();
     float GetPlaybackTime();
-    void Prepare(VideoPrepareCompleteCallback prepareCompleteCallback);
+    void Prepare(VideoPrepareCompleteCallback prepareCompleteCallback = null);
     void SetLoopPointReachedCallback(VideoLoopPointReachedCallback loopPointReachedCallback);
     bool IsPrepared();
     bool IsPlaying();
