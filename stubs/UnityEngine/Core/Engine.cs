@@ -111,6 +111,10 @@ namespace UnityEngine
             try { Resetting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
         }
 
+        /// <summary>For the host and the asset bundle stand-in: fills the reference fields a loaded scene object or prefab
+        /// leaves unset, as a scene load does (call it before the object is activated).</summary>
+        public static void FillUnsetReferences(GameObject root) => Serial.FillReferences(root);
+
         // ---- objects ----
 
         internal static void Register(GameObject go)

@@ -88,8 +88,8 @@ namespace UnityEngine
                 return null;
             }
             var c = AttachNew(type);
-            if (m_IsAsset) Serial.FillDefaults(c, 0);
-            else if (c is Behaviour b && activeInHierarchy) Engine.AwakeAndEnable(b);
+            Serial.FillDefaults(c, 0);
+            if (!m_IsAsset && c is Behaviour b && activeInHierarchy) Engine.AwakeAndEnable(b);
             return c;
         }
         internal Component AttachNew(Type type)

@@ -99,6 +99,42 @@ namespace UnityEngine
             return copy;
         }
 
+        /// <summary>What a loaded scene or prefab gives a reference field that its data leaves unset: the hierarchy's own
+        /// component of that type if it has one, else a blank placeholder (a new child object, with that component for a
+        /// component type, or a blank asset). Placeholders made on the way are filled too.</summary>
+        internal static void FillReferences(GameObject root)
+        {
+            var done = new HashSet<Component>(ReferenceEqualityComparer.Instance);
+            for (var todo = root.GetComponentsInChildren<Component>(true); todo.Length > 0;
+                 todo = root.GetComponentsInChildren<Component>(true).Where(c => !done.Contains(c)).ToArray())
+                foreach (var c in todo)
+                {
+                    done.Add(c);
+                    FillDefaults(c, 0);
+                    foreach (var f in Fields(c.GetType(), true))
+                        if (f.DeclaringType.Assembly != s_Stubs && typeof(Object).IsAssignableFrom(f.FieldType) && (Object)f.GetValue(c) == null)
+                            f.SetValue(c, Placeholder(root, f.FieldType, f.Name));
+                }
+        }
+
+        static Object Placeholder(GameObject root, Type t, string name)
+        {
+            if (typeof(Component).IsAssignableFrom(t) && root.GetComponentInChildren(t, true) is Component own) return own;
+            if (t.IsAbstract && (t = t.Assembly.GetTypes().FirstOrDefault(x => t.IsAssignableFrom(x) && !x.IsAbstract && !x.IsGenericTypeDefinition)) == null) return null;
+            if (t == typeof(AudioClip)) return AudioClip.Create(name, 1, 1, 44100, false);
+            if (t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t))
+            {
+                var asset = (Object)CreateInstance(t);
+                asset.name = name;
+                return asset;
+            }
+            var child = new GameObject(name, root.m_IsAsset);
+            if (root.transform is RectTransform) child.AddComponent(typeof(RectTransform));
+            child.transform.SetParent(root.transform, false);
+            if (!root.m_IsAsset) Engine.Register(child);
+            return t == typeof(GameObject) ? child : child.AddComponent(t);
+        }
+
         /// <summary>What Unity's serializer gives a loaded object: no null strings, arrays, lists or serializable
         /// class instances in its game-declared serialized fields.</summary>
         internal static void FillDefaults(object obj, int depth)
