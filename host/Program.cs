@@ -1,5 +1,5 @@
-// The Unity player's part: sets Application's paths, makes the first scene's root object (Splash with its
-// AudioSource, or the root component a scene name given as the first argument), turns keys into Rewired
+// The Unity player's part: sets Application's paths, makes the first scene's root object (Splash, from
+// StreamingAssets/Scenes/Splash, or the root component a scene name given as the first argument), turns keys into Rewired
 // presses and runs the frame loop in real time until Application.Quit or Ctrl-C.
 using System;
 using System.IO;
@@ -32,13 +32,21 @@ static class Program
             }
         }
 
-        // A scene's root object: made inactive, its unset references filled as a loaded scene's are, then activated.
-        var root = new GameObject(rootType.Name);
-        root.SetActive(false);
-        root.AddComponent(rootType);
-        if (rootType == typeof(Splash)) root.AddComponent<AudioSource>();
-        Engine.FillUnsetReferences(root);
-        root.SetActive(true);
+        // The scene's root object: from its scene file (StreamingAssets/Scenes/<name>, read as an asset bundle), else
+        // made with the named component, inactive, its unset references filled as a loaded scene's are, then activated.
+        string sceneFile = Path.Combine(Application.streamingAssetsPath, "Scenes", rootType.Name);
+        if (File.Exists(sceneFile))
+        {
+            UnityEngine.Object.Instantiate(AssetBundle.LoadFromFile(sceneFile).LoadAsset<GameObject>(rootType.Name));
+        }
+        else
+        {
+            var root = new GameObject(rootType.Name);
+            root.SetActive(false);
+            root.AddComponent(rootType);
+            Engine.FillUnsetReferences(root);
+            root.SetActive(true);
+        }
 
         // Ctrl-C (and a plain kill, e.g. from timeout) asks the game to quit, so the frame loop ends cleanly.
         // A second Ctrl-C kills at once.

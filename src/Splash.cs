@@ -80,12 +80,16 @@ public class Splash : Singleton<Splash>
         CheckSkipLogos();
     }
 
+    private readonly Stopwatch _watch = new Stopwatch();
+
     private void StartWatch()
     {
+        _watch.Restart();
     }
     
     private void StopWatch(string action)
     {
+        Debug.Log(action + " took " + _watch.ElapsedMilliseconds + " ms");
     }
 
     private IEnumerator ShowSplashAndLoad()

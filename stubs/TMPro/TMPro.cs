@@ -79,7 +79,9 @@ namespace TMPro
 
         public virtual string text { get => m_text; set { m_text = value ?? ""; _dirty = true; } }
         public void SetText(string sourceText) => text = sourceText;
-        public TMP_FontAsset font { get => m_fontAsset; set { m_fontAsset = value; _dirty = true; } }
+        // As with TMP's settings, a text made without a font gets the default font asset.
+        static TMP_FontAsset s_DefaultFont;
+        public TMP_FontAsset font { get => m_fontAsset ??= s_DefaultFont ??= ScriptableObject.CreateInstance<TMP_FontAsset>(); set { m_fontAsset = value; _dirty = true; } }
         public float fontSize { get { Layout(); return _shownSize; } set { m_fontSize = value; _dirty = true; } }
         public float fontSizeMin { get => m_fontSizeMin; set { m_fontSizeMin = value; _dirty = true; } }
         public float fontSizeMax { get => m_fontSizeMax; set { m_fontSizeMax = value; _dirty = true; } }

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's asset types and loading: Texture/Texture2D/RenderTexture, Sprite, Material, Shader, Font,
-// TextAsset, ScriptableObject, Resources (assets the host registers with the stand-in's own Resources.Register),
-// AssetBundle (opens the named file; its assets come with a later text format), Camera and Canvas.
+// TextAsset, ScriptableObject, Resources (assets registered with the stand-in's own Resources.Register or read as text),
+// AssetBundle (a text file of prefabs, AssetBundleData.cs), Camera and Canvas.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -222,7 +222,8 @@ namespace UnityEngine
         public Object asset { get; internal set; }
     }
 
-    /// <summary>Assets by path: only those registered through the stand-in's own Resources.Register (none by default).</summary>
+    /// <summary>Assets by path: those registered through the stand-in's own Resources.Register, and prefabs read from
+    /// StreamingAssets/Resources text files.</summary>
     public static class Resources
     {
         static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
@@ -242,7 +243,17 @@ namespace UnityEngine
 
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path, Type systemTypeInstance) => s_Assets.TryGetValue(path, out var o) ? Pick(o, systemTypeInstance) : null;
+        public static Object Load(string path, Type systemTypeInstance) => s_Assets.TryGetValue(path, out var o) || (o = FromText(path)) != null ? Pick(o, systemTypeInstance) : null;
+
+        /// <summary>A prefab of the stand-in's text format (AssetBundleData.cs): "Prefabs/X" is prefab X of the file
+        /// StreamingAssets/Resources/Prefabs.</summary>
+        static Object FromText(string path)
+        {
+            int i = path.LastIndexOf('/');
+            var file = Path.Combine(Application.streamingAssetsPath ?? "", "Resources", i < 0 ? "_" : path.Substring(0, i));
+            if (!File.Exists(file) || !AssetBundleData.Read(File.ReadAllBytes(file)).TryGetValue(path.Substring(i + 1), out var lines)) return null;
+            return s_Assets[path] = AssetBundleData.Build(path.Substring(i + 1), lines);
+        }
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
         public static Object[] LoadAll(string path, Type systemTypeInstance)
@@ -281,17 +292,18 @@ namespace UnityEngine
         public Object[] allAssets { get; internal set; } = new Object[0];
     }
 
-    /// <summary>An opened bundle file. Its contents (the prefabs as text) are read by a later version; until then
-    /// LoadAsset finds nothing.</summary>
+    /// <summary>An opened bundle file: its prefabs as text (AssetBundleData.cs), each built as an asset when first loaded.</summary>
     public class AssetBundle : Object
     {
         static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
         internal byte[] m_Data;
+        Dictionary<string, List<string>> m_Prefabs;
+        readonly Dictionary<string, GameObject> m_Built = new Dictionary<string, GameObject>();
         public bool isStreamedSceneAssetBundle => false;
 
         static AssetBundle Open(byte[] data, string name)
         {
-            var b = new AssetBundle { m_Data = data, name = name };
+            var b = new AssetBundle { m_Data = data, name = name, m_Prefabs = AssetBundleData.Read(data) };
             s_Loaded.Add(b);
             return b;
         }
@@ -317,15 +329,20 @@ namespace UnityEngine
 
         public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name, Type type) => null;
+        public Object LoadAsset(string name, Type type)
+        {
+            if (m_Data == null || !m_Prefabs.TryGetValue(name ?? "", out var lines)) return null;
+            if (!m_Built.TryGetValue(name, out var go) || go == null) m_Built[name] = go = AssetBundleData.Build(name, lines);
+            return type.IsInstanceOfType(go) ? go : typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
+        }
         public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
         public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets(typeof(T)).Cast<T>().ToArray();
-        public Object[] LoadAllAssets(Type type) => new Object[0];
+        public Object[] LoadAllAssets(Type type) => GetAllAssetNames().Select(n => LoadAsset(n, type)).Where(o => o != null).ToArray();
         public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object => LoadAssetAsync(name, typeof(T));
         public AssetBundleRequest LoadAssetAsync(string name, Type type) { var r = new AssetBundleRequest { asset = LoadAsset(name, type) }; r.Finish(); return r; }
-        public string[] GetAllAssetNames() => new string[0];
-        public bool Contains(string name) => false;
+        public string[] GetAllAssetNames() => m_Prefabs?.Keys.ToArray() ?? new string[0];
+        public bool Contains(string name) => m_Prefabs != null && m_Prefabs.ContainsKey(name ?? "");
         public void Unload(bool unloadAllLoadedObjects) { s_Loaded.Remove(this); m_Data = null; m_Destroyed = true; }
     }
 

@@ -24,7 +24,7 @@ namespace UnityEngine
         public int GetInstanceID() => m_InstanceID;
         internal Object CloneShallow() { var o = (Object)MemberwiseClone(); o.m_InstanceID = NewInstanceID(); o.m_Destroyed = o.m_Destroying = false; return o; }
         internal static int NewInstanceID() => System.Threading.Interlocked.Increment(ref s_NextId);
-        /// <summary>For objects (not GameObjects/components) that hold state the field copy leaves shared.</summary>
+        /// <summary>For objects and components that hold state the field copy leaves shared or leaves out.</summary>
         internal virtual void AfterClone(Object original) { }
         public override int GetHashCode() => m_InstanceID;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
@@ -111,6 +111,7 @@ namespace UnityEngine
                 if (pair.Key is Component src)
                 {
                     Serial.CopyFields(src, pair.Value, map, 0);
+                    pair.Value.AfterClone(src);
                     Serial.FillDefaults(pair.Value, 0);
                 }
             root.name = srcRoot.name + "(Clone)";

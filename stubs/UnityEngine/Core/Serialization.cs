@@ -100,8 +100,9 @@ namespace UnityEngine
         }
 
         /// <summary>What a loaded scene or prefab gives a reference field that its data leaves unset: the hierarchy's own
-        /// component of that type if it has one, else a blank placeholder (a new child object, with that component for a
-        /// component type, or a blank asset). Placeholders made on the way are filled too.</summary>
+        /// component of that type if it has one (not a Transform: every object has one), else a blank placeholder (a new
+        /// child of the field's object, a UI one under a UI object, with that component for a component type, a concrete one
+        /// for an abstract type; or a blank asset). Placeholders made on the way are filled too.</summary>
         internal static void FillReferences(GameObject root)
         {
             var done = new HashSet<Component>(ReferenceEqualityComparer.Instance);
@@ -113,13 +114,13 @@ namespace UnityEngine
                     FillDefaults(c, 0);
                     foreach (var f in Fields(c.GetType(), true))
                         if (f.DeclaringType.Assembly != s_Stubs && typeof(Object).IsAssignableFrom(f.FieldType) && (Object)f.GetValue(c) == null)
-                            f.SetValue(c, Placeholder(root, f.FieldType, f.Name));
+                            f.SetValue(c, Placeholder(root, c.gameObject, f.FieldType, f.Name));
                 }
         }
 
-        static Object Placeholder(GameObject root, Type t, string name)
+        static Object Placeholder(GameObject root, GameObject owner, Type t, string name)
         {
-            if (typeof(Component).IsAssignableFrom(t) && root.GetComponentInChildren(t, true) is Component own) return own;
+            if (typeof(Component).IsAssignableFrom(t) && !typeof(Transform).IsAssignableFrom(t) && root.GetComponentInChildren(t, true) is Component own) return own;
             if (t.IsAbstract && (t = t.Assembly.GetTypes().FirstOrDefault(x => t.IsAssignableFrom(x) && !x.IsAbstract && !x.IsGenericTypeDefinition)) == null) return null;
             if (t == typeof(AudioClip)) return AudioClip.Create(name, 1, 1, 44100, false);
             if (t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t))
@@ -129,8 +130,8 @@ namespace UnityEngine
                 return asset;
             }
             var child = new GameObject(name, root.m_IsAsset);
-            if (root.transform is RectTransform) child.AddComponent(typeof(RectTransform));
-            child.transform.SetParent(root.transform, false);
+            if (owner.transform is RectTransform) child.AddComponent(typeof(RectTransform));
+            child.transform.SetParent(owner.transform, false);
             if (!root.m_IsAsset) Engine.Register(child);
             return t == typeof(GameObject) ? child : child.AddComponent(t);
         }

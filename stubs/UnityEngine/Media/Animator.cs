@@ -47,6 +47,11 @@ namespace UnityEngine
             list.Sort((a, b) => a.delay.CompareTo(b.delay));
         }
 
+        internal override void AfterClone(Object original)
+        {
+            foreach (var e in ((Animator)original).m_Events) m_Events[e.Key] = new List<(string, float)>(e.Value);
+        }
+
         public static int StringToHash(string name)
         {
             unchecked { int h = (int)2166136261; foreach (char c in name ?? "") h = (h ^ c) * 16777619; return h; }
