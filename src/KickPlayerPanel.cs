@@ -82,6 +82,7 @@ public class KickPlayerPanel : MonoBehaviour
                 continue;
             }
 
+            _buttonHolders[i].gameObject.SetActive(true);
             _buttons[i].gameObject.SetActive(true);
             _buttons[i].SetTitleText(_players[i].name);
         }

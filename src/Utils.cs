@@ -64,7 +64,7 @@ public class Utils : MonoBehaviour {
       for (int i = 0; i < BAD_WORDS.Length; ++i) {
         string badWord = BAD_WORDS[i];
 
-        if (badWord.Contains(roomName)) {
+        if (roomName.Contains(badWord)) {
           roomName = null;
           break;
         }
@@ -621,7 +621,7 @@ public class Utils : MonoBehaviour {
 
     int tries = 1;
 
-    while (playerNames.Contains(nicknameToUse) || nicknameToUse.ToLower() == "RIFF BOT".ToLower()) {
+    while (playerNames.Contains(nicknameToUse.ToUpper()) || nicknameToUse.ToLower() == "RIFF BOT".ToLower()) {
       nicknameToUse = nickname + " " + tries;
       tries++;
     }

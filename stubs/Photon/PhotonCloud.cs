@@ -280,6 +280,7 @@ namespace Photon.Realtime
             };
             Player.Merge(r.Props, CopyTable(o.CustomRoomProperties));
             rooms.Add(r);
+            Debug.Log("Photon: room " + r.Name + " created (" + (r.IsVisible ? "listed" : "unlisted") + ", up to " + r.MaxPlayers + " players)");
             Join(client, r, true, CreateFailed);
         }
 

@@ -104,15 +104,15 @@ namespace Photon.Realtime
         public Hashtable CustomProperties { get; internal set; }
         public bool IsMasterClient => client.CurrentRoom != null && client.CurrentRoom.MasterClientId == ActorNumber;
 
-        /// <summary>The local player's name is set at once and, in a room, sent to the others.</summary>
+        /// <summary>Set at once in this client's view; only the local player's name is also sent to the others (in a room).</summary>
         public string NickName
         {
             get => nickName;
             set
             {
-                if (!IsLocal || nickName == value) return;
-                nickName = value;
-                if (client.InRoom) PhotonCloud.SetPlayerProperties(client, ActorNumber, new Hashtable { { NickNameKey, value } });
+                if (nickName == value) return;
+                nickName = value ?? "";
+                if (IsLocal && client.InRoom) PhotonCloud.SetPlayerProperties(client, ActorNumber, new Hashtable { { NickNameKey, value } });
             }
         }
 
