@@ -1715,7 +1715,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
     {
         RemoteViewerInfoUi.Instance.Clear();
 
-        if (!_intentionalDisconnect)
+        if (!_intentionalDisconnect && !_createNewRoomOnDisconnect)
         {
             Debug.LogError("Disconnected from Photon - cause: " + cause);
         }

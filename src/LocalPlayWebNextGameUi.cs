@@ -23,11 +23,11 @@ public class LocalPlayWebNextGameUi : MonoBehaviour
         _creditsUi = creditsUi;
         _countingDownToPlay = false;
         _canAcceptInput = false;
-        _nextGameButtons.UpdateSelected(0);
         _rect.anchoredPosition = _loweredPosition;
         UpdateUi();
         
         gameObject.SetActive(true);
+        _nextGameButtons.UpdateSelected(0);
         StartCoroutine(RaiseUpRoutine());
     }
 

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Photon.Pun;
+using Photon.Realtime;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+using EventType = LocalPlayWebGameManager.LocalPlayEventType;
+using State = LocalPlayWebGameManager.GameState;
+using Object = UnityEngine.Object;
+
+/// <summary>Shared setup of the game tests: a fresh engine and save folder, the log collected, the game booted from the
+/// first scene to the main menu, a room hosted from the menu and phones (Photon remote peers) in its lobby.</summary>
+public abstract class GameRun : IDisposable
+{
+    protected readonly ITestOutputHelper Output;
+    protected readonly List<string> Log = new List<string>();
+    protected readonly List<string> Errors = new List<string>();
+    private readonly string _dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    protected GameRun(ITestOutputHelper output)
+    {
+        Output = output;
+        Engine.Reset();
+        Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+        Directory.CreateDirectory(_dataDir);
+        Application.persistentDataPath = _dataDir;
+        Application.logMessageReceived += OnLog;
+        // The game client's server, as far as a game reaches it: the profanity word lists (moderate, strict).
+        var lists = Directory.CreateDirectory(Path.Combine(_dataDir, "web", "profanity_filter")).FullName;
+        File.WriteAllText(Path.Combine(lists, "some.txt"), "darn\nheck");
+        File.WriteAllText(Path.Combine(lists, "all.txt"), "darn\nheck\ndang");
+        UnityEngine.Networking.UnityWebRequest.HostOverrides["game-client.example"] = new Uri(Path.Combine(_dataDir, "web")).AbsoluteUri;
+        typeof(SaveDataManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    }
+
+    private void OnLog(string condition, string stackTrace, LogType type)
+    {
+        Log.Add(Time.time.ToString("0.00") + " " + type + ": " + condition + (type == LogType.Exception || type == LogType.Error ? "\n" + string.Join("\n", (stackTrace ?? "").Split('\n').Take(6)) : ""));
+        if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+            Errors.Add(condition + "\n" + stackTrace);
+    }
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        UnityEngine.Networking.UnityWebRequest.HostOverrides.Remove("game-client.example");
+        foreach (var line in Log) Output.WriteLine(line);
+        Engine.Reset();
+        try { Directory.Delete(_dataDir, true); } catch (IOException) { }
+    }
+
+    protected static LocalPlayWebGameManager Manager => LocalPlayWebGameManager.Instance;
+    protected static State GameState => Manager.GetGameState();
+    protected static void Frames(float seconds) => Engine.RunFrames(Mathf.CeilToInt(seconds * 60));
+
+    protected static void Press(int action)
+    {
+        Rewired.ReInput.Press(action);
+        Engine.Step();
+    }
+
+    /// <summary>Runs until the game is in the state (at most seconds of game time).</summary>
+    protected static void RunTo(State state, float seconds = 60f) =>
+        Assert.True(Engine.RunUntil(() => GameState == state, seconds), "the game did not reach " + state + " (it is " + GameState + ")");
+
+    private static void ChooseTape(string menu, int index)
+    {
+        var m = PlayGameVhsOptionsUi.Instance.transform.Find(menu).GetComponent<PlayGameVhsOptionsMenu>();
+        Assert.True(Engine.RunUntil(() => m.gameObject.activeInHierarchy && !m.IsAnimating(), 5f), "the " + menu + " tapes did not come up");
+        int selected = menu == "TopLevel" ? PlayGameVhsOptionsUi.Instance.GetTopLevelSelectedIndex()
+            : menu == "GameMode" ? PlayGameVhsOptionsUi.Instance.GetGameModeSelectedIndex() : PlayGameVhsOptionsUi.Instance.GetVisibilitySelectedIndex();
+        for (; selected < index; selected++) Press(RewiredConsts.Action.MenuDown);
+        for (; selected > index; selected--) Press(RewiredConsts.Action.MenuUp);
+        Press(RewiredConsts.Action.MenuConfirm);
+    }
+
+    protected static bool MainMenuUp()
+    {
+        if (!LocalPlayWebMenu.HasLoadedMenu()) return false;
+        var group = LocalPlayWebMenu.Instance.GetComponentsInChildren<MenuButtonGroup>().FirstOrDefault();
+        return group != null && group.isActiveAndEnabled && group.StoreButtons(true).Length > 0;
+    }
+
+    /// <summary>Boots from the first scene to the main menu, sets the game settings, then Play → Host → the mode →
+    /// the visibility → Start on the loadout; returns the room code once the lobby shows it.</summary>
+    protected string HostRoom(GameMode mode, Action<SaveDataGameSettings> settings = null, GameVisibility visibility = GameVisibility.Private)
+    {
+        var scene = Path.Combine(Application.streamingAssetsPath, "Scenes", "Splash");
+        var root = Object.Instantiate(AssetBundle.LoadFromFile(scene).LoadAsset<GameObject>("Splash"));
+        Assert.True(Engine.RunUntil(() => root == null && MainMenuUp(), 60f), "the main menu did not come up");
+        var s = SaveDataManager.Instance.GetGameSettings();
+        s.numberOfRounds = 3; s.enterRiffTime = 30; s.voteTime = 15;
+        settings?.Invoke(s);
+        Press(RewiredConsts.Action.MenuConfirm);   // Play
+        ChooseTape("TopLevel", 0);
+        ChooseTape("GameMode", mode == GameMode.EnterRiff ? 0 : 1);
+        ChooseTape("Visibility", (int)visibility - 1);
+        var loadout = Object.FindObjectsOfType<OptionsMenuGameLoadout>(true).Single(l => l.GetComponentInParent<LivingRoomUi>(true) != null);
+        var group = loadout.GetComponentInChildren<MenuButtonGroup>(true);
+        Assert.True(Engine.RunUntil(() => group.isActiveAndEnabled, 10f), "the game loadout did not open");
+        int start = Array.FindIndex(group.StoreButtons(true), b => b.name == "StartGame");
+        while (group.GetSelectedIndex() < start) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
+        Press(RewiredConsts.Action.MenuConfirm);
+        Assert.True(Engine.RunUntil(() => GameState == State.WaitingForPlayersToJoin && PhotonNetwork.InRoom, 10f), "the lobby did not come up");
+        Frames(1);
+        return PhotonNetwork.CurrentRoom.Name;
+    }
+
+    /// <summary>Hosts a room, joins the phones and starts the game from the first phone; runs into the first round's
+    /// clip.</summary>
+    protected List<RemotePeer> StartGame(GameMode mode, string[] names, Action<SaveDataGameSettings> settings = null, GameVisibility visibility = GameVisibility.Private)
+    {
+        string code = HostRoom(mode, settings, visibility);
+        var phones = names.Select(n => Phones.Join(code, n)).ToList();
+        Frames(1);
+        phones[0].Send(EventType.ClientTriggeredStartGame);
+        RunTo(State.PlayingVideoToDub, 90f);
+        return phones;
+    }
+}
+
+/// <summary>What the phones send during a round, as the page sends it (JSON strings of the payload classes).</summary>
+public static class RoundPhones
+{
+    /// <summary>Sends a typed riff; returns its id.</summary>
+    public static string Riff(this RemotePeer phone, string text, string gender = "male")
+    {
+        string id = Guid.NewGuid().ToString();
+        phone.Send(EventType.DubSubmitted, JsonConvertString(new Dictionary<string, object>
+        {
+            { "id", id }, { "dub", text }, { "playerID", phone.PlayerId() }, { "languageCode", "en-US" }, { "useTts", true }, { "gender", gender }
+        }));
+        return id;
+    }
+
+    /// <summary>A moderation event (code 151) as the moderator's page sends it: the event type and its object as JSON.</summary>
+    public static void Moderate(this RemotePeer phone, ModerationEventType type, object content) =>
+        phone.RaiseEvent((byte)EventType.ModerationEvent, JsonConvertString(new Dictionary<string, object> { { "eventType", (int)type }, { "json", JsonConvertString(content) } }),
+            new RaiseEventOptions { Receivers = ReceiverGroup.MasterClient });
+
+    /// <summary>The moderation events the phone got, as (type, object JSON).</summary>
+    public static List<(ModerationEventType type, string json)> Moderation(this RemotePeer phone) =>
+        phone.Got(EventType.ModerationEvent).Select(e => Newtonsoft.Json.Linq.JObject.Parse((string)e.CustomData))
+            .Select(o => ((ModerationEventType)(int)o["eventType"], (string)o["json"])).ToList();
+
+    public static void Vote(this RemotePeer phone, string dubId) =>
+        phone.Send(EventType.VoteSubmitted, JsonConvertString(new Dictionary<string, object> { { "dubID", dubId }, { "votingPlayerID", phone.PlayerId() } }));
+
+    public static void RiffForMe(this RemotePeer phone) =>
+        phone.Send(EventType.RiffForMe, JsonConvertString(new Dictionary<string, object> { { "playerID", phone.PlayerId() } }));
+
+    public static void Pick(this RemotePeer phone, string riffId) =>
+        phone.Send(EventType.PickARiffSubmitted, JsonConvertString(new Dictionary<string, object>
+        {
+            { "id", Guid.NewGuid().ToString() }, { "riffID", riffId }, { "playerID", phone.PlayerId() }, { "gender", "female" }, { "languageCode", "en-US" }
+        }));
+
+    public static void RefreshHand(this RemotePeer phone) =>
+        phone.Send(EventType.PickARiffRefreshHandRequest, JsonConvertString(new Dictionary<string, object> { { "playerID", phone.PlayerId() } }));
+
+    private static string JsonConvertString(object o) => Newtonsoft.Json.JsonConvert.SerializeObject(o);
+
+    /// <summary>The text the clip's subtitle line shows now.</summary>
+    public static string Subtitle() =>
+        ((TMPro.TMP_Text)typeof(VideoPlaybackSubtitles).GetField("_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(Singleton<VideoPlaybackSubtitles>.Instance)).text;
+}
