@@ -56,10 +56,11 @@ public abstract class GameRun : IDisposable
     protected static State GameState => Manager.GetGameState();
     protected static void Frames(float seconds) => Engine.RunFrames(Mathf.CeilToInt(seconds * 60));
 
+    /// <summary>A key press: down for a frame, then up for a frame.</summary>
     protected static void Press(int action)
     {
         Rewired.ReInput.Press(action);
-        Engine.Step();
+        Engine.RunFrames(2);
     }
 
     /// <summary>Runs until the game is in the state (at most seconds of game time).</summary>
@@ -84,17 +85,22 @@ public abstract class GameRun : IDisposable
         return group != null && group.isActiveAndEnabled && group.StoreButtons(true).Length > 0;
     }
 
-    /// <summary>Boots from the first scene to the main menu, sets the game settings, then Play → Host → the mode →
-    /// the visibility → Start on the loadout; returns the room code once the lobby shows it.</summary>
-    protected string HostRoom(GameMode mode, Action<SaveDataGameSettings> settings = null, GameVisibility visibility = GameVisibility.Private)
+    /// <summary>Boots as the host does (the first scene, Splash, from its scene file) up to the main menu.</summary>
+    protected static void BootToMainMenu()
     {
         var scene = Path.Combine(Application.streamingAssetsPath, "Scenes", "Splash");
         var root = Object.Instantiate(AssetBundle.LoadFromFile(scene).LoadAsset<GameObject>("Splash"));
         Assert.True(Engine.RunUntil(() => root == null && MainMenuUp(), 60f), "the main menu did not come up");
-        var s = SaveDataManager.Instance.GetGameSettings();
-        s.numberOfRounds = 3; s.enterRiffTime = 30; s.voteTime = 15;
-        settings?.Invoke(s);
-        Press(RewiredConsts.Action.MenuConfirm);   // Play
+    }
+
+    /// <summary>Boots to the main menu, sets the game settings, then Play → Host → the mode → the visibility → Start on
+    /// the loadout; returns the room code once the lobby shows it.</summary>
+    protected string HostRoom(GameMode mode, Action<SaveDataGameSettings> settings = null, GameVisibility visibility = GameVisibility.Private)
+    {
+        BootToMainMenu();
+        settings?.Invoke(SaveDataManager.Instance.GetGameSettings());
+        Assert.Equal(0, LocalPlayWebMenu.Instance.GetComponentsInChildren<MenuButtonGroup>().First().GetSelectedIndex());   // Play
+        Press(RewiredConsts.Action.MenuConfirm);
         ChooseTape("TopLevel", 0);
         ChooseTape("GameMode", mode == GameMode.EnterRiff ? 0 : 1);
         ChooseTape("Visibility", (int)visibility - 1);
@@ -104,16 +110,30 @@ public abstract class GameRun : IDisposable
         int start = Array.FindIndex(group.StoreButtons(true), b => b.name == "StartGame");
         while (group.GetSelectedIndex() < start) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
         Press(RewiredConsts.Action.MenuConfirm);
-        Assert.True(Engine.RunUntil(() => GameState == State.WaitingForPlayersToJoin && PhotonNetwork.InRoom, 10f), "the lobby did not come up");
+        Assert.True(Engine.RunUntil(() => GameState == State.WaitingForPlayersToJoin && PhotonNetwork.InRoom
+            && Lobby != null && Lobby.isActiveAndEnabled && RoomCodeText() != "", 10f), "the lobby did not come up");
         Frames(1);
         return PhotonNetwork.CurrentRoom.Name;
+    }
+
+    protected static LocalPlayWebWaitForPlayersToJoinProjectorUi Lobby => Object.FindObjectOfType<LocalPlayWebWaitForPlayersToJoinProjectorUi>();
+
+    /// <summary>The room code the lobby shows.</summary>
+    protected static string RoomCodeText()
+    {
+        var label = Lobby.GetComponentInChildren<RoomCodeLabel>();
+        return label == null ? "" : label.GetComponent<TMPro.TMP_Text>().text;
     }
 
     /// <summary>Hosts a room, joins the phones and starts the game from the first phone; runs into the first round's
     /// clip.</summary>
     protected List<RemotePeer> StartGame(GameMode mode, string[] names, Action<SaveDataGameSettings> settings = null, GameVisibility visibility = GameVisibility.Private)
     {
-        string code = HostRoom(mode, settings, visibility);
+        string code = HostRoom(mode, s =>
+        {
+            s.numberOfRounds = 3; s.enterRiffTime = 30; s.voteTime = 15;
+            settings?.Invoke(s);
+        }, visibility);
         var phones = names.Select(n => Phones.Join(code, n)).ToList();
         Frames(1);
         phones[0].Send(EventType.ClientTriggeredStartGame);

@@ -14,108 +14,9 @@ using Object = UnityEngine.Object;
 
 /// <summary>Hosting a room from the main menu and filling its lobby with phones (Photon remote peers), through the
 /// game's own classes on the simulated clock.</summary>
-public class LobbyTests : IDisposable
+public class LobbyTests : GameRun
 {
-    private readonly ITestOutputHelper _output;
-    private readonly List<string> _log = new List<string>();
-    private readonly List<string> _errors = new List<string>();
-    private readonly string _dataDir = Path.Combine(Path.GetTempPath(), "lobby-test-" + Guid.NewGuid().ToString("N"));
-
-    public LobbyTests(ITestOutputHelper output)
-    {
-        _output = output;
-        Engine.Reset();
-        Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        Directory.CreateDirectory(_dataDir);
-        Application.persistentDataPath = _dataDir;
-        Application.logMessageReceived += OnLog;
-        // A fresh start's save data (the settings a test changes stay in SaveDataManager's static instance otherwise).
-        typeof(SaveDataManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-    }
-
-    private void OnLog(string condition, string stackTrace, LogType type)
-    {
-        _log.Add(type + ": " + condition + (type == LogType.Exception || type == LogType.Error ? "\n" + string.Join("\n", (stackTrace ?? "").Split('\n').Take(4)) : ""));
-        if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
-            _errors.Add(condition + "\n" + stackTrace);
-    }
-
-    public void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        foreach (var line in _log) _output.WriteLine(line);
-        Engine.Reset();
-        try { Directory.Delete(_dataDir, true); } catch (IOException) { }
-    }
-
-    // ---- driving the game ----
-
-    /// <summary>Boots as the host does (the first scene, Splash, from its scene file) up to the main menu.</summary>
-    private void BootToMainMenu()
-    {
-        var scene = Path.Combine(Application.streamingAssetsPath, "Scenes", "Splash");
-        var root = Object.Instantiate(AssetBundle.LoadFromFile(scene).LoadAsset<GameObject>("Splash"));
-        bool up = Engine.RunUntil(() => root == null && LocalPlayWebMenu.HasLoadedMenu() && MainMenuSelectable(), 60f);
-        Assert.True(up, "the main menu did not come up");
-    }
-
-    private static bool MainMenuSelectable()
-    {
-        var group = LocalPlayWebMenu.Instance.GetComponentsInChildren<MenuButtonGroup>().FirstOrDefault();
-        return group != null && group.isActiveAndEnabled && group.StoreButtons(true).Length > 0;
-    }
-
-    private static void Press(int action)
-    {
-        Rewired.ReInput.Press(action);
-        Engine.Step();
-    }
-
-    /// <summary>Picks the tape at index on the VHS menu at path (under the main menu) once it takes input.</summary>
-    private static void ChooseTape(string menu, int index)
-    {
-        var m = PlayGameVhsOptionsUi.Instance.transform.Find(menu).GetComponent<PlayGameVhsOptionsMenu>();
-        Assert.True(Engine.RunUntil(() => m.gameObject.activeInHierarchy && !m.IsAnimating(), 5f), "the " + menu + " tapes did not come up");
-        int selected = menu == "TopLevel" ? PlayGameVhsOptionsUi.Instance.GetTopLevelSelectedIndex()
-            : menu == "GameMode" ? PlayGameVhsOptionsUi.Instance.GetGameModeSelectedIndex() : PlayGameVhsOptionsUi.Instance.GetVisibilitySelectedIndex();
-        for (; selected < index; selected++) Press(RewiredConsts.Action.MenuDown);
-        for (; selected > index; selected--) Press(RewiredConsts.Action.MenuUp);
-        Press(RewiredConsts.Action.MenuConfirm);
-    }
-
-    /// <summary>Main menu → Play → Host → the game mode → the visibility → the new game's loadout → Start; returns the
-    /// room code once the lobby shows it.</summary>
-    private string HostRoom(GameMode mode, GameVisibility visibility, Action<SaveDataGameSettings> settings = null)
-    {
-        BootToMainMenu();
-        settings?.Invoke(SaveDataManager.Instance.GetGameSettings());
-        var title = LocalPlayWebMenu.Instance.GetComponentsInChildren<MenuButtonGroup>().First();
-        Assert.Equal(0, title.GetSelectedIndex());   // Play
-        Press(RewiredConsts.Action.MenuConfirm);
-        ChooseTape("TopLevel", 0);
-        ChooseTape("GameMode", mode == GameMode.EnterRiff ? 0 : 1);
-        ChooseTape("Visibility", (int)visibility - 1);
-
-        var loadout = Object.FindObjectsOfType<OptionsMenuGameLoadout>(true).Single(l => l.GetComponentInParent<LivingRoomUi>(true) != null);
-        var group = loadout.GetComponentInChildren<MenuButtonGroup>(true);
-        Assert.True(Engine.RunUntil(() => group.isActiveAndEnabled, 10f), "the game loadout did not open");
-        int start = Array.FindIndex(group.StoreButtons(true), b => b.name == "StartGame");
-        while (group.GetSelectedIndex() < start) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
-        Press(RewiredConsts.Action.MenuConfirm);
-
-        Assert.True(Engine.RunUntil(() => Lobby != null && Lobby.isActiveAndEnabled && RoomCodeText() != "", 10f), "the lobby did not come up");
-        return PhotonNetwork.CurrentRoom.Name;
-    }
-
-    private static LocalPlayWebWaitForPlayersToJoinProjectorUi Lobby => Object.FindObjectOfType<LocalPlayWebWaitForPlayersToJoinProjectorUi>();
-
-    private static string RoomCodeText()
-    {
-        var label = Lobby.GetComponentInChildren<RoomCodeLabel>();
-        return label == null ? "" : label.GetComponent<TMPro.TMP_Text>().text;
-    }
-
-    private static void Frames(float seconds) => Engine.RunFrames(Mathf.CeilToInt(seconds * 60));
+    public LobbyTests(ITestOutputHelper output) : base(output) { }
 
     // ---- a. hosting a room ----
 
@@ -124,7 +25,7 @@ public class LobbyTests : IDisposable
     [InlineData(GameMode.PickARiff, GameVisibility.Private)]
     public void HostingCreatesTheRoomAndShowsItsCodeInTheLobby(GameMode mode, GameVisibility visibility)
     {
-        string code = HostRoom(mode, visibility);
+        string code = HostRoom(mode, null, visibility);
 
         Assert.Matches("^[A-HJ-Z]{4}$", code);
         Assert.True(PhotonNetwork.IsMasterClient);
@@ -142,7 +43,7 @@ public class LobbyTests : IDisposable
         var phone = Phones.Join(code, "Ana");
         Assert.Equal((int)mode, phone.CurrentRoom.CustomProperties["game_mode"]);
         Assert.Equal("SERVER", (string)phone.CurrentRoom.GetPlayer(phone.CurrentRoom.MasterClientId).CustomProperties["WTD_PLAYER_ID"]);
-        Assert.Empty(_errors);
+        Assert.Empty(Errors);
     }
 
     // ---- b. players join the lobby ----
@@ -152,7 +53,7 @@ public class LobbyTests : IDisposable
     [Fact]
     public void PhonesJoinTheLobbyWithFixedNamesJoinSoundsAndAnAudience()
     {
-        string code = HostRoom(GameMode.EnterRiff, GameVisibility.Public, s => s.badWordFilter = true);
+        string code = HostRoom(GameMode.EnterRiff, s => s.badWordFilter = true, GameVisibility.Public);
 
         var ana = Phones.Join(code, "Ana");
         Engine.Step();
@@ -200,13 +101,13 @@ public class LobbyTests : IDisposable
         Frames(11);
         Assert.Equal(new[] { "ANA", "BOB 1", "HUMAN", "MAXIMILIAN", "CENSORED", "GUS" }, anaAgain.NameList());
         Assert.Empty(Lobby.GetAudience());
-        Assert.Empty(_errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
     public void ALastJoinerWhoseNameDiffersOnlyInCaseIsNumbered()
     {
-        string code = HostRoom(GameMode.EnterRiff, GameVisibility.Private);
+        string code = HostRoom(GameMode.EnterRiff);
         var bob = Phones.Join(code, "Bob");
         Frames(1);
         var bob2 = Phones.Join(code, "bOB");
@@ -214,7 +115,7 @@ public class LobbyTests : IDisposable
 
         Assert.Equal(new[] { "BOB", "BOB 1" }, bob.NameList());
         Assert.Contains(bob.Got(EventType.PlayerNameChange).Select(NameChange), d => d["playerID"] == bob2.PlayerId() && d["name"] == "BOB 1");
-        Assert.Empty(_errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -261,7 +162,7 @@ public class LobbyTests : IDisposable
     [Fact]
     public void TheHostKicksAPlayerFromThePauseMenu()
     {
-        string code = HostRoom(GameMode.EnterRiff, GameVisibility.Private);
+        string code = HostRoom(GameMode.EnterRiff);
         var ana = Phones.Join(code, "Ana");
         var bob = Phones.Join(code, "Bob");
         var cyd = Phones.Join(code, "Cyd");
@@ -291,13 +192,13 @@ public class LobbyTests : IDisposable
         Assert.Single(bobAgain.Got(EventType.KickPlayerFromGame));
         Assert.False(bobAgain.IsConnected);
         Assert.Equal(2, Lobby.GetPlayers().Count);
-        Assert.Empty(_errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
     public void APhoneStartsTheCountdownCancelsItAndStartsTheGame()
     {
-        string code = HostRoom(GameMode.EnterRiff, GameVisibility.Private);
+        string code = HostRoom(GameMode.EnterRiff);
         var ana = Phones.Join(code, "Ana");
         var bob = Phones.Join(code, "Bob");
         Frames(1);
@@ -324,7 +225,7 @@ public class LobbyTests : IDisposable
         var joinSounds = Lobby.GetPlayerAudioClipMap().ToDictionary(kv => kv.Key, kv => kv.Value.name);
         bob.Send(EventType.ClientTriggeredStartGame);
         Assert.True(Engine.RunUntil(() => PhotonNetwork.CurrentRoom.CustomProperties["players_and_color"] != null, 6f), "the game did not start");
-        Assert.Empty(_errors);
+        Assert.Empty(Errors);
         var players = PlayerAndColor.Deserialize(bob.CurrentRoom.CustomProperties["players_and_color"]);
         Assert.Equal(new[] { ana.PlayerId(), bob.PlayerId(), "RIFF_BOT" }, players.Select(p => p.playerId));
         Assert.Equal(new[] { "ANA", "BOB", "RIFF BOT" }, players.Select(p => p.name));
@@ -338,7 +239,7 @@ public class LobbyTests : IDisposable
     [Fact]
     public void TheKickListShowsPlayersWhoJoinedAfterItWasOpenedEmpty()
     {
-        string code = HostRoom(GameMode.EnterRiff, GameVisibility.Private);
+        string code = HostRoom(GameMode.EnterRiff);
         Assert.Equal(new[] { "BACK" }, OpenKickList().names);
         CloseKickListAndUnpause();
 
@@ -346,13 +247,13 @@ public class LobbyTests : IDisposable
         Phones.Join(code, "Bob");
         Frames(1);
         Assert.Equal(new[] { "ANA", "BOB", "BACK" }, OpenKickList().names);
-        Assert.Empty(_errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
     public void TheLobbyTurnsAwayImpostorsAndAnAudienceItDoesNotAllow()
     {
-        string code = HostRoom(GameMode.EnterRiff, GameVisibility.Private, s => { s.allowAudience = false; s.allowClientManagement = false; });
+        string code = HostRoom(GameMode.EnterRiff, s => { s.allowAudience = false; s.allowClientManagement = false; }, GameVisibility.Private);
         var phones = new[] { "Ana", "Bob", "Cyd", "Dee", "Eve", "Fay" }.Select(n => Phones.Join(code, n)).ToList();
         Frames(1);
 
@@ -374,6 +275,6 @@ public class LobbyTests : IDisposable
         Frames(1);
         Assert.Empty(phones[0].Got(EventType.ServerTriggeredStartGame));
         Assert.False(Lobby.transform.Find("Ui/StartingCountdown").gameObject.activeInHierarchy);
-        Assert.Empty(_errors);
+        Assert.Empty(Errors);
     }
 }
