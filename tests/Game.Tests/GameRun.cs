@@ -28,11 +28,6 @@ public abstract class GameRun : IDisposable
         Directory.CreateDirectory(_dataDir);
         Application.persistentDataPath = _dataDir;
         Application.logMessageReceived += OnLog;
-        // The game client's server, as far as a game reaches it: the profanity word lists (moderate, strict).
-        var lists = Directory.CreateDirectory(Path.Combine(_dataDir, "web", "profanity_filter")).FullName;
-        File.WriteAllText(Path.Combine(lists, "some.txt"), "darn\nheck");
-        File.WriteAllText(Path.Combine(lists, "all.txt"), "darn\nheck\ndang");
-        UnityEngine.Networking.UnityWebRequest.HostOverrides["game-client.example"] = new Uri(Path.Combine(_dataDir, "web")).AbsoluteUri;
         typeof(SaveDataManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
     }
 
@@ -46,7 +41,6 @@ public abstract class GameRun : IDisposable
     public void Dispose()
     {
         Application.logMessageReceived -= OnLog;
-        UnityEngine.Networking.UnityWebRequest.HostOverrides.Remove("game-client.example");
         foreach (var line in Log) Output.WriteLine(line);
         Engine.Reset();
         try { Directory.Delete(_dataDir, true); } catch (IOException) { }
