@@ -35,7 +35,7 @@ public class WtdNativeTtsManager : WtdTtsEngine
 
     protected override IEnumerator Generate(string text, Gender? gender, string languageCode, AudioClipGenerated done)
     {
-        string culture = string.IsNullOrWhiteSpace(languageCode) ? WtdTtsManager.GetDefaultLanguage() : languageCode;
+        string culture = GetLanguageKey(languageCode);
         Voice voice = gender.HasValue
             ? Speaker.Instance.VoiceForGender(gender.Value, culture)
             : Speaker.Instance.VoiceForCulture(culture);

@@ -159,7 +159,7 @@ public abstract class WtdTtsEngine : MonoBehaviour
         _speakingSource.Play();
     }
 
-    private static string GetLanguageKey(string languageCode)
+    protected static string GetLanguageKey(string languageCode)
     {
         return string.IsNullOrWhiteSpace(languageCode) ? WtdTtsManager.GetDefaultLanguage() : languageCode;
     }
