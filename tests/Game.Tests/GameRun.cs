@@ -110,6 +110,24 @@ public abstract class GameRun : IDisposable
         return PhotonNetwork.CurrentRoom.Name;
     }
 
+    /// <summary>Presses the arrows until the group has the button selected, then confirms it.</summary>
+    protected static void Choose(MenuButtonGroup group, string button)
+    {
+        Assert.True(Engine.RunUntil(() => group.isActiveAndEnabled, 2f), group.name + " did not open");
+        int index = group.StoreButtons(true).Single(b => b.name == button || b.transform.parent.name == button).GetIndex();
+        while (group.GetSelectedIndex() < index) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
+        while (group.GetSelectedIndex() > index) { Press(RewiredConsts.Action.MenuUp); Engine.RunFrames(15); }
+        Press(RewiredConsts.Action.MenuConfirm);
+    }
+
+    /// <summary>Pauses (the Pause button) and picks the pause menu's button.</summary>
+    protected static void PauseAndChoose(string button)
+    {
+        Press(RewiredConsts.Action.Pause);
+        Assert.True(LocalPlayWebPauseGame.Instance.IsPaused());
+        Choose(LocalPlayWebPauseGame.Instance.transform.Find("PauseUi/Menu/Buttons").GetComponent<MenuButtonGroup>(), button);
+    }
+
     protected static LocalPlayWebWaitForPlayersToJoinProjectorUi Lobby => Object.FindObjectOfType<LocalPlayWebWaitForPlayersToJoinProjectorUi>();
 
     /// <summary>The room code the lobby shows.</summary>

@@ -134,16 +134,8 @@ public class LobbyTests : GameRun
     /// <summary>Pauses (the Pause button) and picks Kick Player; returns the kick panel and the names on its buttons.</summary>
     private static (KickPlayerPanel panel, List<string> names) OpenKickList()
     {
-        var pause = LocalPlayWebPauseGame.Instance;
-        var menu = pause.transform.Find("PauseUi/Menu/Buttons").GetComponent<MenuButtonGroup>();
-        Press(RewiredConsts.Action.Pause);
-        Assert.True(Engine.RunUntil(() => menu.isActiveAndEnabled, 2f), "the pause menu did not open");
-        Assert.True(pause.IsPaused());
-        var kick = menu.StoreButtons(true).Single(b => b.name == "KickPlayer");
-        while (menu.GetSelectedIndex() < kick.GetIndex()) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
-        Press(RewiredConsts.Action.MenuConfirm);
-
-        var panel = pause.GetComponentInChildren<KickPlayerPanel>(true);
+        PauseAndChoose("KickPlayer");
+        var panel = LocalPlayWebPauseGame.Instance.GetComponentInChildren<KickPlayerPanel>(true);
         var list = panel.transform.Find("List/Buttons").GetComponent<MenuButtonGroup>();
         Assert.True(Engine.RunUntil(() => list.isActiveAndEnabled, 2f), "the kick panel did not open");
         return (panel, list.StoreButtons(true).Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text).ToList());
@@ -170,8 +162,7 @@ public class LobbyTests : GameRun
 
         var (panel, names) = OpenKickList();
         Assert.Equal(new[] { "ANA", "BOB", "CYD", "BACK" }, names);
-        // The player buttons pass their index to PlayerSelectedToKick (the bundle format has no listener argument).
-        panel.PlayerSelectedToKick(1);
+        Choose(panel.transform.Find("List/Buttons").GetComponent<MenuButtonGroup>(), "Player2");
         var sure = panel.transform.Find("Sure/Buttons").GetComponent<MenuButtonGroup>();
         Assert.True(Engine.RunUntil(() => sure.isActiveAndEnabled, 2f), "are you sure? did not open");
         Assert.Equal(0, sure.GetSelectedIndex());   // Yes

@@ -3,11 +3,12 @@
 //   prefab NAME                              a prefab; its root object is named NAME
 //   obj PATH : Type, Type                    an object (path from the root, "." = the root) with these components
 //   off PATH : Type, Type                    the same, the object starting inactive
-//   set PATH Type.field = VALUE              VALUE: a plain value (number, bool, enum name, text; a TextAsset's text with
+//   set PATH Type.field = VALUE              VALUE: a plain value (number, bool, enum name, text, a Vector2's "x y"; a TextAsset's text with
 //                                            \n; a curve's keys "time value [inTangent outTangent], ..."; another asset type's: the name of a blank
 //                                            one), #N (an array or list of N: blank placeholders for references), or
 //                                            references @PATH / @PATH:Type, ...
-//   on PATH Type.event = PATH[:Type].Method  a persistent listener of a UnityEvent field (a button's onClick) on a component or object
+//   on PATH Type.event = PATH[:Type].Method [ARG]  a persistent listener of a UnityEvent field (a button's onClick) on a component or
+//                                            object, with one fixed argument (a plain value or @reference) if ARG is given
 //   anim PATH TRIGGER = Method [delay]       an animation event of the object's Animator for TRIGGER (* = entry state)
 // Reference fields left unset are filled (Engine.FillUnsetReferences) once the prefab is built.
 using System;
@@ -67,9 +68,14 @@ namespace UnityEngine
                         if (kind == "set") Set(root, c, f, value);
                         else
                         {
-                            int m = value.LastIndexOf('.');
+                            var call = value.Split(' ', 2);
+                            int m = call[0].LastIndexOf('.');
                             var ev = (UnityEventBase)(f is FieldInfo fi ? fi.GetValue(c) : ((PropertyInfo)f).GetValue(c));
-                            ev.AddPersistentListener(Ref(root, value.Substring(0, m), typeof(Object)), value.Substring(m + 1));
+                            var target = Ref(root, call[0].Substring(0, m), typeof(Object));
+                            string method = call[0].Substring(m + 1);
+                            if (call.Length == 1) ev.AddPersistentListener(target, method);
+                            else ev.AddPersistentListener(target, method, Value(root, target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                                .First(x => x.Name == method && x.GetParameters().Length == 1).GetParameters()[0].ParameterType, call[1].Trim()));
                         }
                     }
                     else if (kind == "anim")
@@ -172,6 +178,7 @@ namespace UnityEngine
                     .Select(k => new Keyframe(Float(k[0]), Float(k[1]), k.Length > 3 ? Float(k[2]) : 0, k.Length > 3 ? Float(k[3]) : 0)).ToArray());
             if (typeof(Object).IsAssignableFrom(type)) return Blank(null, type, text);
             if (type.IsEnum) return Enum.Parse(type, text);
+            if (type == typeof(Vector2)) { var xy = text.Split(' '); return new Vector2(Float(xy[0]), Float(xy[1])); }
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 
