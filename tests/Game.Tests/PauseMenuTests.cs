@@ -8,8 +8,8 @@ using Xunit;
 using Xunit.Abstractions;
 using State = LocalPlayWebGameManager.GameState;
 
-/// <summary>The pause menu's buttons (quit, options) and the debug console, through the game's own classes on the
-/// simulated clock.</summary>
+/// <summary>The pause menu's buttons (quit, options, kicking a remote viewer), a remote viewer's voice chat and the
+/// debug console, through the game's own classes on the simulated clock.</summary>
 public class PauseMenuTests : GameRun
 {
     public PauseMenuTests(ITestOutputHelper output) : base(output) { }
@@ -94,7 +94,7 @@ public class PauseMenuTests : GameRun
         Frames(1);
 
         PauseAndChoose("KickPlayer");
-        Choose(LocalPlayWebPauseGame.Instance.transform.Find("KickRemoteVsPlayer/Buttons").GetComponent<MenuButtonGroup>(), "Viewers");
+        Choose(Group("KickRemoteVsPlayer/Buttons"), "Viewers");
         var panel = LocalPlayWebPauseGame.Instance.GetComponentInChildren<KickRemoteViewerPanel>(true);
         var list = panel.transform.Find("List/Buttons").GetComponent<MenuButtonGroup>();
         Assert.True(Engine.RunUntil(() => list.isActiveAndEnabled, 2f), "the viewers' list did not open");
@@ -135,7 +135,7 @@ public class PauseMenuTests : GameRun
 
         // The voice chat options (their own button): the viewer muted, the volume one step up.
         Press(RewiredConsts.Action.ViewVoiceChatOptions);
-        var group = LocalPlayWebPauseGame.Instance.transform.Find("Options/Ui/VoiceChat/Group").GetComponent<MenuButtonGroup>();
+        var group = Group("Options/Ui/VoiceChat/Group");
         Choose(group, "chatParticipant2");
         var vic = VoiceChatManager.Instance.GetParticipants().Single(p => !p.IsSelf);
         Assert.True(Engine.RunUntil(() => vic.LocalMute, 1f), "the viewer was not muted");
