@@ -19,6 +19,7 @@ public abstract class GameRun : IDisposable
     protected readonly List<string> Log = new List<string>();
     protected readonly List<string> Errors = new List<string>();
     private readonly string _dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+    private WebServices _webServices;
 
     protected GameRun(ITestOutputHelper output)
     {
@@ -43,7 +44,22 @@ public abstract class GameRun : IDisposable
         Application.logMessageReceived -= OnLog;
         foreach (var line in Log) Output.WriteLine(line);
         Engine.Reset();
+        if (_webServices != null)
+        {
+            foreach (var host in WebServices.Hosts) UnityEngine.Networking.UnityWebRequest.HostOverrides.Remove(host);
+            _webServices.Dispose();
+            ExternalAppOverrides.blockedClips.Clear();
+        }
         try { Directory.Delete(_dataDir, true); } catch (IOException) { }
+    }
+
+    /// <summary>Starts the local replacement of the game's web services on a free port (metrics stored under the test's
+    /// data folder) and points the game's hosts at it, as its printed UNITY_WEB_HOST_OVERRIDES value does.</summary>
+    protected WebServices StartWebServices()
+    {
+        _webServices = new WebServices(Path.Combine(_dataDir, "metrics"));
+        foreach (var host in WebServices.Hosts) UnityEngine.Networking.UnityWebRequest.HostOverrides[host] = _webServices.BaseUrl;
+        return _webServices;
     }
 
     protected static LocalPlayWebGameManager Manager => LocalPlayWebGameManager.Instance;
@@ -134,18 +150,44 @@ public abstract class GameRun : IDisposable
         RunTo(State.PlayingVideoToDub, 90f);
         return phones;
     }
+
+    /// <summary>One Write-a-Riff round from the riff time on: each phone sends its riff, then all vote for the second
+    /// phone's riff (the second for the first's); runs until the round's results are up.</summary>
+    protected static void PlayRound(List<RemotePeer> phones, int round)
+    {
+        RunTo(State.UserSubmittingDubs, 60f);
+        Frames(1.5f);
+        foreach (var phone in phones) phone.Riff(phone.LocalPlayer.NickName + " riffs in round " + round);
+        RunTo(State.VotingOnDubs, 60f);
+        Frames(1.5f);
+        var voteDubs = (Dictionary<string, Dictionary<string, object>>)phones[0].Got(EventType.VoteTime).Last().CustomData;
+        var idOf = voteDubs.Values.ToDictionary(d => ((string[])d["playerIDs"])[0], d => (string)d["id"]);
+        for (int i = 0; i < phones.Count; i++) phones[i].Vote(idOf[phones[i == 1 ? 0 : 1].PlayerId()]);
+        RunTo(State.DisplayingVotingResults, 5f);
+    }
+
+    /// <summary>A three-round game with the phones, up to the end-of-game choices; returns their button group.</summary>
+    protected static MenuButtonGroup PlayToTheEnd(List<RemotePeer> phones)
+    {
+        for (int round = 1; round <= 3; round++) PlayRound(phones, round);
+        RunTo(State.WaitingForNextGame, 180f);
+        var buttons = Manager.GetComponentInChildren<LocalPlayWebNextGameUi>().transform.Find("Buttons").GetComponent<MenuButtonGroup>();
+        Assert.True(Engine.RunUntil(() => buttons.isActiveAndEnabled, 5f));
+        Frames(1);
+        return buttons;
+    }
 }
 
 /// <summary>What the phones send during a round, as the page sends it (JSON strings of the payload classes).</summary>
 public static class RoundPhones
 {
     /// <summary>Sends a typed riff; returns its id.</summary>
-    public static string Riff(this RemotePeer phone, string text, string gender = "male")
+    public static string Riff(this RemotePeer phone, string text, string gender = "male", string languageCode = "en-US")
     {
         string id = Guid.NewGuid().ToString();
         phone.Send(EventType.DubSubmitted, JsonConvertString(new Dictionary<string, object>
         {
-            { "id", id }, { "dub", text }, { "playerID", phone.PlayerId() }, { "languageCode", "en-US" }, { "useTts", true }, { "gender", gender }
+            { "id", id }, { "dub", text }, { "playerID", phone.PlayerId() }, { "languageCode", languageCode }, { "useTts", true }, { "gender", gender }
         }));
         return id;
     }
