@@ -142,7 +142,7 @@ public sealed class WebServices : IDisposable
         var voice = voices.FirstOrDefault(v => v.gender == gender);
         if (voice.name == null) voice = voices.FirstOrDefault();
         string refused = string.IsNullOrWhiteSpace(text) ? "input.text is empty"
-            : voice.name == null ? "No voice " + name + " for language " + language
+            : voice.name == null ? "No voice " + (name ?? gender) + " for language " + language
             : (string)config?["audioEncoding"] != "LINEAR16" ? "Only LINEAR16 audio is made here."
             : rate < 8000 || rate > 48000 ? "sampleRateHertz " + rate + " is out of range." : null;
         if (refused != null) return (400, Error(400, refused, "INVALID_ARGUMENT"));

@@ -46,6 +46,7 @@ public abstract class GameRun : IDisposable
         Engine.Reset();
         if (_webServices != null)
         {
+            Engine.FrameStarted -= WaitForWebRequests;
             foreach (var host in WebServices.Hosts) UnityEngine.Networking.UnityWebRequest.HostOverrides.Remove(host);
             _webServices.Dispose();
             ExternalAppOverrides.blockedClips.Clear();
@@ -59,7 +60,18 @@ public abstract class GameRun : IDisposable
     {
         _webServices = new WebServices(Path.Combine(_dataDir, "metrics"));
         foreach (var host in WebServices.Hosts) UnityEngine.Networking.UnityWebRequest.HostOverrides[host] = _webServices.BaseUrl;
+        Engine.FrameStarted += WaitForWebRequests;
         return _webServices;
+    }
+
+    /// <summary>Each frame waits (in real time, 5 s at most) for the web requests under way to be answered, so that the
+    /// simulated clock does not outrun the replacement.</summary>
+    private static void WaitForWebRequests()
+    {
+        var type = typeof(UnityEngine.Networking.UnityWebRequest);
+        var task = type.GetField("m_Task", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var pending = (System.Collections.IList)type.GetField("s_Pending", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        System.Threading.Tasks.Task.WaitAll(pending.Cast<object>().Select(r => (System.Threading.Tasks.Task)task.GetValue(r)).ToArray(), 5000);
     }
 
     protected static LocalPlayWebGameManager Manager => LocalPlayWebGameManager.Instance;

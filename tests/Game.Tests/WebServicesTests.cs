@@ -20,8 +20,8 @@ public class WebServicesTests : GameRun
     public void AWriteARiffRoundIsSpokenByTheCloudVoiceWithTheDownloadedWordList()
     {
         StartWebServices();
-        var phones = StartGame(GameMode.EnterRiff, new[] { "Ana", "Bob", "Cyd" }, s => s.profanityFilterType = ProfanityFilterType.Strict);
-        var (ana, bob, cyd) = (phones[0], phones[1], phones[2]);
+        var phones = StartGame(GameMode.EnterRiff, new[] { "Ana", "Bob", "Cyd", "Dee" }, s => s.profanityFilterType = ProfanityFilterType.Strict);
+        var (ana, bob, cyd, dee) = (phones[0], phones[1], phones[2], phones[3]);
         // The phones are offered the languages of the service's voices.
         var languages = (Dictionary<string, string>)ana.CurrentRoom.CustomProperties["languages"];
         Assert.Equal(WebServices.Languages.OrderBy(l => l), languages.Keys.OrderBy(l => l));
@@ -31,14 +31,16 @@ public class WebServicesTests : GameRun
         ana.Riff("blimey the vault is empty");
         bob.Riff("Bonjour mes amis", "male", "fr-FR");
         cyd.Riff("Who ate my sandwich", "female", "en-GB");
+        dee.Riff("Konnichiwa minna", "male", "ja-JP");   // no voice for it
         RunTo(State.PlayingBackSubmittedDubs, 10f);
         var dubs = GameDataHelper.Instance.GetApprovedDeduplicatedCurrentRoundDubs().ToDictionary(d => d.playerIDs[0]);
         // "blimey" is only in the downloaded strict list, not in the game's own.
         Assert.DoesNotContain("blimey", dubs[ana.PlayerId()].displayText);
         Assert.Equal("(censored) the vault is empty", dubs[ana.PlayerId()].dubText);
 
-        // Each riff (Riff Bot's too) spoken by the cloud voice: at the overrides' sample rate, as long as its text.
-        var pieces = dubs.Values.SelectMany(d => d.toPlayback.Where(p => p.IsTts())).ToList();
+        // Each riff (Riff Bot's too) spoken by the cloud voice: at the overrides' sample rate, as long as its text; the
+        // one in a language it has no voice for is refused, and the round goes on without its sound.
+        var pieces = dubs.Values.Where(d => d != dubs[dee.PlayerId()]).SelectMany(d => d.toPlayback.Where(p => p.IsTts())).ToList();
         Assert.True(Engine.RunUntil(() => pieces.All(p => p.audioClip != null), 2f), "the riffs were not spoken");
         foreach (var piece in pieces)
         {
@@ -48,7 +50,9 @@ public class WebServicesTests : GameRun
         var played = new HashSet<string>();
         Assert.True(Engine.RunUntil(() => { played.Add(RoundPhones.Subtitle()); return GameState == State.VotingOnDubs; }, 60f), "no vote: " + GameState);
         Assert.Contains(played, t => t.EndsWith("Bonjour mes amis"));
-        AssertNoServiceMissing();
+        Assert.Null(Assert.Single(dubs[dee.PlayerId()].toPlayback).audioClip);
+        Assert.Contains(Log, l => l.Contains("text-to-speech request") && l.Contains("400") && l.Contains("ja-JP"));
+        Assert.DoesNotContain(Log, l => l.Contains("no local replacement"));
         Assert.Empty(Errors);
     }
 
