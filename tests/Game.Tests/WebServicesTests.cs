@@ -38,7 +38,7 @@ public class WebServicesTests : GameRun
         Assert.DoesNotContain("blimey", dubs[ana.PlayerId()].displayText);
         Assert.Equal("(censored) the vault is empty", dubs[ana.PlayerId()].dubText);
 
-        // Each riff (Riff Bot's too) spoken by the cloud voice: at the overrides' sample rate, as long as its text; the
+        // Each riff's speech (Riff Bot's too, where not recorded) made by the cloud voice: at the overrides' sample rate, as long as its text; the
         // one in a language it has no voice for is refused, and the round goes on without its sound.
         var pieces = dubs.Values.Where(d => d != dubs[dee.PlayerId()]).SelectMany(d => d.toPlayback.Where(p => p.IsTts())).ToList();
         Assert.True(Engine.RunUntil(() => pieces.All(p => p.audioClip != null), 2f), "the riffs were not spoken");
