@@ -71,6 +71,7 @@ public class KickRemoteViewerPanel : MonoBehaviour
                 continue;
             }
 
+            _buttonHolders[i].gameObject.SetActive(true);
             _buttons[i].gameObject.SetActive(true);
             _buttons[i].SetTitleText(_players[i].GetVoiceDisplayName());
         }

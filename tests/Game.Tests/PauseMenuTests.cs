@@ -107,6 +107,16 @@ public class PauseMenuTests : GameRun
         string id = (string)viewer.LocalPlayer.CustomProperties["WTD_PLAYER_ID"];
         Assert.Equal((id, StreamingClientKickClientType.KickedByHost), (kick.playerId, kick.kickType));
         Assert.Contains(id, GameDataHelper.BANNED_REMOTE_CLIENT_IDS);
+
+        // The kicked viewer leaves and two others join: the slot that the list of one hid shows again.
+        viewer.Leave();
+        Press(RewiredConsts.Action.MenuBack);
+        JoinViewer(code, "Val");
+        JoinViewer(code, "Wes");
+        PauseAndChoose("KickPlayer");
+        Choose(Group("KickRemoteVsPlayer/Buttons"), "Viewers");
+        Assert.True(Engine.RunUntil(() => list.isActiveAndEnabled, 2f), "the viewers' list did not open again");
+        Assert.Equal(new[] { "VAL", "WES", "BACK" }, list.StoreButtons(true).Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text));
         Assert.Empty(Errors);
     }
 
