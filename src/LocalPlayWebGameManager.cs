@@ -2587,7 +2587,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
 
     public bool CheckWaitForNewClientSyncSpot()
     {
-        var gameState = (GameState)(byte)PhotonNetwork.CurrentRoom.CustomProperties.GetOrElse("game_state", GameState.WaitingForPlayersToJoin);
+        var gameState = (GameState)(byte)PhotonNetwork.CurrentRoom.CustomProperties.GetOrElse("game_state", (byte)GameState.WaitingForPlayersToJoin);
         if (gameState == GameState.WaitingForPlayersToJoin)
         {
             return false;

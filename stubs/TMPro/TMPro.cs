@@ -147,7 +147,7 @@ namespace TMPro
 
     public class TextMeshPro : TMP_Text { }
 
-    public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler, IUpdateSelectedHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
@@ -306,6 +306,12 @@ namespace TMPro
         public virtual void OnSubmit(BaseEventData eventData)
         {
             if (!m_AllowInput) ActivateInputField();
+        }
+
+        // Selected and focused: this frame's typed characters (Input.inputString) are its keystrokes.
+        public virtual void OnUpdateSelected(BaseEventData eventData)
+        {
+            if (m_AllowInput) TypeText(Input.inputString);
         }
     }
 }

@@ -57,11 +57,18 @@ public abstract class GameRun : IDisposable
         Engine.RunFrames(2);
     }
 
+    /// <summary>Keys struck one a frame, each with its character ('\n' Return, '\b' Backspace), as the host strikes them.</summary>
+    protected static void Type(string keys)
+    {
+        foreach (char c in keys) { Input.Type(c); Engine.RunFrames(1); }
+        Engine.RunFrames(1);
+    }
+
     /// <summary>Runs until the game is in the state (at most seconds of game time).</summary>
     protected static void RunTo(State state, float seconds = 60f) =>
         Assert.True(Engine.RunUntil(() => GameState == state, seconds), "the game did not reach " + state + " (it is " + GameState + ")");
 
-    private static void ChooseTape(string menu, int index)
+    protected static void ChooseTape(string menu, int index)
     {
         var m = PlayGameVhsOptionsUi.Instance.transform.Find(menu).GetComponent<PlayGameVhsOptionsMenu>();
         Assert.True(Engine.RunUntil(() => m.gameObject.activeInHierarchy && !m.IsAnimating(), 5f), "the " + menu + " tapes did not come up");

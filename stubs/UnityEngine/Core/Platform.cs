@@ -1,5 +1,5 @@
 // Stand-in for the player's device side of UnityEngine: Screen, Input (keys set by the host or tests through the
-// stand-in's own Input.SetKey/SetButton/SetMouseButton), KeyCode, Cursor, SystemInfo, Display, QualitySettings, GUIUtility.
+// stand-in's own Input.SetKey/SetButton/SetMouseButton/Type), KeyCode, Cursor, SystemInfo, Display, QualitySettings, GUIUtility.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -102,6 +102,16 @@ namespace UnityEngine
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
         public static void SetKey(KeyCode key, bool pressed) => s_Keys.Set(key, pressed);
+        /// <summary>Stand-in's own: a key struck (down in the next frame) with the character it types, if any
+        /// ('\b' Backspace, '\n' Return), which that frame's inputString holds.</summary>
+        public static void Type(KeyCode key, char character = '\0')
+        {
+            s_Keys.Set(key, true); s_Keys.Set(key, false);
+            if (character != '\0') s_Typed += character;
+        }
+        /// <summary>Stand-in's own: the key of a character struck (ASCII keys are the lower-case character's code).</summary>
+        public static void Type(char character) =>
+            Type(character == '\n' ? KeyCode.Return : character < 128 ? (KeyCode)char.ToLowerInvariant(character) : KeyCode.None, character);
         public static void SetButton(string buttonName, bool pressed) => s_Buttons.Set(buttonName, pressed);
         public static void SetMouseButton(int button, bool pressed) => s_Mouse.Set(button, pressed);
         public static void SetAxis(string axisName, float value) => s_Axes[axisName] = value;
@@ -125,7 +135,8 @@ namespace UnityEngine
         /// <summary>Settable by the host and tests.</summary>
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
-        public static string inputString => "";
+        static string s_Typed = "";
+        public static string inputString { get; private set; } = "";
         public static int touchCount => 0;
         public static bool mousePresent => true;
         public static string[] GetJoystickNames() => new string[0];
@@ -138,8 +149,8 @@ namespace UnityEngine
             if (n == "up" || n == "down" || n == "left" || n == "right") n += "arrow";
             return Enum.TryParse(n, true, out KeyCode k) ? k : throw new ArgumentException($"Input Key named: {name} is unknown");
         }
-        internal static void NewFrame() { s_Keys.NewFrame(); s_Buttons.NewFrame(); s_Mouse.NewFrame(); }
-        internal static void Reset() { s_Keys.Clear(); s_Buttons.Clear(); s_Mouse.Clear(); s_Axes.Clear(); mousePosition = Vector3.zero; }
+        internal static void NewFrame() { s_Keys.NewFrame(); s_Buttons.NewFrame(); s_Mouse.NewFrame(); inputString = s_Typed; s_Typed = ""; }
+        internal static void Reset() { s_Typed = inputString = ""; s_Keys.Clear(); s_Buttons.Clear(); s_Mouse.Clear(); s_Axes.Clear(); mousePosition = Vector3.zero; }
     }
 
     public enum OperatingSystemFamily { Other = 0, MacOSX = 1, Windows = 2, Linux = 3 }

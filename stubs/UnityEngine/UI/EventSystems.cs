@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.EventSystems: UIBehaviour, the EventSystem that keeps the selected
-// object (sending deselect/select to its handlers), event data and handler interfaces, ExecuteEvents.
+// object (sending deselect/select to its handlers, and each frame update-selected), event data and handler interfaces, ExecuteEvents.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -21,6 +21,7 @@ namespace UnityEngine.EventSystems
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
+    public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
 
     public enum MoveDirection { Left, Up, Right, Down, None }
 
@@ -69,6 +70,7 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, e) => h.OnDeselect(e);
         public static readonly EventFunction<ISubmitHandler> submitHandler = (h, e) => h.OnSubmit(e);
         public static readonly EventFunction<IMoveHandler> moveHandler = (h, e) => h.OnMove((AxisEventData)e);
+        public static readonly EventFunction<IUpdateSelectedHandler> updateSelectedHandler = (h, e) => h.OnUpdateSelected(e);
 
         // Calls the function on every active and enabled component of the target that implements T.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
@@ -108,6 +110,8 @@ namespace UnityEngine.EventSystems
         protected override void OnEnable() { current = this; }
         protected override void OnDisable() { s_Systems.Remove(this); }
         protected virtual void Start() { if (m_FirstSelected != null && m_CurrentSelected == null) SetSelectedGameObject(m_FirstSelected); }
+        // The input module's part: the selected object gets its update each frame (an input field reads the keys there).
+        protected virtual void Update() { if (current == this) ExecuteEvents.Execute(m_CurrentSelected, new BaseEventData(this), ExecuteEvents.updateSelectedHandler); }
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
 
