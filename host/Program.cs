@@ -1,13 +1,20 @@
 // The Unity player's part: sets Application's paths, makes the first scene's root object (Splash, from
 // StreamingAssets/Scenes/Splash, or the root component a scene name given as the first argument), turns keys into Rewired
-// presses and runs the frame loop in real time until Application.Quit or Ctrl-C.
+// presses, typed keys into Input's (which the selected input field reads), prints a line when the selected control
+// changes or a modal or input field opens (the screen's plain stand-in) and runs the frame loop in real time until
+// Application.Quit or Ctrl-C.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Rewired;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Action = RewiredConsts.Action;
+using Object = UnityEngine.Object;
 
 static class Program
 {
@@ -55,28 +62,110 @@ static class Program
         using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; quitAsked = true; Application.Quit(); });
 
         if (!Console.IsInputRedirected) Engine.FrameStarted += ReadKeys;
+        Engine.FrameStarted += PrintScreen;
         Debug.Log("Host: " + rootType.Name + " started; data in " + Application.persistentDataPath);
         int code = Engine.RunRealTime();
         Debug.Log("Host: ended with exit code " + code);
         return code;
     }
 
-    // Keys read without waiting, at the start of each frame; each one pressed for that frame.
+    // Keys read without waiting, at the start of each frame; each one pressed for that frame. A focused input field
+    // takes the typed characters, Backspace and Enter; otherwise letters are the game's actions (Rewired).
     static void ReadKeys()
     {
         while (Console.KeyAvailable)
         {
-            switch (Console.ReadKey(true).Key)
+            var key = Console.ReadKey(true);
+            var selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
+            var field = selected == null ? null : selected.GetComponent<TMP_InputField>();
+            bool typing = field != null && field.isFocused;
+            switch (key.Key)
             {
-                case ConsoleKey.UpArrow: ReInput.Press(Action.MenuUp); break;
-                case ConsoleKey.DownArrow: ReInput.Press(Action.MenuDown); break;
-                case ConsoleKey.LeftArrow: ReInput.Press(Action.MenuLeft); break;
-                case ConsoleKey.RightArrow: ReInput.Press(Action.MenuRight); break;
-                case ConsoleKey.Enter: ReInput.Press(Action.MenuConfirm); break;
-                case ConsoleKey.Escape: ReInput.Press(Action.MenuBack); break;
-                case ConsoleKey.P: ReInput.Press(Action.Pause); break;
-                case ConsoleKey.S: ReInput.Press(Action.Skip); break;
+                case ConsoleKey.UpArrow: Press(Action.MenuUp, KeyCode.UpArrow); break;
+                case ConsoleKey.DownArrow: Press(Action.MenuDown, KeyCode.DownArrow); break;
+                case ConsoleKey.LeftArrow: Press(Action.MenuLeft, KeyCode.LeftArrow); break;
+                case ConsoleKey.RightArrow: Press(Action.MenuRight, KeyCode.RightArrow); break;
+                case ConsoleKey.Escape: Press(Action.MenuBack, KeyCode.Escape); break;
+                case ConsoleKey.F1: Press(Action.ShowDebugConsole, KeyCode.F1); break;
+                case ConsoleKey.F2: Press(Action.ClearDebugConsole, KeyCode.F2); break;
+                case ConsoleKey.Backspace: Input.Type('\b'); break;
+                case ConsoleKey.Tab: Input.Type('\t'); SelectNext(selected); break;
+                case ConsoleKey.Enter:
+                    Input.Type('\n');
+                    if (typing) break;
+                    ReInput.Press(Action.MenuConfirm);
+                    // A plain UI control selected (not one of the game's menu options, which MenuConfirm drives) is submitted.
+                    if (selected != null && selected.GetComponent<MenuOption>() == null)
+                        ExecuteEvents.Execute(selected, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+                    break;
+                default:
+                    if (key.KeyChar < ' ') break;
+                    Input.Type(key.KeyChar);
+                    if (typing) break;
+                    switch (char.ToLowerInvariant(key.KeyChar))
+                    {
+                        case 'p': ReInput.Press(Action.Pause); break;
+                        case 's': ReInput.Press(Action.Skip); break;
+                        case 'h': ReInput.Press(Action.ToggleHideRoomCode); break;
+                        case 'v': ReInput.Press(Action.ViewVoiceChatOptions); break;
+                        case '[': ReInput.Press(Action.SwitchLeftPoster); break;
+                        case ']': ReInput.Press(Action.SwitchRightPoster); break;
+                        case ',': ReInput.Press(Action.SwitchLeftPicture); break;
+                        case '.': ReInput.Press(Action.SwitchRightPicture); break;
+                    }
+                    break;
             }
         }
+    }
+
+    static void Press(int action, KeyCode key)
+    {
+        ReInput.Press(action);
+        Input.Type(key);
+    }
+
+    // Tab: the next active, interactable UI control after the selected one (in load order) is selected.
+    static void SelectNext(GameObject selected)
+    {
+        var all = Object.FindObjectsOfType<Selectable>().Where(s => s.IsInteractable()).ToList();
+        if (all.Count == 0 || EventSystem.current == null) return;
+        int at = all.FindIndex(s => s.gameObject == selected);
+        EventSystem.current.SetSelectedGameObject(all[(at + 1) % all.Count].gameObject);
+    }
+
+    // What the screen shows, by the thing that shows it: its state (a line is printed when it changes) and the line.
+    static Dictionary<Object, (object state, string line)> s_Shown = new Dictionary<Object, (object, string)>();
+    static readonly Type[] s_Modals = { typeof(AlertUi), typeof(TwitchIntegrationModal), typeof(JoinGameUi), typeof(LocalPlayWebPauseGame),
+        typeof(KickPlayerPanel), typeof(KickRemoteViewerPanel), typeof(KickPlayerRemoteVsPlayerPanel) };
+
+    // The screen: one line when a menu's selected item changes (its texts, or its name where it has none), when a modal
+    // opens (its texts) and when an input field gets the focus or its text changes.
+    static void PrintScreen()
+    {
+        var now = new Dictionary<Object, (object, string)>();
+        foreach (var group in Object.FindObjectsOfType<MenuButtonGroup>())
+        {
+            var options = group.StoreButtons();
+            int i = group.GetSelectedIndex();
+            if (group.isActiveAndEnabled && i >= 0 && i < options.Length)
+                now[group] = (options[i], "> " + (Texts(options[i].gameObject) is var t && t != "" ? t : options[i].name));
+        }
+        // The Play menu's tapes: the selected one glows.
+        foreach (var tape in Object.FindObjectsOfType<PlayGameVhsOptionTape>())
+            if (tape.GetComponentsInChildren<Image>().Any(i => i.name == "Glow")) now[tape.transform.parent] = (tape, "> " + tape.name + ": " + tape.GetHelpText());
+        foreach (var type in s_Modals)
+            foreach (var modal in Object.FindObjectsOfType(type))
+                if (Texts(((Component)modal).gameObject) is var texts && texts != "") now[modal] = (true, "[" + type.Name + "] " + texts);
+        var selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
+        var field = selected == null ? null : selected.GetComponent<TMP_InputField>();
+        if (field != null && field.isFocused) now[field] = (field.text, "input field " + field.name + ": " + field.text + "_  (type; Enter submits)");
+        foreach (var shown in now)
+            if (!s_Shown.TryGetValue(shown.Key, out var before) || !Equals(before.state, shown.Value.Item1)) Console.WriteLine("Screen: " + shown.Value.Item2);
+        s_Shown = now;
+    }
+
+    static string Texts(GameObject go)
+    {
+        return string.Join(" | ", go.GetComponentsInChildren<TMP_Text>().Select(t => t.text?.Trim()).Where(t => !string.IsNullOrEmpty(t)));
     }
 }
