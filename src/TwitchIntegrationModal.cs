@@ -133,6 +133,8 @@ public class TwitchIntegrationModal : MonoBehaviour
 
     public void PrepareForOpening()
     {
+        // Active first: the button group finds only the options of an active hierarchy.
+        gameObject.SetActive(true);
         _originalConnectedChannel = SaveDataManager.Instance.GetGameSettings().twitchIntegrationChannel;
         _menuGroup.enabled = false;
         _accessCodeInput.text = "";
@@ -152,8 +154,6 @@ public class TwitchIntegrationModal : MonoBehaviour
         
         enabled = false;
         _graphics.SetAlpha(0);
-        
-        gameObject.SetActive(true);
     }
 
     public void SetAlpha(float a)

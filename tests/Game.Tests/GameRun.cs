@@ -23,9 +23,15 @@ public abstract class GameRun : IDisposable
     protected GameRun(ITestOutputHelper output)
     {
         Output = output;
+        Directory.CreateDirectory(_dataDir);
+        Restart();
+    }
+
+    /// <summary>A fresh engine (as a new start of the program) on the same save folder.</summary>
+    protected void Restart()
+    {
         Engine.Reset();
         Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        Directory.CreateDirectory(_dataDir);
         Application.persistentDataPath = _dataDir;
         Application.logMessageReceived += OnLog;
         typeof(SaveDataManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
@@ -79,6 +85,16 @@ public abstract class GameRun : IDisposable
         Press(RewiredConsts.Action.MenuConfirm);
     }
 
+    /// <summary>Once the menu group takes input: down to the named item, then confirm.</summary>
+    protected static void Choose(MenuButtonGroup group, string item)
+    {
+        Assert.True(Engine.RunUntil(() => group.isActiveAndEnabled, 10f), group.transform.parent.name + " did not open");
+        int at = Array.FindIndex(group.StoreButtons(true), b => b.name == item);
+        Assert.True(at >= 0, item + " is not in " + group.transform.parent.name);
+        while (group.GetSelectedIndex() != at) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
+        Press(RewiredConsts.Action.MenuConfirm);
+    }
+
     protected static bool MainMenuUp()
     {
         if (!LocalPlayWebMenu.HasLoadedMenu()) return false;
@@ -106,11 +122,7 @@ public abstract class GameRun : IDisposable
         ChooseTape("GameMode", mode == GameMode.EnterRiff ? 0 : 1);
         ChooseTape("Visibility", (int)visibility - 1);
         var loadout = Object.FindObjectsOfType<OptionsMenuGameLoadout>(true).Single(l => l.GetComponentInParent<LivingRoomUi>(true) != null);
-        var group = loadout.GetComponentInChildren<MenuButtonGroup>(true);
-        Assert.True(Engine.RunUntil(() => group.isActiveAndEnabled, 10f), "the game loadout did not open");
-        int start = Array.FindIndex(group.StoreButtons(true), b => b.name == "StartGame");
-        while (group.GetSelectedIndex() < start) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
-        Press(RewiredConsts.Action.MenuConfirm);
+        Choose(loadout.GetComponentInChildren<MenuButtonGroup>(true), "StartGame");
         Assert.True(Engine.RunUntil(() => GameState == State.WaitingForPlayersToJoin && PhotonNetwork.InRoom
             && Lobby != null && Lobby.isActiveAndEnabled && RoomCodeText() != "", 10f), "the lobby did not come up");
         Frames(1);
