@@ -129,6 +129,21 @@ public abstract class GameRun : IDisposable
         return PhotonNetwork.CurrentRoom.Name;
     }
 
+    /// <summary>One Write-a-Riff round from the riff time on: each phone sends its riff, then all vote for the second
+    /// phone's riff (the second for the first's); runs until the round's results are up.</summary>
+    protected static void PlayRound(List<RemotePeer> phones, int round)
+    {
+        RunTo(State.UserSubmittingDubs, 60f);
+        Frames(1.5f);
+        foreach (var phone in phones) phone.Riff(phone.LocalPlayer.NickName + " riffs in round " + round);
+        RunTo(State.VotingOnDubs, 60f);
+        Frames(1.5f);
+        var voteDubs = (Dictionary<string, Dictionary<string, object>>)phones[0].Got(EventType.VoteTime).Last().CustomData;
+        var idOf = voteDubs.Values.ToDictionary(d => ((string[])d["playerIDs"])[0], d => (string)d["id"]);
+        for (int i = 0; i < phones.Count; i++) phones[i].Vote(idOf[phones[i == 1 ? 0 : 1].PlayerId()]);
+        RunTo(State.DisplayingVotingResults, 5f);
+    }
+
     protected static LocalPlayWebWaitForPlayersToJoinProjectorUi Lobby => Object.FindObjectOfType<LocalPlayWebWaitForPlayersToJoinProjectorUi>();
 
     /// <summary>The room code the lobby shows.</summary>
