@@ -139,7 +139,7 @@ static class Program
         typeof(KickPlayerPanel), typeof(KickRemoteViewerPanel), typeof(KickPlayerRemoteVsPlayerPanel) };
 
     // The screen: one line when a menu's selected item changes (its texts, or its name where it has none), when a modal
-    // opens (its texts) and when an input field gets the focus or its text changes.
+    // opens or its texts change (its texts, not an input field's) and when an input field gets the focus or its text changes.
     static void PrintScreen()
     {
         var now = new Dictionary<Object, (object, string)>();
@@ -155,7 +155,7 @@ static class Program
             if (tape.GetComponentsInChildren<Image>().Any(i => i.name == "Glow")) now[tape.transform.parent] = (tape, "> " + tape.name + ": " + tape.GetHelpText());
         foreach (var type in s_Modals)
             foreach (var modal in Object.FindObjectsOfType(type))
-                if (Texts(((Component)modal).gameObject) is var texts && texts != "") now[modal] = (true, "[" + type.Name + "] " + texts);
+                if (Texts(((Component)modal).gameObject) is var texts && texts != "") now[modal] = (texts, "[" + type.Name + "] " + texts);
         var selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
         var field = selected == null ? null : selected.GetComponent<TMP_InputField>();
         if (field != null && field.isFocused) now[field] = (field.text, "input field " + field.name + ": " + field.text + "_  (type; Enter submits)");
@@ -166,6 +166,7 @@ static class Program
 
     static string Texts(GameObject go)
     {
-        return string.Join(" | ", go.GetComponentsInChildren<TMP_Text>().Select(t => t.text?.Trim()).Where(t => !string.IsNullOrEmpty(t)));
+        return string.Join(" | ", go.GetComponentsInChildren<TMP_Text>().Where(t => t.GetComponentInParent<TMP_InputField>() == null)
+            .Select(t => t.text?.Trim()).Where(t => !string.IsNullOrEmpty(t)));
     }
 }
