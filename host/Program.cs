@@ -145,9 +145,10 @@ static class Program
         var now = new Dictionary<Object, (object, string)>();
         foreach (var group in Object.FindObjectsOfType<MenuButtonGroup>())
         {
+            if (!group.isActiveAndEnabled) continue;
             var options = group.StoreButtons();
             int i = group.GetSelectedIndex();
-            if (group.isActiveAndEnabled && i >= 0 && i < options.Length)
+            if (i >= 0 && i < options.Length)
                 now[group] = (options[i], "> " + (Texts(options[i].gameObject) is var t && t != "" ? t : options[i].name));
         }
         // The Play menu's tapes: the selected one glows.
