@@ -124,13 +124,17 @@ static class Program
         Input.Type(key);
     }
 
-    // Tab: the next active, interactable UI control after the selected one (in load order) is selected.
+    // Tab: the next active, interactable UI control after the selected one (in load order) is selected; one of the game's
+    // menu options also gets the pointer, so its menu selects it as it does on a mouse hover.
     static void SelectNext(GameObject selected)
     {
         var all = Object.FindObjectsOfType<Selectable>().Where(s => s.IsInteractable()).ToList();
         if (all.Count == 0 || EventSystem.current == null) return;
         int at = all.FindIndex(s => s.gameObject == selected);
-        EventSystem.current.SetSelectedGameObject(all[(at + 1) % all.Count].gameObject);
+        var next = all[(at + 1) % all.Count].gameObject;
+        EventSystem.current.SetSelectedGameObject(next);
+        if (!ExecuteEvents.Execute(next, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler) || next.GetComponent<MenuOption>() == null)
+            Console.WriteLine("Screen: > " + Label(next));
     }
 
     // What the screen shows, by the thing that shows it: its state (a line is printed when it changes) and the line.
@@ -149,7 +153,7 @@ static class Program
             var options = group.StoreButtons();
             int i = group.GetSelectedIndex();
             if (i >= 0 && i < options.Length)
-                now[group] = (options[i], "> " + (Texts(options[i].gameObject) is var t && t != "" ? t : options[i].name));
+                now[group] = (options[i], "> " + Label(options[i].gameObject));
         }
         // The Play menu's tapes: the selected one glows.
         foreach (var tape in Object.FindObjectsOfType<PlayGameVhsOptionTape>())
@@ -164,6 +168,8 @@ static class Program
             if (!s_Shown.TryGetValue(shown.Key, out var before) || !Equals(before.state, shown.Value.Item1)) Console.WriteLine("Screen: " + shown.Value.Item2);
         s_Shown = now;
     }
+
+    static string Label(GameObject go) => Texts(go) is var t && t != "" ? t : go.name;
 
     static string Texts(GameObject go)
     {
