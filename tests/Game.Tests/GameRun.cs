@@ -24,9 +24,15 @@ public abstract class GameRun : IDisposable
     protected GameRun(ITestOutputHelper output)
     {
         Output = output;
+        Directory.CreateDirectory(_dataDir);
+        Restart();
+    }
+
+    /// <summary>A fresh engine (as a new start of the program) on the same save folder.</summary>
+    protected void Restart()
+    {
         Engine.Reset();
         Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        Directory.CreateDirectory(_dataDir);
         Application.persistentDataPath = _dataDir;
         Application.logMessageReceived += OnLog;
         typeof(SaveDataManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
@@ -85,11 +91,18 @@ public abstract class GameRun : IDisposable
         Engine.RunFrames(2);
     }
 
+    /// <summary>Keys struck one a frame, each with its character ('\n' Return, '\b' Backspace), as the host strikes them.</summary>
+    protected static void Type(string keys)
+    {
+        foreach (char c in keys) { Input.Type(c); Engine.RunFrames(1); }
+        Engine.RunFrames(1);
+    }
+
     /// <summary>Runs until the game is in the state (at most seconds of game time).</summary>
     protected static void RunTo(State state, float seconds = 60f) =>
         Assert.True(Engine.RunUntil(() => GameState == state, seconds), "the game did not reach " + state + " (it is " + GameState + ")");
 
-    private static void ChooseTape(string menu, int index)
+    protected static void ChooseTape(string menu, int index)
     {
         var m = PlayGameVhsOptionsUi.Instance.transform.Find(menu).GetComponent<PlayGameVhsOptionsMenu>();
         Assert.True(Engine.RunUntil(() => m.gameObject.activeInHierarchy && !m.IsAnimating(), 5f), "the " + menu + " tapes did not come up");
@@ -127,11 +140,7 @@ public abstract class GameRun : IDisposable
         ChooseTape("GameMode", mode == GameMode.EnterRiff ? 0 : 1);
         ChooseTape("Visibility", (int)visibility - 1);
         var loadout = Object.FindObjectsOfType<OptionsMenuGameLoadout>(true).Single(l => l.GetComponentInParent<LivingRoomUi>(true) != null);
-        var group = loadout.GetComponentInChildren<MenuButtonGroup>(true);
-        Assert.True(Engine.RunUntil(() => group.isActiveAndEnabled, 10f), "the game loadout did not open");
-        int start = Array.FindIndex(group.StoreButtons(true), b => b.name == "StartGame");
-        while (group.GetSelectedIndex() < start) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
-        Press(RewiredConsts.Action.MenuConfirm);
+        Choose(loadout.GetComponentInChildren<MenuButtonGroup>(true), "StartGame");
         Assert.True(Engine.RunUntil(() => GameState == State.WaitingForPlayersToJoin && PhotonNetwork.InRoom
             && Lobby != null && Lobby.isActiveAndEnabled && RoomCodeText() != "", 10f), "the lobby did not come up");
         Frames(1);
@@ -141,7 +150,7 @@ public abstract class GameRun : IDisposable
     /// <summary>Presses the arrows until the group has the button selected, then confirms it.</summary>
     protected static void Choose(MenuButtonGroup group, string button)
     {
-        Assert.True(Engine.RunUntil(() => group.isActiveAndEnabled, 2f), group.name + " did not open");
+        Assert.True(Engine.RunUntil(() => group.isActiveAndEnabled, 10f), group.name + " did not open");
         int index = group.StoreButtons(true).Single(b => b.name == button || b.transform.parent.name == button).GetIndex();
         while (group.GetSelectedIndex() < index) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
         while (group.GetSelectedIndex() > index) { Press(RewiredConsts.Action.MenuUp); Engine.RunFrames(15); }

@@ -63,9 +63,10 @@ public class WebServicesTests : GameRun
         BootToMainMenu();
         // Blocked up to this version (1.0.0): Heist; up to 0.9 only: Rocket, which plays.
         var finder = new VideoClipFinder();
-        var chosen = Enumerable.Range(0, 12).Select(_ => finder.GetClip(null)).ToList();
+        var all = Utils.GetClipsFromStreamingAssetsFolder("VideoClips");
+        var chosen = Enumerable.Range(0, all.Count * 2).Select(_ => finder.GetClip(null)).ToList();
         Assert.DoesNotContain("Heist-M-2-5.mp4", chosen);
-        Assert.Equal(new[] { "Blank-M-1-3.mp4", "Castle-F-2-4.mp4", "Diner-F-1-3.mp4", "Rocket-M-1-4.mp4" }, chosen.Distinct().OrderBy(c => c));
+        Assert.Equal(all.Where(c => c != "Heist-M-2-5.mp4").OrderBy(c => c), chosen.Distinct().OrderBy(c => c));
         AssertNoServiceMissing();
         Assert.Empty(Errors);
     }
