@@ -32,14 +32,9 @@ static class Program
             }
         }
 
-        // The scene's root object: from its scene file (StreamingAssets/Scenes/<name>, read as an asset bundle), else
-        // made with the named component, inactive, its unset references filled as a loaded scene's are, then activated.
-        string sceneFile = Path.Combine(Application.streamingAssetsPath, "Scenes", rootType.Name);
-        if (File.Exists(sceneFile))
-        {
-            UnityEngine.Object.Instantiate(AssetBundle.LoadFromFile(sceneFile).LoadAsset<GameObject>(rootType.Name));
-        }
-        else
+        // The scene's root objects: from its scene file (StreamingAssets/Scenes/<name>), as every scene loads, else the
+        // named component on a new object, inactive, its unset references filled as a loaded scene's are, then activated.
+        if (!UnityEngine.SceneManagement.SceneManager.Open(rootType.Name))
         {
             var root = new GameObject(rootType.Name);
             root.SetActive(false);

@@ -82,8 +82,8 @@ public abstract class GameRun : IDisposable
     /// <summary>Boots as the host does (the first scene, Splash, from its scene file) up to the main menu.</summary>
     protected static void BootToMainMenu()
     {
-        var scene = Path.Combine(Application.streamingAssetsPath, "Scenes", "Splash");
-        var root = Object.Instantiate(AssetBundle.LoadFromFile(scene).LoadAsset<GameObject>("Splash"));
+        Assert.True(UnityEngine.SceneManagement.SceneManager.Open("Splash"));
+        var root = Object.FindObjectOfType<Splash>();
         Assert.True(Engine.RunUntil(() => root == null && MainMenuUp(), 60f), "the main menu did not come up");
     }
 

@@ -9,6 +9,7 @@
 //                                            references @PATH / @PATH:Type, ...
 //   on PATH Type.event = PATH[:Type].Method  a persistent listener of a UnityEvent field (a button's onClick) on a component or object
 //   anim PATH TRIGGER = Method [delay]       an animation event of the object's Animator for TRIGGER (* = entry state)
+//   from PATH = BUNDLE PREFAB                another bundle's (StreamingAssets/AssetBundles/BUNDLE) prefab as the object PATH
 // Reference fields left unset are filled (Engine.FillUnsetReferences) once the prefab is built.
 using System;
 using System.Collections;
@@ -81,6 +82,16 @@ namespace UnityEngine
                         string trigger = head[1] == "*" ? "" : head[1];
                         if (ev.Length > 1) animator.AddTriggerEvent(trigger, ev[0], Float(ev[1]));
                         else animator.AddTriggerEvent(trigger, ev[0]);
+                    }
+                    else if (kind == "from")
+                    {
+                        int eq = rest.IndexOf('=');
+                        var other = rest.Substring(eq + 1).Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        var file = System.IO.Path.Combine(Application.streamingAssetsPath, "AssetBundles", other[0]);
+                        var go = Build(other[1], Read(System.IO.File.ReadAllBytes(file))[other[1]]);
+                        var path = rest.Substring(0, eq).Trim();
+                        go.name = path.Substring(path.LastIndexOf('/') + 1);
+                        go.transform.SetParent(Path(root, path.Contains('/') ? path.Substring(0, path.LastIndexOf('/')) : ".", true).transform, false);
                     }
                     else throw new Exception("unknown line kind");
                 }

@@ -1,7 +1,8 @@
-// Stand-in for UnityEngine.SceneManagement: scenes are not files here; a scene is a name (and build index) with a
-// builder the host or a test registers through the stand-in's own SceneManager.Register. LoadScene runs at the end of
-// the frame: the objects not kept by DontDestroyOnLoad are destroyed, the builder makes the new scene's objects,
-// then sceneLoaded is raised.
+// Stand-in for UnityEngine.SceneManagement: a scene is the file StreamingAssets/Scenes/<name>, in the asset bundle text
+// format (AssetBundleData.cs), each prefab in it one of the scene's root objects; the build order (build indexes) is
+// the list of names in StreamingAssets/Scenes/build-order. LoadScene runs at the end of the frame: the objects not kept
+// by DontDestroyOnLoad are destroyed, the scene's root objects are made, then sceneLoaded is raised. The host's first
+// scene is made the same way at once (Open).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +34,7 @@ namespace UnityEngine.SceneManagement
         internal sealed class SceneInfo { public string name; public int buildIndex; public bool loaded; }
         sealed class Pending { public string name; public int index; public LoadSceneMode mode; public AsyncOperation op; }
 
-        static readonly List<(string name, Action build)> s_Build = new List<(string, Action)>();
+        static string[] s_Order;
         static readonly Dictionary<int, SceneInfo> s_Scenes = new Dictionary<int, SceneInfo>();
         static readonly List<Pending> s_Pending = new List<Pending>();
         static int s_NextHandle = 1, s_Active;
@@ -44,12 +45,30 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene> sceneUnloaded;
         public static event Action<Scene, Scene> activeSceneChanged;
 
-        /// <summary>The stand-in's own hook: a scene's name and the code that makes its root objects; the build index
-        /// is the order of registration (the first registered scene, index 0, is the one the player starts in).</summary>
-        public static void Register(string sceneName, Action build)
+        static string PathOf(string name) => System.IO.Path.Combine(Application.streamingAssetsPath, "Scenes", name);
+
+        /// <summary>The scene names in build order (the build-order file's lines, '#' comments).</summary>
+        static string[] Order => s_Order ??= System.IO.File.Exists(PathOf("build-order"))
+            ? System.IO.File.ReadAllLines(PathOf("build-order")).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).ToArray()
+            : new string[0];
+
+        /// <summary>The stand-in's own: makes the scene of that name (its file's root objects) the active one at once, as
+        /// the player starts its first scene; false when there is no such scene file.</summary>
+        public static bool Open(string sceneName)
         {
-            s_Build.RemoveAll(b => b.name == sceneName);
-            s_Build.Add((sceneName, build));
+            if (!System.IO.File.Exists(PathOf(sceneName))) return false;
+            s_Active = New(sceneName, Array.IndexOf(Order, sceneName)).m_Handle;
+            s_LoadTime = Time.timeAsDouble;
+            Build(sceneName);
+            return true;
+        }
+
+        /// <summary>Each prefab of the scene's file, instantiated as a root object of the active scene.</summary>
+        static void Build(string sceneName)
+        {
+            var file = AssetBundle.LoadFromFile(PathOf(sceneName));
+            foreach (var root in file.GetAllAssetNames()) Object.Instantiate(file.LoadAsset<GameObject>(root));
+            file.Unload(false);
         }
 
         internal static SceneInfo Info(int handle) =>
@@ -65,7 +84,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene()
         {
-            if (s_Active == 0) s_Active = New(s_Build.Count > 0 ? s_Build[0].name : "SampleScene", 0).m_Handle;
+            if (s_Active == 0) s_Active = New("SampleScene", -1).m_Handle;
             return new Scene { m_Handle = s_Active };
         }
         public static bool SetActiveScene(Scene scene)
@@ -77,7 +96,7 @@ namespace UnityEngine.SceneManagement
             return true;
         }
         public static int sceneCount => s_Scenes.Count(s => s.Value.loaded);
-        public static int sceneCountInBuildSettings => s_Build.Count;
+        public static int sceneCountInBuildSettings => Order.Length;
         public static Scene GetSceneAt(int index) => new Scene { m_Handle = s_Scenes.Where(s => s.Value.loaded).ElementAt(index).Key };
         public static Scene GetSceneByName(string name) => new Scene { m_Handle = s_Scenes.FirstOrDefault(s => s.Value.loaded && s.Value.name == name).Key };
         public static Scene GetSceneByBuildIndex(int index) => new Scene { m_Handle = s_Scenes.FirstOrDefault(s => s.Value.loaded && s.Value.buildIndex == index).Key };
@@ -93,15 +112,15 @@ namespace UnityEngine.SceneManagement
 
         static AsyncOperation Request(string name, int index, LoadSceneMode mode)
         {
-            int i = name != null ? s_Build.FindIndex(b => b.name == name) : index < s_Build.Count ? index : -1;
-            if (i < 0)
+            if (name == null && index >= 0 && index < Order.Length) name = Order[index];
+            if (name == null || !System.IO.File.Exists(PathOf(name)))
             {
                 Debug.LogError(name != null
                     ? $"Scene '{name}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded."
                     : $"Cannot load scene: Invalid scene name (empty string) and invalid build index {index}");
                 return null;
             }
-            var p = new Pending { name = s_Build[i].name, index = i, mode = mode, op = new AsyncOperation() };
+            var p = new Pending { name = name, index = Array.IndexOf(Order, name), mode = mode, op = new AsyncOperation() };
             s_Pending.Add(p);
             return p.op;
         }
@@ -125,9 +144,9 @@ namespace UnityEngine.SceneManagement
                 }
                 var scene = New(p.name, p.index);
                 var before = GetActiveScene();
-                s_Active = scene.m_Handle;   // the builder's objects go into the new scene
+                s_Active = scene.m_Handle;   // the scene's objects go into the new scene
                 s_LoadTime = Time.timeAsDouble;
-                Guard(s_Build[p.index].build);
+                Guard(() => Build(p.name));
                 if (p.mode == LoadSceneMode.Additive) s_Active = before.m_Handle;
                 if (before != GetActiveScene()) Guard(() => activeSceneChanged?.Invoke(before, scene));
                 Guard(() => sceneLoaded?.Invoke(scene, p.mode));
@@ -139,7 +158,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void Reset()
         {
-            s_Build.Clear(); s_Scenes.Clear(); s_Pending.Clear();
+            s_Order = null; s_Scenes.Clear(); s_Pending.Clear();
             s_Active = 0; s_LoadTime = 0;
             sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
         }
