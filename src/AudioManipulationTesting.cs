@@ -99,7 +99,7 @@ public class AudioManipulationTesting : MonoBehaviour
         _clipName = _clips[_clipIndex];
         _clipName = _clipName.Substring(_clipName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
         _clipNameText.text = _clipName;
-        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _clipName, null, 960, 540, false);
+        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _clipName, "VideoClips", 960, 540, false);
         _videoPlayer.SetLoopPointReachedCallback(LoopPointReached);
         // An already prepared player starts at once; otherwise Prepare calls PrepareComplete
         // later.

@@ -89,7 +89,7 @@ public class DubVideoUi : MonoBehaviour
         _ui.SetActive(false);
         _dubInput.text = "";
         _videoPlayer?.Dispose();
-        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, videoFileName, null, _videoWidth, _videoHeight, false, VideoAspectRatio.FitInside);
+        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, videoFileName, "VideoClips", _videoWidth, _videoHeight, false, VideoAspectRatio.FitInside);
         _videoPlayer.SetLoopPointReachedCallback(MovieComplete);
 
         if (_videoPlayer.IsPrepared()) {

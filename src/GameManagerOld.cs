@@ -136,6 +136,10 @@ public class GameManagerOld : MonoBehaviourPunCallbacks
 
     private void UpdateWaitingForPlayers()
     {
+        // Each clip is dubbed by two different players: alone in the room, SetupNextRound's search for a second one
+        // never ends, so the round waits for one to join.
+        if (PhotonNetwork.CurrentRoom.PlayerCount < 2)
+            return;
         SetupNextRound();
     }
 

@@ -102,7 +102,7 @@ public class VoteOnDubsUi : MonoBehaviour
         _subtitleText.gameObject.SetActive(false);
 
         _videoPlayer?.Dispose();
-        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _movie, null, 960, 540, false, VideoAspectRatio.FitInside);
+        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _movie, "VideoClips", 960, 540, false, VideoAspectRatio.FitInside);
         _videoPlayer.SetLoopPointReachedCallback(EndOfMovie);
 
         gameObject.SetActive(true);

@@ -63,11 +63,11 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        /// <summary>Each prefab of the scene's file, instantiated as a root object of the active scene.</summary>
+        /// <summary>Each prefab of the scene's file, instantiated under its own name as a root object of the active scene.</summary>
         static void Build(string sceneName)
         {
             var file = AssetBundle.LoadFromFile(PathOf(sceneName));
-            foreach (var root in file.GetAllAssetNames()) Object.Instantiate(file.LoadAsset<GameObject>(root));
+            foreach (var root in file.GetAllAssetNames()) Object.Instantiate(file.LoadAsset<GameObject>(root)).name = root;
             file.Unload(false);
         }
 

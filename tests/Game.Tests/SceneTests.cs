@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Linq;
+using Photon.Pun;
+using Photon.Realtime;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+using Object = UnityEngine.Object;
+
+/// <summary>Scenes started from their files: the older Launcher → MainMenu → Game flow.</summary>
+public class SceneTests : GameRun
+{
+    public SceneTests(ITestOutputHelper output) : base(output) { }
+
+    private static void Click(string path) => GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
+
+    [Fact]
+    public void OlderFlowPlaysARoundWithTwoPhonesToTheVotesResult()
+    {
+        Assert.True(SceneManager.Open("Launcher"));
+        Engine.RunFrames(2);
+        EventSystem.current.currentSelectedGameObject.GetComponent<Button>().onClick.Invoke();   // Enter on the selected button
+        Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MainMenu>() != null, 1f), "the main menu did not load");
+        Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+
+        GameObject.Find("MainMenu/Canvas/Menu/Name").GetComponent<TMP_InputField>().text = "Host";
+        Click("MainMenu/Canvas/Menu/CreateGame");
+        Assert.True(Engine.RunUntil(() => GameManagerOld.INSTANCE != null, 5f), "the game scene did not load");
+        string hostId = PhotonNetwork.LocalPlayer.UserId;
+        var phones = new[] { Phones.Join(PhotonNetwork.CurrentRoom.Name, "Ann"), Phones.Join(PhotonNetwork.CurrentRoom.Name, "Bob") };
+        var ownDubs = phones.ToDictionary(p => p, p => new List<string>());
+        var dub = Object.FindObjectOfType<DubVideoUi>(true);
+        var input = dub.transform.Find("Ui/Input").GetComponent<TMP_InputField>();
+        var list = GameObject.Find("Game/Canvas/PlayerList").GetComponent<TMP_Text>();
+        int hostDubs = 0;
+        var results = new List<string>();
+        var spoken = new HashSet<string>();
+        var voters = new List<RemotePeer>();
+        var voteUi = Object.FindObjectOfType<VoteOnDubsUi>(true).gameObject;
+
+        // Each phone riffs its clips when the round starts and, where it may vote, votes for the host's riff once the
+        // riffs have played; the host types its riffs after each clip and votes on the clip the two phones riffed.
+        bool RoundGoes()
+        {
+            foreach (var phone in phones)
+                foreach (var rpc in phone.ReceivedWithCode(RemotePeer.RpcEventCode).Select(e => (object[])e.CustomData).ToList())
+                {
+                    var args = (object[])rpc[2];
+                    if ((string)rpc[1] == "StartGameRPC" && ownDubs[phone].Count == 0)
+                        foreach (var command in ((string[])args[0]).Where(c => c.StartsWith(phone.UserId + "|")))
+                        {
+                            ownDubs[phone].Add(System.Guid.NewGuid().ToString());
+                            phone.RPC(1, "SubmitDubRPC", ownDubs[phone].Last(), command.Split('|')[1], phone.LocalPlayer.NickName + " riff " + ownDubs[phone].Count, null);
+                        }
+                    if ((string)rpc[1] == "ShowDubsAndVoteRPC" && !((string[])args[0]).Any(ownDubs[phone].Contains))
+                        voters.Add(phone);
+                }
+            foreach (var phone in phones) phone.Received.Clear();
+            if (!voteUi.activeInHierarchy)   // the riffs have played
+            {
+                foreach (var phone in voters) phone.RPC(1, "SubmitVoteRPC", hostId);
+                voters.Clear();
+            }
+            if (input.isActiveAndEnabled && dub.transform.Find("Overlay").gameObject.activeInHierarchy && input.text == "")   // the clip has played
+            {
+                input.text = "Host riff " + ++hostDubs;
+                Input.SetKey(KeyCode.Return, true);
+                Engine.RunFrames(1);
+                Input.SetKey(KeyCode.Return, false);
+            }
+            var subtitle = GameObject.Find("Game/Canvas/Vote/Subtitle");
+            if (subtitle != null && Crosstales.RTVoice.Speaker.Instance.isSpeaking) spoken.Add(subtitle.GetComponent<TMP_Text>().text);
+            var vote = GameObject.Find("Game/Canvas/Vote/Buttons/Riff1");
+            if (vote != null && vote.activeInHierarchy) vote.GetComponent<Button>().onClick.Invoke();
+            if (list.text.StartsWith("Voting Results:") && !results.Contains(list.text)) results.Add(list.text);
+            return list.text.StartsWith("END OF GAME SCORES");
+        }
+        Assert.True(Engine.RunUntil(RoundGoes, 200f), "no end of game; the list shows: " + list.text);
+        Assert.Equal(2, hostDubs);
+        Assert.Equal(6, spoken.Count);   // each clip's two riffs spoken over it, with their subtitle
+        // Three clips, each riffed by two and voted on by the third: the phones voted for the host's riffs, the host
+        // for the first phone riff it heard.
+        Assert.Equal(3, results.Count);
+        Assert.Equal(2, results.Count(r => r.Contains("Host\n\"Host riff") && r.Contains("Votes: 1")));
+        Assert.Contains(results, r => !r.Contains("Host") && r.Contains("Votes: 1") && r.Contains("Votes: 0"));
+        Assert.Contains("Host: 2", list.text);
+        Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<Launcher>() != null, 10f), "the game did not return to scene 0");
+        Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+        Assert.Empty(Errors);
+    }
+}
