@@ -60,7 +60,7 @@ public class SinglePlaybackTest : MonoBehaviour
 
         this._clipName = _freeformInput.text;
         _clipNameText.text = this._clipName;
-        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _clipName, null,
+        _videoPlayer = VideoPlayerHelper.SetupVideoPlayer(gameObject, _clipName, "VideoClips",
             aspectRatio: VideoAspectRatio.FitInside);
         _videoPlayer.SetLoopPointReachedCallback(LoopPointReached);
 

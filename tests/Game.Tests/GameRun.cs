@@ -29,6 +29,7 @@ public abstract class GameRun : IDisposable
         Application.persistentDataPath = _dataDir;
         Application.logMessageReceived += OnLog;
         typeof(SaveDataManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        GameDataHelper.ClearInstance();
     }
 
     private void OnLog(string condition, string stackTrace, LogType type)

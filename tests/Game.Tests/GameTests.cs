@@ -280,7 +280,7 @@ public class GameTests : GameRun
         Assert.Empty(refreshed[ana.PlayerId()].Keys.Intersect(hands[ana.PlayerId()].Keys));
         Assert.Equal(hands[bob.PlayerId()].Keys, refreshed[bob.PlayerId()].Keys);
 
-        // The picks are taken and played back over the clip, spoken.
+        // The picks are taken and played back over the clip, each with its recording (PickARiff/*.wav).
         var picks = new Dictionary<string, string>
         {
             { ana.PlayerId(), refreshed[ana.PlayerId()].Keys.First() }, { bob.PlayerId(), hands[bob.PlayerId()].Keys.First() }, { cyd.PlayerId(), hands[cyd.PlayerId()].Keys.Last() }
@@ -292,7 +292,7 @@ public class GameTests : GameRun
         {
             var text = refreshed[phone.PlayerId()][picks[phone.PlayerId()]];
             Assert.Equal(text.Trim(), dubs[phone.PlayerId()].displayText);
-            Assert.Equal(TTS, Assert.Single(dubs[phone.PlayerId()].toPlayback).playbackType);
+            Assert.Equal(RifferAudio, Assert.Single(dubs[phone.PlayerId()].toPlayback).playbackType);
         }
         var played = new HashSet<string>();
         Assert.True(Engine.RunUntil(() => { played.Add(RoundPhones.Subtitle()); return GameState == State.VotingOnDubs; }, 60f));

@@ -11,7 +11,7 @@ using Xunit;
 using Xunit.Abstractions;
 using Object = UnityEngine.Object;
 
-/// <summary>Scenes started from their files: the older Launcher → MainMenu → Game flow.</summary>
+/// <summary>Scenes started from their files: the older Launcher → MainMenu → Game flow, and the developer test scenes.</summary>
 public class SceneTests : GameRun
 {
     public SceneTests(ITestOutputHelper output) : base(output) { }
@@ -91,5 +91,44 @@ public class SceneTests : GameRun
         Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<Launcher>() != null, 10f), "the game did not return to scene 0");
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
         Assert.Empty(Errors);
+    }
+
+    /// <summary>Each developer test scene from its file: text typed into its input field and a key pressed where it
+    /// takes them, then its result within 20 s: a file in the data folder, a sound or video playing, a log line, an
+    /// active object (path) or a text shown.</summary>
+    [Theory]
+    [InlineData("ClipReview", "", KeyCode.RightArrow, "file wtd_clip_review.json")]
+    [InlineData("PickARiffReview", "", KeyCode.RightArrow, "audio")]
+    [InlineData("TtsAudioClipTest", "", KeyCode.None, "audio")]
+    [InlineData("VideoLoadTimeTest", "", KeyCode.None, "log clip  prepared in", "clip  prepared in")]
+    [InlineData("VideoPlaybackTest", "", KeyCode.None, "video")]
+    [InlineData("SinglePlaybackTest", "Blank-M-1-3.mp4", KeyCode.UpArrow, "video")]
+    [InlineData("AudioManipulationTesting", "", KeyCode.RightArrow, "video")]
+    [InlineData("LoadAssetBundleTest", "", KeyCode.None, "object LoadAssetBundleTest/Canvas/Child/AssetBundleObject(Clone)")]
+    [InlineData("TheaterUiTest", "", KeyCode.Return, "video")]
+    [InlineData("TestCreditsScene", "", KeyCode.None, "text ZZZZZZZZZZ")]
+    [InlineData("TestRoundResultsScene", "", KeyCode.None, "text Big gulps eh? Well, See ya!")]
+    [InlineData("GameSelectionTestManager", "", KeyCode.None, "object GameSelectionTestManager/Canvas/GameModeSelection")]
+    [InlineData("TestTwitchDisconnect", "", KeyCode.None, "object TestTwitchDisconnect/Canvas/Token")]
+    public void TestSceneDoesItsJob(string scene, string typed, KeyCode key, string result, string ownError = null)
+    {
+        Assert.True(SceneManager.Open(scene));
+        Engine.RunFrames(2);
+        if (typed != "") Object.FindObjectOfType<TMP_InputField>().text = typed;
+        if (key == KeyCode.Return) EventSystem.current.currentSelectedGameObject.GetComponent<Button>().onClick.Invoke();   // Enter on the selected button
+        else if (key != KeyCode.None) { Input.SetKey(key, true); Engine.RunFrames(1); Input.SetKey(key, false); }
+        string arg = result.Substring(result.IndexOf(' ') + 1);
+        bool Done() => result.Split(' ')[0] switch
+        {
+            "file" => System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, arg)),
+            "audio" => Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip != null),
+            "video" => Object.FindObjectsOfType<UnityEngine.Video.VideoPlayer>().Any(v => v.isPlaying),
+            "log" => Log.Any(l => l.Contains(arg)),
+            "object" => GameObject.Find(arg) != null,
+            _ => Object.FindObjectsOfType<TMP_Text>().Any(t => t.text.Contains(arg)),
+        };
+        Assert.True(Engine.RunUntil(Done, 20f), scene + " did not give its result: " + result);
+        // No error but the scene's own: VideoLoadTimeTest logs its timing as one.
+        Assert.Empty(Errors.Where(e => ownError == null || !e.StartsWith(ownError)));
     }
 }

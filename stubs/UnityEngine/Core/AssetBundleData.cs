@@ -10,6 +10,7 @@
 //   on PATH Type.event = PATH[:Type].Method  a persistent listener of a UnityEvent field (a button's onClick) on a component or object
 //   anim PATH TRIGGER = Method [delay]       an animation event of the object's Animator for TRIGGER (* = entry state)
 //   from PATH = BUNDLE PREFAB                another bundle's (StreamingAssets/AssetBundles/BUNDLE) prefab as the object PATH
+//                                            (as the first line with PATH ".": the prefab is that one, under its own name)
 // Reference fields left unset are filled (Engine.FillUnsetReferences) once the prefab is built.
 using System;
 using System.Collections;
@@ -42,8 +43,10 @@ namespace UnityEngine
 
         internal static GameObject Build(string name, List<string> lines)
         {
-            var root = GameObject.NewAsset(name);
-            foreach (var line in lines)
+            bool whole = lines.Count > 0 && lines[0].StartsWith("from . =");
+            var root = whole ? Other(lines[0]) : GameObject.NewAsset(name);
+            root.name = name;
+            foreach (var line in whole ? lines.Skip(1) : lines)
             {
                 string kind = line.Split(' ')[0], rest = line.Substring(kind.Length).Trim();
                 try
@@ -85,11 +88,8 @@ namespace UnityEngine
                     }
                     else if (kind == "from")
                     {
-                        int eq = rest.IndexOf('=');
-                        var other = rest.Substring(eq + 1).Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                        var file = System.IO.Path.Combine(Application.streamingAssetsPath, "AssetBundles", other[0]);
-                        var go = Build(other[1], Read(System.IO.File.ReadAllBytes(file))[other[1]]);
-                        var path = rest.Substring(0, eq).Trim();
+                        var go = Other(rest);
+                        var path = rest.Substring(0, rest.IndexOf('=')).Trim();
                         go.name = path.Substring(path.LastIndexOf('/') + 1);
                         go.transform.SetParent(Path(root, path.Contains('/') ? path.Substring(0, path.LastIndexOf('/')) : ".", true).transform, false);
                     }
@@ -99,6 +99,14 @@ namespace UnityEngine
             }
             Engine.FillUnsetReferences(root);
             return root;
+        }
+
+        /// <summary>The prefab a from line names, built from its bundle's file.</summary>
+        static GameObject Other(string line)
+        {
+            var other = line.Substring(line.IndexOf('=') + 1).Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var file = System.IO.Path.Combine(Application.streamingAssetsPath, "AssetBundles", other[0]);
+            return Build(other[1], Read(System.IO.File.ReadAllBytes(file))[other[1]]);
         }
 
         static GameObject Path(GameObject root, string path, bool create)
