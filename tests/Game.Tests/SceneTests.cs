@@ -94,22 +94,23 @@ public class SceneTests : GameRun
     }
 
     /// <summary>Each developer test scene from its file: text typed into its input field and a key pressed where it
-    /// takes them, then its result within 20 s: a file in the data folder, a sound or video playing, a log line, an
-    /// active object (path) or a text shown.</summary>
+    /// takes them, then its result within 20 s: a file in the data folder, a sound playing on an object (path), a video
+    /// playing, a log line, an active object or a picture shown (path), the room's code shown, or a text shown.</summary>
     [Theory]
     [InlineData("ClipReview", "", KeyCode.RightArrow, "file wtd_clip_review.json")]
-    [InlineData("PickARiffReview", "", KeyCode.RightArrow, "audio")]
-    [InlineData("TtsAudioClipTest", "", KeyCode.None, "audio")]
+    [InlineData("PickARiffReview", "", KeyCode.RightArrow, "audio PickARiffReview")]
+    [InlineData("TtsAudioClipTest", "", KeyCode.None, "audio TtsAudioClipTest")]
     [InlineData("VideoLoadTimeTest", "", KeyCode.None, "log clip  prepared in", "clip  prepared in")]
     [InlineData("VideoPlaybackTest", "", KeyCode.None, "video")]
     [InlineData("SinglePlaybackTest", "Blank-M-1-3.mp4", KeyCode.UpArrow, "video")]
     [InlineData("AudioManipulationTesting", "", KeyCode.RightArrow, "video")]
     [InlineData("LoadAssetBundleTest", "", KeyCode.None, "object LoadAssetBundleTest/Canvas/Child/AssetBundleObject(Clone)")]
-    [InlineData("TheaterUiTest", "", KeyCode.Return, "video")]
+    [InlineData("TheaterUiTest", "", KeyCode.Return, "shown TheaterUiTest/Canvas/Ui/Screen")]
     [InlineData("TestCreditsScene", "", KeyCode.None, "text ZZZZZZZZZZ")]
     [InlineData("TestRoundResultsScene", "", KeyCode.None, "text Big gulps eh? Well, See ya!")]
     [InlineData("GameSelectionTestManager", "", KeyCode.None, "object GameSelectionTestManager/Canvas/GameModeSelection")]
     [InlineData("TestTwitchDisconnect", "", KeyCode.None, "object TestTwitchDisconnect/Canvas/Token")]
+    [InlineData("LocalPlayWebCreateGame", "", KeyCode.None, "room")]
     public void TestSceneDoesItsJob(string scene, string typed, KeyCode key, string result, string ownError = null)
     {
         Assert.True(SceneManager.Open(scene));
@@ -121,9 +122,11 @@ public class SceneTests : GameRun
         bool Done() => result.Split(' ')[0] switch
         {
             "file" => System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, arg)),
-            "audio" => Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip != null),
+            "audio" => GameObject.Find(arg).GetComponent<AudioSource>().isPlaying,
+            "shown" => GameObject.Find(arg).GetComponent<Graphic>().enabled,
             "video" => Object.FindObjectsOfType<UnityEngine.Video.VideoPlayer>().Any(v => v.isPlaying),
             "log" => Log.Any(l => l.Contains(arg)),
+            "room" => PhotonNetwork.InRoom && Object.FindObjectsOfType<TMP_Text>().Any(t => t.text == PhotonNetwork.CurrentRoom.Name),
             "object" => GameObject.Find(arg) != null,
             _ => Object.FindObjectsOfType<TMP_Text>().Any(t => t.text.Contains(arg)),
         };
