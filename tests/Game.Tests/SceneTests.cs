@@ -30,6 +30,8 @@ public class SceneTests : GameRun
         GameObject.Find("MainMenu/Canvas/Menu/Name").GetComponent<TMP_InputField>().text = "Host";
         Click("MainMenu/Canvas/Menu/CreateGame");
         Assert.True(Engine.RunUntil(() => GameManagerOld.INSTANCE != null, 5f), "the game scene did not load");
+        Frames(0.5f);   // alone in the room, the game waits on its waiting screen
+        Assert.NotNull(GameObject.Find("Game/Canvas/Waiting"));
         string hostId = PhotonNetwork.LocalPlayer.UserId;
         var phones = new[] { Phones.Join(PhotonNetwork.CurrentRoom.Name, "Ann"), Phones.Join(PhotonNetwork.CurrentRoom.Name, "Bob") };
         var ownDubs = phones.ToDictionary(p => p, p => new List<string>());
