@@ -39,14 +39,9 @@ static class Program
             }
         }
 
-        // The scene's root object: from its scene file (StreamingAssets/Scenes/<name>, read as an asset bundle), else
-        // made with the named component, inactive, its unset references filled as a loaded scene's are, then activated.
-        string sceneFile = Path.Combine(Application.streamingAssetsPath, "Scenes", rootType.Name);
-        if (File.Exists(sceneFile))
-        {
-            UnityEngine.Object.Instantiate(AssetBundle.LoadFromFile(sceneFile).LoadAsset<GameObject>(rootType.Name));
-        }
-        else
+        // The scene's root objects: from its scene file (StreamingAssets/Scenes/<name>), as every scene loads, else the
+        // named component on a new object, inactive, its unset references filled as a loaded scene's are, then activated.
+        if (!UnityEngine.SceneManagement.SceneManager.Open(rootType.Name))
         {
             var root = new GameObject(rootType.Name);
             root.SetActive(false);
@@ -73,6 +68,9 @@ static class Program
     // takes the typed characters, Backspace and Enter; otherwise letters are the game's actions (Rewired).
     static void ReadKeys()
     {
+        // Tab pressed last frame: the selection moves on unless the game's own code (e.g. MainMenu's) moved it.
+        if (s_Tabbed && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == s_TabFrom) SelectNext(s_TabFrom);
+        s_Tabbed = false;
         while (Console.KeyAvailable)
         {
             var key = Console.ReadKey(true);
@@ -89,7 +87,7 @@ static class Program
                 case ConsoleKey.F1: Press(Action.ShowDebugConsole, KeyCode.F1); break;
                 case ConsoleKey.F2: Press(Action.ClearDebugConsole, KeyCode.F2); break;
                 case ConsoleKey.Backspace: Input.Type('\b'); break;
-                case ConsoleKey.Tab: Input.Type('\t'); SelectNext(selected); break;
+                case ConsoleKey.Tab: Input.Type('\t'); s_Tabbed = true; s_TabFrom = selected; break;
                 case ConsoleKey.Enter:
                     Input.Type('\n');
                     if (typing) break;
@@ -118,6 +116,9 @@ static class Program
         }
     }
 
+    static bool s_Tabbed;
+    static GameObject s_TabFrom;
+
     static void Press(int action, KeyCode key)
     {
         ReInput.Press(action);
@@ -133,8 +134,7 @@ static class Program
         int at = all.FindIndex(s => s.gameObject == selected);
         var next = all[(at + 1) % all.Count].gameObject;
         EventSystem.current.SetSelectedGameObject(next);
-        if (!ExecuteEvents.Execute(next, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler) || next.GetComponent<MenuOption>() == null)
-            Console.WriteLine("Screen: > " + Label(next));
+        ExecuteEvents.Execute(next, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler);
     }
 
     // What the screen shows, by the thing that shows it: its state (a line is printed when it changes) and the line.
@@ -142,8 +142,9 @@ static class Program
     static readonly Type[] s_Modals = { typeof(AlertUi), typeof(TwitchIntegrationModal), typeof(JoinGameUi), typeof(LocalPlayWebPauseGame),
         typeof(KickPlayerPanel), typeof(KickRemoteViewerPanel), typeof(KickPlayerRemoteVsPlayerPanel) };
 
-    // The screen: one line when a menu's selected item changes (its texts, or its name where it has none), when a modal
-    // opens or its texts change (its texts, not an input field's) and when an input field gets the focus or its text changes.
+    // The screen: one line when a menu's (or the UI's) selected item changes (its texts, or its name where it has none),
+    // when a modal opens or its texts change (its texts, not an input field's) and when an input field gets the focus or
+    // its text changes.
     static void PrintScreen()
     {
         var now = new Dictionary<Object, (object, string)>();
@@ -164,6 +165,7 @@ static class Program
         var selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
         var field = selected == null ? null : selected.GetComponent<TMP_InputField>();
         if (field != null && field.isFocused) now[field] = (field.text, "input field " + field.name + ": " + field.text + "_  (type; Enter submits)");
+        else if (selected != null && field == null && selected.GetComponent<MenuOption>() == null) now[EventSystem.current] = (selected, "> " + Label(selected));
         foreach (var shown in now)
             if (!s_Shown.TryGetValue(shown.Key, out var before) || !Equals(before.state, shown.Value.Item1)) Console.WriteLine("Screen: " + shown.Value.Item2);
         s_Shown = now;

@@ -242,6 +242,7 @@ namespace TMPro
                     m_OnSubmit.Invoke(m_Text);
                     return;
                 }
+                if (typed == '\t' && m_LineType != LineType.MultiLineNewline) continue;   // a single line takes no tab
                 if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit) continue;
                 char c = Validate(m_Text, m_CaretPosition, typed);
                 if (onValidateInput != null && c != '\0') c = onValidateInput(m_Text, m_CaretPosition, c);

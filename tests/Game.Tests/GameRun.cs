@@ -36,6 +36,7 @@ public abstract class GameRun : IDisposable
         Application.persistentDataPath = _dataDir;
         Application.logMessageReceived += OnLog;
         typeof(SaveDataManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        GameDataHelper.ClearInstance();
     }
 
     private void OnLog(string condition, string stackTrace, LogType type)
@@ -123,8 +124,8 @@ public abstract class GameRun : IDisposable
     /// <summary>Boots as the host does (the first scene, Splash, from its scene file) up to the main menu.</summary>
     protected static void BootToMainMenu()
     {
-        var scene = Path.Combine(Application.streamingAssetsPath, "Scenes", "Splash");
-        var root = Object.Instantiate(AssetBundle.LoadFromFile(scene).LoadAsset<GameObject>("Splash"));
+        Assert.True(UnityEngine.SceneManagement.SceneManager.Open("Splash"));
+        var root = Object.FindObjectOfType<Splash>();
         Assert.True(Engine.RunUntil(() => root == null && MainMenuUp(), 60f), "the main menu did not come up");
     }
 
