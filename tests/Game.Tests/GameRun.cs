@@ -73,13 +73,7 @@ public abstract class GameRun : IDisposable
 
     /// <summary>Each frame waits (in real time, 5 s at most) for the web requests under way to be answered, so that the
     /// simulated clock does not outrun the replacement.</summary>
-    private static void WaitForWebRequests()
-    {
-        var type = typeof(UnityEngine.Networking.UnityWebRequest);
-        var task = type.GetField("m_Task", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        var pending = (System.Collections.IList)type.GetField("s_Pending", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        System.Threading.Tasks.Task.WaitAll(pending.Cast<object>().Select(r => (System.Threading.Tasks.Task)task.GetValue(r)).ToArray(), 5000);
-    }
+    private static void WaitForWebRequests() => UnityEngine.Networking.UnityWebRequest.WaitForAnswers(5000);
 
     protected static LocalPlayWebGameManager Manager => LocalPlayWebGameManager.Instance;
     protected static State GameState => Manager.GetGameState();

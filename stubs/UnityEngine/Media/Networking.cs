@@ -76,6 +76,11 @@ namespace UnityEngine.Networking
             return m_Op;
         }
 
+        /// <summary>Stand-in's own: waits (in real time, at most the timeout) for the answers to the requests under way, so
+        /// that a simulated clock does not outrun a local replacement.</summary>
+        public static void WaitForAnswers(int millisecondsTimeout) =>
+            Task.WaitAll(s_Pending.Select(r => (Task)r.m_Task).ToArray(), millisecondsTimeout);
+
         public void Dispose()
         {
             m_Cancel?.Cancel();
