@@ -51,13 +51,13 @@ public class JoinTests : GameRun
         OpenJoinScreen();
         Type("zzzz\n");
         Assert.True(Engine.RunUntil(() => AlertUi.Instance.IsOpen(), 20f), "no alert");
-        Assert.Contains("ZZZZ", AlertUi.Instance.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Aggregate((a, b) => a + " " + b));
+        Assert.Contains("ZZZZ", string.Join(" ", AlertUi.Instance.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
         Assert.False(PhotonNetwork.InRoom);
 
         // Got it: the alert closes and the main menu takes the keys again.
         Frames(1f);
         Press(RewiredConsts.Action.MenuConfirm);
-        Assert.True(Engine.RunUntil(() => !AlertUi.Instance.IsOpen() && MainMenuUp(), 20f), "the alert did not close to the main menu: " + AlertUi.Instance.IsOpen() + " " + MainMenuUp() + " " + GameState + " " + LocalPlayWebMenu.HasLoadedMenu());
+        Assert.True(Engine.RunUntil(() => !AlertUi.Instance.IsOpen() && MainMenuUp(), 20f), "the alert did not close to the main menu");
         Assert.Empty(Errors);
     }
 }
