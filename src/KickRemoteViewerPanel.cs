@@ -80,12 +80,12 @@ public class KickRemoteViewerPanel : MonoBehaviour
         backButtonPosition.y = (_players.Count * -80) - 40;
         _playerListBackButton.anchoredPosition = backButtonPosition;
 
-        _playerListGroup.StoreButtons(true);
         _playerListGraphics.SetAlpha(0);
         _areYouSureGraphics.SetAlpha(0);
 
         _playerListUi.SetActive(true);
         _areYouSureUi.SetActive(false);
+        _playerListGroup.StoreButtons(true);
 
         _playerListGroup.UpdateSelected(0);
         _areYouSureGroup.UpdateSelected(0);

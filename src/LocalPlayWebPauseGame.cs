@@ -541,8 +541,6 @@ public class LocalPlayWebPauseGame : MonoBehaviour
         else
             _blackOverlay.SetAlpha(BLACK_OVERLAY_MAX_ALPHA);
 
-        UpdateTopLevelMenuButtonDisplay();
-
         _pauseHeaderText.text = CanChangeTimescale() ? "PAUSADO" : "OPCIONES";
 
         ScreenDimmingManager.Instance.AllowSleep();
@@ -620,6 +618,7 @@ public class LocalPlayWebPauseGame : MonoBehaviour
         _menuGraphics.SetAlpha(1f);
         _optionsMenu.gameObject.SetActive(false);
         _optionsMenuOpen = false;
+        UpdateTopLevelMenuButtonDisplay();
         _pauseMenuGroup.UpdateSelected(0);
         _phoneZoomRect.localScale = Vector3.one;
         _phone.Open(playAnimation, OnOpenAnimationComplete);

@@ -112,7 +112,7 @@ public abstract class GameRun : IDisposable
     {
         if (!LocalPlayWebMenu.HasLoadedMenu()) return false;
         var group = LocalPlayWebMenu.Instance.GetComponentsInChildren<MenuButtonGroup>().FirstOrDefault();
-        return group != null && group.isActiveAndEnabled && group.StoreButtons(true).Length > 0;
+        return group != null && group.isActiveAndEnabled && group.StoreButtons().Length > 0;
     }
 
     /// <summary>Boots as the host does (the first scene, Splash, from its scene file) up to the main menu.</summary>
@@ -146,7 +146,7 @@ public abstract class GameRun : IDisposable
     protected static void Choose(MenuButtonGroup group, string button)
     {
         Assert.True(Engine.RunUntil(() => group.isActiveAndEnabled, 10f), group.name + " did not open");
-        int index = group.StoreButtons(true).Single(b => b.name == button || b.transform.parent.name == button).GetIndex();
+        int index = group.StoreButtons().Single(b => b.name == button || b.transform.parent.name == button).GetIndex();
         while (group.GetSelectedIndex() < index) { Press(RewiredConsts.Action.MenuDown); Engine.RunFrames(15); }
         while (group.GetSelectedIndex() > index) { Press(RewiredConsts.Action.MenuUp); Engine.RunFrames(15); }
         Press(RewiredConsts.Action.MenuConfirm);

@@ -112,7 +112,7 @@ public class GameTests : GameRun
         Assert.True(Engine.RunUntil(() => buttons.isActiveAndEnabled, 5f));
         Frames(1);
         Press(RewiredConsts.Action.MenuUp);
-        Assert.Equal("Quit", buttons.StoreButtons(true)[buttons.GetSelectedIndex()].name);
+        Assert.Equal("Quit", buttons.StoreButtons()[buttons.GetSelectedIndex()].name);
         Press(RewiredConsts.Action.MenuConfirm);
         Assert.True(Engine.RunUntil(() => MainMenuUp() && !PhotonNetwork.InRoom, 30f), "not back at the menu");
         Assert.NotEmpty(phones[0].Got(EventType.DisconnectGameOver));   // told at the quit, and again as the host leaves
@@ -354,7 +354,7 @@ public class GameTests : GameRun
         var players = (string)null;
         var buttons = PlayToTheEnd(phones);
         players = string.Join(",", PlayerAndColor.Deserialize(PhotonNetwork.CurrentRoom.CustomProperties["players_and_color"]).Select(p => p.playerId));
-        Assert.Equal("SamePlayers", buttons.StoreButtons(true)[buttons.GetSelectedIndex()].name);
+        Assert.Equal("SAME PLAYERS", buttons.StoreButtons()[buttons.GetSelectedIndex()].GetComponentInChildren<TMPro.TMP_Text>().text);
         Press(RewiredConsts.Action.MenuConfirm);
         Frames(0.5f);
         Assert.Single(phones[0].Got(EventType.ServerTriggerNewGameCountdown));
@@ -377,7 +377,7 @@ public class GameTests : GameRun
         string code = PhotonNetwork.CurrentRoom.Name;
         var buttons = PlayToTheEnd(phones);
         Press(RewiredConsts.Action.MenuDown);
-        Assert.Equal("NewPlayers", buttons.StoreButtons(true)[buttons.GetSelectedIndex()].name);
+        Assert.Equal("NewPlayers", buttons.StoreButtons()[buttons.GetSelectedIndex()].name);
         Press(RewiredConsts.Action.MenuConfirm);
 
         // A new room with a new code; its lobby fills with new phones.

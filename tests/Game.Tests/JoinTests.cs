@@ -52,6 +52,7 @@ public class JoinTests : GameRun
         Type("zzzz\n");
         Assert.True(Engine.RunUntil(() => AlertUi.Instance.IsOpen(), 20f), "no alert");
         Assert.Contains("ZZZZ", string.Join(" ", AlertUi.Instance.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
+        Assert.Equal("HOST NOT FOUND!", AlertUi.Instance.transform.Find("Ui/Header").GetComponent<TMPro.TMP_Text>().text);
         Assert.False(PhotonNetwork.InRoom);
 
         // Got it: the alert closes and the main menu takes the keys again.

@@ -30,6 +30,7 @@ public class LobbyTests : GameRun
         Assert.Matches("^[A-HJ-Z]{4}$", code);
         Assert.True(PhotonNetwork.IsMasterClient);
         Assert.Equal(code, RoomCodeText());
+        Assert.Equal("Esperando que se unan jugadores...", Lobby.transform.Find("Ui/PizzaBox/Title").GetComponent<TMPro.TMP_Text>().text);
         var room = PhotonNetwork.CurrentRoom;
         Assert.Equal((int)mode, room.CustomProperties["game_mode"]);
         Assert.Equal(2, room.CustomProperties["remote_play_version"]);
@@ -138,7 +139,7 @@ public class LobbyTests : GameRun
         var panel = LocalPlayWebPauseGame.Instance.GetComponentInChildren<KickPlayerPanel>(true);
         var list = panel.transform.Find("List/Buttons").GetComponent<MenuButtonGroup>();
         Assert.True(Engine.RunUntil(() => list.isActiveAndEnabled, 2f), "the kick panel did not open");
-        return (panel, list.StoreButtons(true).Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text).ToList());
+        return (panel, list.StoreButtons().Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text).ToList());
     }
 
     /// <summary>Back from the kick list and out of the pause menu (the Back button twice, as the pad's B).</summary>

@@ -37,14 +37,30 @@ public class PauseMenuTests : GameRun
         var options = LocalPlayWebPauseGame.Instance.GetComponentInChildren<OptionsMenu>(true);
 
         PauseAndChoose("Options");
+        var menu = Group("PauseUi/Menu/Buttons");
+        Assert.Equal(new[] { "RESUME", "OPTIONS", "KICK PLAYER", "QUIT" }, menu.StoreButtons().Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text));
+        // Audio: Left on the master volume lowers it; Back returns to the options' top level.
         var top = options.transform.Find("Ui/TopLevel/Group").GetComponent<MenuButtonGroup>();
+        Choose(top, "Audio");
+        Choose(Group("Options/Ui/Audio/Group"), "masterVolume");
+        Press(RewiredConsts.Action.MenuLeft);
+        Assert.Equal(9, SaveDataManager.Instance.GetGameSettings().masterVolume);
+        Press(RewiredConsts.Action.MenuBack);
         Choose(top, "backButtonRect");
 
-        var menu = Group("PauseUi/Menu/Buttons");
         Assert.True(Engine.RunUntil(() => menu.isActiveAndEnabled && !options.gameObject.activeSelf, 2f), "the pause menu did not come back");
         Assert.True(LocalPlayWebPauseGame.Instance.IsPaused());
         Press(RewiredConsts.Action.MenuBack);
         Assert.True(Engine.RunUntil(() => !LocalPlayWebPauseGame.Instance.IsPaused() && Time.timeScale == 1f, 2f), "the game did not unpause");
+
+        // After a restart the main menu's audio options show it.
+        Restart();
+        BootToMainMenu();
+        Choose(LocalPlayWebMenu.Instance.GetComponentInChildren<MenuButtonGroup>(), "Options");
+        var living = LivingRoomUi.Instance.GetComponentInChildren<OptionsMenu>(true).transform;
+        Choose(living.Find("Ui/TopLevel/Group").GetComponent<MenuButtonGroup>(), "Audio");
+        Assert.True(Engine.RunUntil(() => living.Find("Ui/Audio/Group").GetComponent<MenuButtonGroup>().isActiveAndEnabled, 2f), "the audio options did not open");
+        Assert.Equal("9", living.Find("Ui/Audio/Group/masterVolume/Value").GetComponent<TMPro.TMP_Text>().text);
         Assert.Empty(Errors);
     }
 
@@ -98,7 +114,7 @@ public class PauseMenuTests : GameRun
         var panel = LocalPlayWebPauseGame.Instance.GetComponentInChildren<KickRemoteViewerPanel>(true);
         var list = panel.transform.Find("List/Buttons").GetComponent<MenuButtonGroup>();
         Assert.True(Engine.RunUntil(() => list.isActiveAndEnabled, 2f), "the viewers' list did not open");
-        Assert.Equal(new[] { "VIC", "BACK" }, list.StoreButtons(true).Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text));
+        Assert.Equal(new[] { "VIC", "BACK" }, list.StoreButtons().Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text));
         Choose(list, "Viewer1");
         Choose(panel.transform.Find("Sure/Buttons").GetComponent<MenuButtonGroup>(), "Yes");
 
@@ -116,7 +132,7 @@ public class PauseMenuTests : GameRun
         PauseAndChoose("KickPlayer");
         Choose(Group("KickRemoteVsPlayer/Buttons"), "Viewers");
         Assert.True(Engine.RunUntil(() => list.isActiveAndEnabled, 2f), "the viewers' list did not open again");
-        Assert.Equal(new[] { "VAL", "WES", "BACK" }, list.StoreButtons(true).Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text));
+        Assert.Equal(new[] { "VAL", "WES", "BACK" }, list.StoreButtons().Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text));
         Assert.Empty(Errors);
     }
 
