@@ -184,6 +184,12 @@ public class LobbyTests : GameRun
         Assert.Single(bobAgain.Got(EventType.KickPlayerFromGame));
         Assert.False(bobAgain.IsConnected);
         Assert.Equal(2, Lobby.GetPlayers().Count);
+
+        // Still paused: the kick list opens again with the two players left.
+        Choose(LocalPlayWebPauseGame.Instance.transform.Find("PauseUi/Menu/Buttons").GetComponent<MenuButtonGroup>(), "KickPlayer");
+        var list = panel.transform.Find("List/Buttons").GetComponent<MenuButtonGroup>();
+        Assert.True(Engine.RunUntil(() => list.isActiveAndEnabled, 2f), "the kick list did not open again");
+        Assert.Equal(new[] { "ANA", "CYD", "BACK" }, list.StoreButtons().Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text));
         Assert.Empty(Errors);
     }
 
