@@ -1,13 +1,14 @@
 // The Unity player's part: sets Application's paths, makes the first scene's root object (Splash, from
 // StreamingAssets/Scenes/Splash, or the root component a scene name given as the first argument), turns keys into Rewired
 // presses, typed keys into Input's (which the selected input field reads), prints a line when the selected control
-// changes or a modal or input field opens (the screen's plain stand-in) and runs the frame loop in real time until
-// Application.Quit or Ctrl-C.
+// changes or a modal, input field or game screen opens, a shown text changes or a video or sound starts (the screen's
+// plain stand-in) and runs the frame loop in real time until Application.Quit or Ctrl-C.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using Rewired;
 using TMPro;
 using UnityEngine;
@@ -142,9 +143,11 @@ static class Program
     static readonly Type[] s_Modals = { typeof(AlertUi), typeof(TwitchIntegrationModal), typeof(JoinGameUi), typeof(LocalPlayWebPauseGame),
         typeof(KickPlayerPanel), typeof(KickRemoteViewerPanel), typeof(KickPlayerRemoteVsPlayerPanel) };
 
-    // The screen: one line when a menu's (or the UI's) selected item changes (its texts, or its name where it has none),
-    // when a modal opens or its texts change (its texts, not an input field's) and when an input field gets the focus or
-    // its text changes.
+    // The screen: one line when a menu's (or the UI's) selected item or its text changes (its texts, or its name where it
+    // has none), when a modal opens or its texts change (its texts, not an input field's), when an input field is selected,
+    // gets the focus or its text changes, when another shown text changes (on enabled canvases; its new lines, at most once
+    // a second each, e.g. a countdown; not one that a line above shows), when one of the game's screens shows and when a
+    // video or sound starts playing.
     static void PrintScreen()
     {
         var now = new Dictionary<Object, (object, string)>();
@@ -153,23 +156,58 @@ static class Program
             if (!group.isActiveAndEnabled) continue;
             var options = group.StoreButtons();
             int i = group.GetSelectedIndex();
-            if (i >= 0 && i < options.Length)
-                now[group] = (options[i], "> " + Label(options[i].gameObject));
+            if (i >= 0 && i < options.Length && "> " + Label(options[i].gameObject) is var line) now[group] = ((options[i], line), line);
         }
-        // The Play menu's tapes: the selected one glows.
-        foreach (var tape in Object.FindObjectsOfType<PlayGameVhsOptionTape>())
-            if (tape.GetComponentsInChildren<Image>().Any(i => i.name == "Glow")) now[tape.transform.parent] = (tape, "> " + tape.name + ": " + tape.GetHelpText());
+        // The tapes (the Play menu's, the game modes'): the selected one glows.
+        foreach (var glow in Object.FindObjectsOfType<Image>().Where(i => i.name == "Glow"))
+            if (glow.GetComponentInParent<PlayGameVhsOptionTape>() is var t && (t ?? (Component)glow.GetComponentInParent<GameModeSelectionVhs>()) is Component tape)
+                now[tape.transform.parent] = (tape, "> " + tape.name + (t != null ? ": " + t.GetHelpText() : ""));
         foreach (var type in s_Modals)
             foreach (var modal in Object.FindObjectsOfType(type))
                 if (Texts(((Component)modal).gameObject) is var texts && texts != "") now[modal] = (texts, "[" + type.Name + "] " + texts);
         var selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
         var field = selected == null ? null : selected.GetComponent<TMP_InputField>();
-        if (field != null && field.isFocused) now[field] = (field.text, "input field " + field.name + ": " + field.text + "_  (type; Enter submits)");
-        else if (selected != null && field == null && selected.GetComponent<MenuOption>() == null) now[EventSystem.current] = (selected, "> " + Label(selected));
-        foreach (var shown in now)
-            if (!s_Shown.TryGetValue(shown.Key, out var before) || !Equals(before.state, shown.Value.Item1)) Console.WriteLine("Screen: " + shown.Value.Item2);
+        if (field != null) now[field] = ((field.isFocused, field.text), field.isFocused
+            ? "input field " + field.name + ": " + field.text + "_  (type; Enter submits)" : "> input field " + field.name + ": " + field.text);
+        else if (selected != null && selected.GetComponent<MenuOption>() == null) now[EventSystem.current] = (selected, "> " + Label(selected));
+        var lines = now.Values.Select(v => v.Item2).ToList();
+        foreach (var text in Object.FindObjectsOfType<Graphic>().Where(g => g is TMP_Text || g is Text))
+        {
+            if (!OnCanvas(text) || text.GetComponentInParent<MenuButtonGroup>() != null
+                || text.GetComponentInParent<TMP_InputField>() != null || s_Modals.Any(m => text.GetComponentInParent(m) != null)) continue;
+            string value = Regex.Replace(text is TMP_Text tmp ? tmp.text : ((Text)text).text, "<.*?>", "").Trim();
+            bool covered = value != "" && lines.Any(l => l.Contains(value)), had = s_Shown.TryGetValue(text, out var before);
+            var (was, at) = before.state is ValueTuple<string, float> p ? p : default;
+            if (had && (value == (was ?? "") || Time.unscaledTime - at < 1 || covered)) now[text] = before;
+            else if (had || value != "" && !covered) now[text] = ((value, Time.unscaledTime), NewLines(text, was, value));
+        }
+        // The game's screens (its components named …Ui but the modals) while they show a graphic.
+        foreach (var ui in Object.FindObjectsOfType<MonoBehaviour>())
+            if (ui.GetType().Name.EndsWith("Ui") && ui.isActiveAndEnabled && !s_Modals.Contains(ui.GetType())
+                && ui.GetComponentsInChildren<Graphic>().Any(g => g.color.a > 0 && OnCanvas(g)))
+                now[ui] = (ui, "[" + ui.GetType().Name + "] " + ui.name);
+        foreach (var video in Object.FindObjectsOfType<UnityEngine.Video.VideoPlayer>())
+            if (video.isPlaying && (video.clip != null ? video.clip.name : Path.GetFileName(video.url)) is var clip) now[video] = (clip, "video " + video.name + ": " + clip);
+        foreach (var sound in Object.FindObjectsOfType<AudioSource>())
+            if (sound.isPlaying && sound.clip != null) now[sound] = (sound.clip, "sound " + sound.name + ": " + sound.clip.name);
+        // Each thing is printed once it has been shown for two frames (a loaded scene's objects are there before their Start).
+        foreach (var shown in now.ToList())
+            if (!s_Shown.TryGetValue(shown.Key, out var before)) now[shown.Key] = (null, null);
+            else if (!Equals(before.state, shown.Value.Item1)) Console.WriteLine("Screen: " + shown.Value.Item2);
         s_Shown = now;
     }
+
+    // A changed text's lines that it didn't show before (all of them when none is new; "(empty)" when it has none), each
+    // on its own line with the text's name.
+    static string NewLines(Component text, string was, string value)
+    {
+        var lines = value.Split('\n').Select(l => l.Trim()).Where(l => l != "").ToList();
+        var fresh = lines.Except((was ?? "").Split('\n').Select(l => l.Trim())).ToList();
+        string name = (text.transform.parent != null ? text.transform.parent.name + "/" : "") + text.name + ": ";
+        return lines.Count == 0 ? name + "(empty)" : string.Join("\nScreen: ", (fresh.Count > 0 ? fresh : lines).Select(l => name + l));
+    }
+
+    static bool OnCanvas(Component c) => c.GetComponentsInParent<Canvas>().All(canvas => canvas.enabled);
 
     static string Label(GameObject go) => Texts(go) is var t && t != "" ? t : go.name;
 
