@@ -49,9 +49,17 @@ public class GameTests : GameRun
         Assert.True(Engine.RunUntil(() => dubs.Values.All(d => d.toPlayback.All(p => p.audioClip != null)), 2f), "the riffs were not spoken");
         Assert.True(dubs[bob.PlayerId()].toPlayback.Single().audioClip.length > 0.5f);
 
-        // Played back over the clip, each riff in the subtitle line after the clip's own line.
+        // Played back over the clip, each riff in the subtitle line after the clip's own line and heard (an active source).
         var played = new HashSet<string>();
-        Assert.True(Engine.RunUntil(() => { played.Add(RoundPhones.Subtitle()); return GameState == State.VotingOnDubs; }, 60f), "no vote: " + GameState);
+        var bobClip = dubs[bob.PlayerId()].toPlayback.Single().audioClip;
+        bool heard = false;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            played.Add(RoundPhones.Subtitle());
+            heard |= Object.FindObjectsOfType<AudioSource>().Any(a => a.clip == bobClip && a.isPlaying);
+            return GameState == State.VotingOnDubs;
+        }, 60f), "no vote: " + GameState);
+        Assert.True(heard, "Bob's riff was not heard");
         foreach (var dub in dubs.Values)
             Assert.Contains(srt.GetDubBlock().Text + " " + dub.displayText, played);
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's audio (UnityEngine.AudioClip, AudioSource, AudioType, UnityEngine.Audio.AudioMixer/Group):
 // clips hold a real sample buffer (WAV files decoded), sources "play" for the clip's length on the unscaled clock
-// (nothing is heard), mixers keep the values set on them.
+// (nothing is heard; a disabled or inactive one plays nothing and warns), mixers keep the values set on them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -147,15 +147,23 @@ namespace UnityEngine
 
         void PlayAt(double start)
         {
-            if (clip == null) return;
+            if (clip == null || !Playable()) return;
             m_Playing = true; m_Paused = false; m_StartedAt = start - m_Cue / Math.Max(Rate, 1e-6); m_Cue = 0;
         }
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
-            if (clip == null) return;
+            if (clip == null || !Playable()) return;
             m_OneShotEnds.Add(Now + (Rate > 0 ? clip.length / Rate : 0));
+        }
+
+        // As Unity: a disabled source, or one on an inactive object, plays nothing and warns.
+        bool Playable()
+        {
+            if (isActiveAndEnabled) return true;
+            Debug.LogWarning("Can not play a disabled audio source");
+            return false;
         }
 
         public void Stop() { m_Playing = false; m_Paused = false; m_Cue = 0; m_OneShotEnds.Clear(); }
