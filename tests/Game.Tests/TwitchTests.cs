@@ -66,13 +66,13 @@ public class TwitchTests : GameRun
         Frames(0.2f);
     }
 
-    /// <summary>The vote cards shown now: (vote label, riff text, tape sprite).</summary>
+    /// <summary>The vote cards shown now: (vote label, riff text shown, tape sprite).</summary>
     private static List<(string label, string text, string sprite)> Cards()
     {
         var ui = Object.FindObjectOfType<TwitchVoteUi>();
         Assert.True(Engine.RunUntil(() => ui.IsVisible(), 3f), "no vote cards");
         return ui.GetComponentsInChildren<TwitchVoteCard>().Select(c => (c.transform.Find("Vote").GetComponent<TMPro.TMP_Text>().text,
-            c.transform.Find("Dub").GetComponent<TMPro.TMP_Text>().text, c.transform.Find("Vhs").GetComponent<UnityEngine.UI.Image>().sprite?.name)).ToList();
+            c.GetComponentsInChildren<TMPro.TMP_Text>().SingleOrDefault(t => t.name == "Dub")?.text ?? "", c.transform.Find("Vhs").GetComponent<UnityEngine.UI.Image>().sprite?.name)).ToList();
     }
 
     [Fact]
@@ -124,6 +124,8 @@ public class TwitchTests : GameRun
         RunTo(State.VotingOnDubs, 60f);
         RunTo(State.PlayingVideoToDub, 120f);
         Assert.Equal(clips[2].sprite + ".mp4", (string)phones[0].CurrentRoom.CustomProperties["currentClip"]);
+        RunTo(State.UserSubmittingDubs);   // the next clip's cards, after the chat's riff vote: the clips alone
+        Assert.All(Cards(), c => Assert.Equal("", c.text));
         Assert.Empty(Errors);
     }
 }
