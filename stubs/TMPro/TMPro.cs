@@ -170,7 +170,7 @@ namespace TMPro
         [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
         [SerializeField] private SelectionEvent m_OnDeselect = new SelectionEvent();
         private int m_CaretPosition;
-        [NonSerialized] private bool m_AllowInput;
+        [NonSerialized] private bool m_AllowInput, m_ShouldActivateNextUpdate;
 
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
@@ -209,15 +209,26 @@ namespace TMPro
             if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
         }
 
+        // As Unity: the field takes the focus at its next LateUpdate, so the keys of this frame (the Enter that submitted
+        // it) don't reach it.
         public void ActivateInputField()
         {
             if (m_AllowInput || !IsActive() || !IsInteractable()) return;
+            m_ShouldActivateNextUpdate = true;
+        }
+
+        protected virtual void LateUpdate()
+        {
+            if (!m_ShouldActivateNextUpdate) return;
+            m_ShouldActivateNextUpdate = false;
+            if (!IsInteractable()) return;
             m_AllowInput = true;
             m_CaretPosition = m_Text.Length;
         }
 
         public void DeactivateInputField(bool clearSelection = false)
         {
+            m_ShouldActivateNextUpdate = false;
             if (!m_AllowInput) return;
             m_AllowInput = false;
             m_OnEndEdit.Invoke(m_Text);
@@ -281,7 +292,7 @@ namespace TMPro
 
         protected override void OnDisable()
         {
-            m_AllowInput = false;
+            m_AllowInput = m_ShouldActivateNextUpdate = false;
             base.OnDisable();
         }
 

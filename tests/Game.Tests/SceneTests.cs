@@ -69,10 +69,12 @@ public class SceneTests : GameRun
             }
             if (input.isActiveAndEnabled && dub.transform.Find("Overlay").gameObject.activeInHierarchy && input.text == "")   // the clip has played
             {
-                input.text = "Host riff " + ++hostDubs;
-                Input.SetKey(KeyCode.Return, true);
+                // Enter on the selected riff field (as the host gives it) starts editing it; the riff is typed, Enter sends it.
+                Input.Type('\n');
+                ExecuteEvents.Execute(EventSystem.current.currentSelectedGameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
                 Engine.RunFrames(1);
-                Input.SetKey(KeyCode.Return, false);
+                Assert.True(input.isFocused, "Enter did not start editing the riff field");
+                Type("Host riff " + ++hostDubs + "\n");
             }
             var subtitle = GameObject.Find("Game/Canvas/Vote/Subtitle");
             if (subtitle != null && Crosstales.RTVoice.Speaker.Instance.isSpeaking) spoken.Add(subtitle.GetComponent<TMP_Text>().text);
