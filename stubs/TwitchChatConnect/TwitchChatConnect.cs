@@ -137,7 +137,7 @@ namespace TwitchChatConnect.Client
             {
                 m_Connecting = false;
                 string token = m_Config?.UserToken ?? "";
-                if (!token.StartsWith("oauth:") || token.Length <= "oauth:".Length || string.IsNullOrWhiteSpace(m_Config.Username))
+                if (!token.StartsWith("oauth:") || token.Length <= "oauth:".Length)   // the token names the user, as Twitch's login takes it
                     m_OnError?.Invoke("Login authentication failed");
                 else if (string.IsNullOrWhiteSpace(m_Config.ChannelName))
                     m_OnError?.Invoke("No channel to join");

@@ -1,7 +1,8 @@
 // Stand-in for the game's web services, as one small local program: Google Cloud text-to-speech (its voice list and
 // synthesize), the word lists and app overrides the game downloads (files under web/), the game-metrics store (one
 // file per key under a folder named at start), Twitch's users check (accounts by token in twitch-users.txt) and the
-// chat bot's token file (access.txt: the first account's token). Written from the game's requests and responses.
+// chat bot's token files (access.txt, bot-access-token.txt: the first account's token). Written from the game's
+// requests and responses.
 // It listens on this machine only and prints the UNITY_WEB_HOST_OVERRIDES value that points the game's hosts at it.
 // Usage: WebServices [metrics folder (default: game-metrics in the temp folder)] [port (default: a free one)]
 using System;
@@ -19,7 +20,7 @@ public sealed class WebServices : IDisposable
 {
     /// <summary>The hosts the game calls that this serves.</summary>
     public static readonly string[] Hosts =
-        { "texttospeech.googleapis.com", "game-client.example", "games.example", "metrics-api.example", "api.twitch.tv", "tokens.example" };
+        { "texttospeech.googleapis.com", "game-client.example", "games.example", "metrics-api.example", "api.twitch.tv", "tokens.example", "twitch-tokens.example" };
 
     /// <summary>Speech lasts this long per character of the text, as the RT-Voice stand-in speaks.</summary>
     public const double SecondsPerCharacter = 0.06;
@@ -95,7 +96,7 @@ public sealed class WebServices : IDisposable
                 ("POST", "/v1/text:synthesize") => Synthesize(JsonNode.Parse(text)),
                 ("POST", "/default/store-game-metrics") => StoreMetrics(JsonNode.Parse(text)),
                 ("GET", "/helix/users/" or "/helix/users") => TwitchUser(request.Headers["Authorization"]),
-                ("GET", "/access.txt") => (200, TwitchAccounts().First()[0]),
+                ("GET", "/access.txt" or "/bot-access-token.txt") => (200, TwitchAccounts().First()[0]),
                 ("GET", _) => ServeFile(request.Url.AbsolutePath),
                 _ => (405, Error(405, "Method not allowed", "")),
             };

@@ -98,11 +98,12 @@ public class SceneTests : GameRun
     }
 
     /// <summary>Each developer test scene from its file: text typed into its input field and a key pressed where it
-    /// takes them, then its result within 20 s: a file in the data folder, a sound playing on an object (path), a video
+    /// takes them, then its result within 20 s: a file in the data folder with a text, a sound playing on an object (path), a video
     /// playing, a log line, an active object or a picture shown (path), the room's code shown, or a text shown.</summary>
     [Theory]
-    [InlineData("ClipReview", "", KeyCode.RightArrow, "file wtd_clip_review.json")]
+    [InlineData("ClipReview", "", KeyCode.Return, "file wtd_clip_review.json \"approval\":3")]   // Good
     [InlineData("PickARiffReview", "", KeyCode.RightArrow, "audio PickARiffReview")]
+    [InlineData("RiffForMeReview", "", KeyCode.RightArrow, "text Playing 2 of")]
     [InlineData("TtsAudioClipTest", "", KeyCode.None, "audio TtsAudioClipTest")]
     [InlineData("VideoLoadTimeTest", "", KeyCode.None, "log clip  prepared in", "clip  prepared in")]
     [InlineData("VideoPlaybackTest", "", KeyCode.None, "video")]
@@ -113,19 +114,21 @@ public class SceneTests : GameRun
     [InlineData("TestCreditsScene", "", KeyCode.None, "text ZZZZZZZZZZ")]
     [InlineData("TestRoundResultsScene", "", KeyCode.None, "text Big gulps eh? Well, See ya!")]
     [InlineData("GameSelectionTestManager", "", KeyCode.None, "object GameSelectionTestManager/Canvas/GameModeSelection")]
+    [InlineData("TwitchTokenVerificationTest", "", KeyCode.None, "log Connected with S3 token")]
     [InlineData("TestTwitchDisconnect", "", KeyCode.None, "object TestTwitchDisconnect/Canvas/Token")]
     [InlineData("LocalPlayWebCreateGame", "", KeyCode.None, "room")]
     public void TestSceneDoesItsJob(string scene, string typed, KeyCode key, string result, string ownError = null)
     {
+        if (scene == "TwitchTokenVerificationTest") StartWebServices();   // the bot's token
         Assert.True(SceneManager.Open(scene));
         Engine.RunFrames(2);
         if (typed != "") Object.FindObjectOfType<TMP_InputField>().text = typed;
         if (key == KeyCode.Return) EventSystem.current.currentSelectedGameObject.GetComponent<Button>().onClick.Invoke();   // Enter on the selected button
         else if (key != KeyCode.None) { Input.SetKey(key, true); Engine.RunFrames(1); Input.SetKey(key, false); }
-        string arg = result.Substring(result.IndexOf(' ') + 1);
+        string arg = result.Substring(result.IndexOf(' ') + 1), file = System.IO.Path.Combine(Application.persistentDataPath, arg.Split(' ')[0]);
         bool Done() => result.Split(' ')[0] switch
         {
-            "file" => System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, arg)),
+            "file" => System.IO.File.Exists(file) && System.IO.File.ReadAllText(file).Contains(arg.Substring(arg.IndexOf(' ') + 1)),
             "audio" => GameObject.Find(arg).GetComponent<AudioSource>().isPlaying,
             "shown" => GameObject.Find(arg).GetComponent<Graphic>().enabled,
             "video" => Object.FindObjectsOfType<UnityEngine.Video.VideoPlayer>().Any(v => v.isPlaying),
