@@ -41,7 +41,7 @@ public class TwitchTests : GameRun
         Press(RewiredConsts.Action.MenuBack);
         var streaming = options.transform.Find("Ui/Streaming/Group").GetComponent<MenuButtonGroup>();
         Assert.True(Engine.RunUntil(() => !modal.gameObject.activeSelf && streaming.isActiveAndEnabled, 5f), "the modal did not close");
-        Assert.Contains(streaming.StoreButtons(true), b => b.name == "twitchPlaysPAR");
+        Assert.Contains(streaming.StoreButtons(), b => b.name == "twitchPlaysPAR");
         Choose(streaming, "backRect");
         Choose(options.transform.Find("Ui/TopLevel/Group").GetComponent<MenuButtonGroup>(), "backButtonRect");
         Assert.True(Engine.RunUntil(MainMenuUp, 10f), "the options did not close");
