@@ -151,6 +151,7 @@ static class Program
     static void PrintScreen()
     {
         var now = new Dictionary<Object, (object, string)>();
+        var graphics = Object.FindObjectsOfType<Graphic>();
         foreach (var group in Object.FindObjectsOfType<MenuButtonGroup>())
         {
             if (!group.isActiveAndEnabled) continue;
@@ -159,7 +160,7 @@ static class Program
             if (i >= 0 && i < options.Length && "> " + Label(options[i].gameObject) is var line) now[group] = ((options[i], line), line);
         }
         // The tapes (the Play menu's, the game modes'): the selected one glows.
-        foreach (var glow in Object.FindObjectsOfType<Image>().Where(i => i.name == "Glow"))
+        foreach (var glow in graphics.OfType<Image>().Where(i => i.name == "Glow"))
             if (glow.GetComponentInParent<PlayGameVhsOptionTape>() is var t && (t ?? (Component)glow.GetComponentInParent<GameModeSelectionVhs>()) is Component tape)
                 now[tape.transform.parent] = (tape, "> " + tape.name + (t != null ? ": " + t.GetHelpText() : ""));
         foreach (var type in s_Modals)
@@ -171,7 +172,7 @@ static class Program
             ? "input field " + field.name + ": " + field.text + "_  (type; Enter submits)" : "> input field " + field.name + ": " + field.text);
         else if (selected != null && selected.GetComponent<MenuOption>() == null) now[EventSystem.current] = (selected, "> " + Label(selected));
         var lines = now.Values.Select(v => v.Item2).ToList();
-        foreach (var text in Object.FindObjectsOfType<Graphic>().Where(g => g is TMP_Text || g is Text))
+        foreach (var text in graphics.Where(g => g is TMP_Text || g is Text))
         {
             if (!OnCanvas(text) || text.GetComponentInParent<MenuButtonGroup>() != null
                 || text.GetComponentInParent<TMP_InputField>() != null || s_Modals.Any(m => text.GetComponentInParent(m) != null)) continue;
