@@ -153,6 +153,7 @@ public class AchievementUi : Singleton<AchievementUi>
         gameObject.SetActive(true);
         _scrollContent.anchoredPosition = Vector2.zero;
         _index = 0;
+        _isMoving = _movingUp = _movingDown = false;
         OpenTransitionComplete();
     }
 
