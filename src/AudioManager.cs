@@ -97,7 +97,7 @@ public class AudioManager : MonoBehaviour
     {
         if (_instance != null && _instance != this)
         {
-            Destroy(_instance);
+            Destroy(this);
         }
         else
         {
