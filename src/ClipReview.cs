@@ -367,7 +367,7 @@ public class ClipReview : MonoBehaviour
 
         if (_currentReport != null)
         {
-            // Free text is copied into the outgoing report only here, when leaving a clip, just
+            // Free text is copied into the outgoing report here, when leaving a clip, just
             // before the save below.
             _currentReport.text = _freeformInput.text;
         }
@@ -656,6 +656,11 @@ public class ClipReview : MonoBehaviour
     private void OnApplicationQuit()
     {
         // Saves the in-memory reports, so toggle changes made since the last save are kept.
+        if (_currentReport != null)
+        {
+            _currentReport.text = _freeformInput.text;
+        }
+
         SaveFile();
     }
 }

@@ -141,4 +141,18 @@ public class SceneTests : GameRun
         // No error but the scene's own: VideoLoadTimeTest logs its timing as one.
         Assert.Empty(Errors.Where(e => ownError == null || !e.StartsWith(ownError)));
     }
+
+    [Fact]
+    public void ClipReviewKeepsTheNoteTypedForTheClipOnScreenWhenTheAppQuits()
+    {
+        Assert.True(SceneManager.Open("ClipReview"));
+        Engine.RunFrames(2);
+        EventSystem.current.SetSelectedGameObject(GameObject.Find("ClipReview/Canvas/Note"));   // Tab to the note: it takes the keys
+        Engine.RunFrames(1);
+        Type("static starts late");
+        Application.Quit();
+        Engine.RunFrames(1);
+        Assert.Contains("\"text\":\"static starts late\"", System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "wtd_clip_review.json")));
+        Assert.Empty(Errors);
+    }
 }
