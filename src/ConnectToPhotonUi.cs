@@ -24,7 +24,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
     private List<RoomInfo> _rooms = new List<RoomInfo>();
     private int _alreadyInRoomRejoinAttemptCount = 0;
     private const int _maxAlreadyInRoomRejoinAttempts = 10;
-    private bool isFirstAttempt = true;
+    private bool isFirstAttempt = false;
     private bool _needCreateRoomAsHost = false;
     private ConnectionProtocol _protocol;
 
@@ -81,7 +81,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
         _joinGameRequest = joinGameRequest;
 
         _needCreateRoomAsHost = joinGameRequest == null;
-        _hostCreateGameOnLeaveLobby = false;
+        _hostCreateGameOnLeaveLobby = autoCreatingRoomAfterMatchmakingFail;
         _creatingRoom = false;
         _hasConnected = false;
         HeaderRoomInfo.Instance.Hide();
@@ -710,7 +710,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
         ProfanityFilterType myProfanityFilterType = SaveDataManager.Instance.GetGameSettings().profanityFilterType;
         _roomName = list
             .OrderByDescending(x => x.CustomProperties.GetClipPackVersion() <= 8) // host clip pack version this client supports
-            .ThenBy(x => x.CustomProperties.GetRemainingRounds() >= 2)
+            .ThenByDescending(x => x.CustomProperties.GetRemainingRounds() >= 2)
             .ThenByDescending(x => myProfanityFilterType == ProfanityFilterType.Strict && x.CustomProperties.GetProfanityFilter() == ProfanityFilterType.Strict) // match strictness to make two groups
             .ThenByDescending(x => x.CustomProperties.GetRemainingRounds()) // Prefer games with more riffs remaining.
             .ThenByDescending(x => x.CustomProperties.GetMatchMakingAvailableSlots())
