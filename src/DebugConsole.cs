@@ -46,6 +46,20 @@ public class DebugConsole : Singleton<DebugConsole>
         _maxConsoleHeight = _text.GetComponent<RectTransform>().sizeDelta.y - 10;
     }
 
+    private void OnDestroy() {
+        systemUsedMemoryRecorder.Dispose();
+        totalUsedMemoryRecorder.Dispose();
+        totalReservedMemoryRecorder.Dispose();
+        gfxUsedMemoryRecorder.Dispose();
+        gfxReservedMemoryRecorder.Dispose();
+        gcUsedMemoryRecorder.Dispose();
+        gcReservedMemoryRecorder.Dispose();
+        videoUsedMemoryRecorder.Dispose();
+        videoReservedMemoryRecorder.Dispose();
+        renderTextureBytesRecorder.Dispose();
+        audioMemoryRecorder.Dispose();
+    }
+
     IEnumerator EnumerateProfilerStats()
     {
         var availableStatHandles = new List<ProfilerRecorderHandle>();
