@@ -24,7 +24,7 @@ public class ExternalAppOverrides : MonoBehaviour {
     }
 
     IEnumerator LoadExternalOverrides() {
-        var www = UnityWebRequest.Get("https://games.example/app_overrides.json");
+        using var www = UnityWebRequest.Get("https://games.example/app_overrides.json");
         yield return www.SendWebRequest();
         
         if(www.result != UnityWebRequest.Result.Success) {
