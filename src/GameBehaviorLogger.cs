@@ -317,12 +317,14 @@ public class GameBehaviorLogger : MonoBehaviour
     {
         string url = "https://metrics-api.example/default/store-game-metrics";
 
-        UnityWebRequest www = new UnityWebRequest(url, "POST");
-        byte[] postData = System.Text.Encoding.UTF8.GetBytes(body);
-        www.uploadHandler = new UploadHandlerRaw(postData);
-        www.downloadHandler = new DownloadHandlerBuffer();
-        www.SetRequestHeader("Content-Type", "application/json");
-        yield return www.SendWebRequest();
+        using (UnityWebRequest www = new UnityWebRequest(url, "POST"))
+        {
+            byte[] postData = System.Text.Encoding.UTF8.GetBytes(body);
+            www.uploadHandler = new UploadHandlerRaw(postData);
+            www.downloadHandler = new DownloadHandlerBuffer();
+            www.SetRequestHeader("Content-Type", "application/json");
+            yield return www.SendWebRequest();
+        }
     }
 
     public static string GetPlatform()
