@@ -1070,7 +1070,7 @@ public class GameDataHelper
             case 11:
                 return 4000;
             default:
-                return 1350;
+                return 4000;
         }
     }
 
