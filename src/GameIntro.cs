@@ -54,6 +54,8 @@ public class GameIntro : MonoBehaviour
 			{
 				Object.Destroy(_videoPlayerHolder);
 				_videoPlayerHolder = null;
+				_voxSource = null;
+				_muxSource = null;
 			}
 		}
 	}
@@ -124,9 +126,13 @@ public class GameIntro : MonoBehaviour
 
 	private IEnumerator DoTheIntro()
 	{
-		while (!_videoPlayer.IsPrepared())
+		while (_videoPlayer != null && !_videoPlayer.IsPrepared())
 		{
 			yield return null;
+		}
+		if (_videoPlayer == null)
+		{
+			yield break;
 		}
 		_videoPlaybackTarget.SetAlpha(0f);
 		_videoPlaybackTarget.gameObject.SetActive(value: true);
