@@ -136,8 +136,7 @@ public class GameManagerOld : MonoBehaviourPunCallbacks
 
     private void UpdateWaitingForPlayers()
     {
-        // Each clip is dubbed by two different players: alone in the room, SetupNextRound's search for a second one
-        // never ends, so the round waits for one to join.
+        // Each clip is dubbed by two different players: alone in the room, the round waits for one to join.
         if (PhotonNetwork.CurrentRoom.PlayerCount < 2)
             return;
         SetupNextRound();
@@ -179,10 +178,11 @@ public class GameManagerOld : MonoBehaviourPunCallbacks
             {
                 usersForClip.Add(lastRepeatPlayer);
                 string otherPlayer = lastRepeatPlayer;
-                while (otherPlayer == lastRepeatPlayer)
+                while (otherPlayer == lastRepeatPlayer && availablePlayers.Count > 1)
                     otherPlayer = availablePlayers[Random.Range(0, availablePlayers.Count)];
                 availablePlayers.Remove(otherPlayer);
                 usersForClip.Add(otherPlayer);
+                lastRepeatPlayer = null;
             }
             else
             {

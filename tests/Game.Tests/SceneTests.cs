@@ -18,8 +18,53 @@ public class SceneTests : GameRun
 
     private static void Click(string path) => GameObject.Find(path).GetComponent<Button>().onClick.Invoke();
 
+    /// <summary>What an older-flow round showed: the clips handed to each player (by user id), the host's riffs, the
+    /// riffs spoken, the voting results and the player list's last text; Ended once it showed the end of game scores.</summary>
+    private sealed class OlderRound
+    {
+        public readonly Dictionary<string, int> Clips = new Dictionary<string, int>();
+        public readonly List<string> Results = new List<string>();
+        public readonly HashSet<string> Spoken = new HashSet<string>();
+        public int HostDubs;
+        public string List;
+        public bool Ended;
+    }
+
     [Fact]
     public void OlderFlowPlaysARoundWithTwoPhonesToTheVotesResult()
+    {
+        var round = PlayOlderFlowRound("Ann", "Bob");
+        Assert.True(round.Ended, "no end of game; the list shows: " + round.List);
+        Assert.Equal(2, round.HostDubs);
+        Assert.Equal(6, round.Spoken.Count);   // each clip's two riffs spoken over it, with their subtitle
+        // Three clips, each riffed by two and voted on by the third: the phones voted for the host's riffs, the host
+        // for the first phone riff it heard.
+        var results = round.Results;
+        Assert.Equal(3, results.Count);
+        Assert.Equal(2, results.Count(r => r.Contains("Host\n\"Host riff") && r.Contains("Votes: 1")));
+        Assert.Contains(results, r => !r.Contains("Host") && r.Contains("Votes: 1") && r.Contains("Votes: 0"));
+        Assert.Contains("Host: 2", round.List);
+        Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<Launcher>() != null, 10f), "the game did not return to scene 0");
+        Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void OlderFlowGivesEachOfFivePlayersTwoClipsAndEndsTheRound()
+    {
+        var round = PlayOlderFlowRound("Ann", "Bob", "Cid", "Dee");
+        // Five clips, each riffed by two: two for each player, so the round does not wait on anyone's second riff.
+        Assert.Equal(5, round.Clips.Count);
+        Assert.All(round.Clips.Values, n => Assert.Equal(2, n));
+        Assert.True(round.Ended, "no end of game; the list shows: " + round.List);
+        Assert.Equal(5, round.Results.Count);
+        Assert.Empty(Errors);
+    }
+
+    /// <summary>The Launcher's Remote game → the main menu → a room created as "Host" with the phones joined; each
+    /// phone riffs its clips when the round starts and votes for the host's riff; the host types its riffs and votes
+    /// Riff 1; runs until the end of game scores (200 s at most).</summary>
+    private OlderRound PlayOlderFlowRound(params string[] names)
     {
         Assert.True(SceneManager.Open("Launcher"));
         Engine.RunFrames(2);
@@ -33,14 +78,12 @@ public class SceneTests : GameRun
         Frames(0.5f);   // alone in the room, the game waits on its waiting screen
         Assert.NotNull(GameObject.Find("Game/Canvas/Waiting"));
         string hostId = PhotonNetwork.LocalPlayer.UserId;
-        var phones = new[] { Phones.Join(PhotonNetwork.CurrentRoom.Name, "Ann"), Phones.Join(PhotonNetwork.CurrentRoom.Name, "Bob") };
+        var phones = names.Select(n => Phones.Join(PhotonNetwork.CurrentRoom.Name, n)).ToArray();
         var ownDubs = phones.ToDictionary(p => p, p => new List<string>());
         var dub = Object.FindObjectOfType<DubVideoUi>(true);
         var input = dub.transform.Find("Ui/Input").GetComponent<TMP_InputField>();
         var list = GameObject.Find("Game/Canvas/PlayerList").GetComponent<TMP_Text>();
-        int hostDubs = 0;
-        var results = new List<string>();
-        var spoken = new HashSet<string>();
+        var round = new OlderRound();
         var voters = new List<RemotePeer>();
         var voteUi = Object.FindObjectOfType<VoteOnDubsUi>(true).gameObject;
 
@@ -52,6 +95,9 @@ public class SceneTests : GameRun
                 foreach (var rpc in phone.ReceivedWithCode(RemotePeer.RpcEventCode).Select(e => (object[])e.CustomData).ToList())
                 {
                     var args = (object[])rpc[2];
+                    if ((string)rpc[1] == "StartGameRPC" && phone == phones[0])
+                        foreach (var command in (string[])args[0])
+                            round.Clips[command.Split('|')[0]] = round.Clips.GetValueOrDefault(command.Split('|')[0]) + 1;
                     if ((string)rpc[1] == "StartGameRPC" && ownDubs[phone].Count == 0)
                         foreach (var command in ((string[])args[0]).Where(c => c.StartsWith(phone.UserId + "|")))
                         {
@@ -74,27 +120,18 @@ public class SceneTests : GameRun
                 ExecuteEvents.Execute(EventSystem.current.currentSelectedGameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
                 Engine.RunFrames(1);
                 Assert.True(input.isFocused, "Enter did not start editing the riff field");
-                Type("Host riff " + ++hostDubs + "\n");
+                Type("Host riff " + ++round.HostDubs + "\n");
             }
             var subtitle = GameObject.Find("Game/Canvas/Vote/Subtitle");
-            if (subtitle != null && Crosstales.RTVoice.Speaker.Instance.isSpeaking) spoken.Add(subtitle.GetComponent<TMP_Text>().text);
+            if (subtitle != null && Crosstales.RTVoice.Speaker.Instance.isSpeaking) round.Spoken.Add(subtitle.GetComponent<TMP_Text>().text);
             var vote = GameObject.Find("Game/Canvas/Vote/Buttons/Riff1");
             if (vote != null && vote.activeInHierarchy) vote.GetComponent<Button>().onClick.Invoke();
-            if (list.text.StartsWith("Voting Results:") && !results.Contains(list.text)) results.Add(list.text);
+            if (list.text.StartsWith("Voting Results:") && !round.Results.Contains(list.text)) round.Results.Add(list.text);
             return list.text.StartsWith("END OF GAME SCORES");
         }
-        Assert.True(Engine.RunUntil(RoundGoes, 200f), "no end of game; the list shows: " + list.text);
-        Assert.Equal(2, hostDubs);
-        Assert.Equal(6, spoken.Count);   // each clip's two riffs spoken over it, with their subtitle
-        // Three clips, each riffed by two and voted on by the third: the phones voted for the host's riffs, the host
-        // for the first phone riff it heard.
-        Assert.Equal(3, results.Count);
-        Assert.Equal(2, results.Count(r => r.Contains("Host\n\"Host riff") && r.Contains("Votes: 1")));
-        Assert.Contains(results, r => !r.Contains("Host") && r.Contains("Votes: 1") && r.Contains("Votes: 0"));
-        Assert.Contains("Host: 2", list.text);
-        Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<Launcher>() != null, 10f), "the game did not return to scene 0");
-        Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
-        Assert.Empty(Errors);
+        round.Ended = Engine.RunUntil(RoundGoes, 200f);
+        round.List = list.text;
+        return round;
     }
 
     /// <summary>Each developer test scene from its file: text typed into its input field and a key pressed where it
