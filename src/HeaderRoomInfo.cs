@@ -13,6 +13,7 @@ public class HeaderRoomInfo : Singleton<HeaderRoomInfo>
     [SerializeField] private HeaderClipInfo _headerClipInfo;
     
     private WebsiteLabel _websiteLabel;
+    private Coroutine _fadeRoutine;
 
     private void Awake()
     {
@@ -25,7 +26,9 @@ public class HeaderRoomInfo : Singleton<HeaderRoomInfo>
     }
     public void FadeBlackBar(float startAlpha, float endAlpha, float time = 0.5f)
     {
-        StartCoroutine(FadeBlackBarRoutine(startAlpha, endAlpha, time));
+        if (_fadeRoutine != null)
+            StopCoroutine(_fadeRoutine);
+        _fadeRoutine = StartCoroutine(FadeBlackBarRoutine(startAlpha, endAlpha, time));
     }
     
     private IEnumerator FadeBlackBarRoutine(float startAlpha, float endAlpha, float time)
