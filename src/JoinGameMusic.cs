@@ -55,8 +55,8 @@ public class JoinGameMusic : Singleton<JoinGameMusic>
             return;
 
         StopAllCoroutines();
-        StartCoroutine(FadeAudioSource(_fullAudioSource, _fullAudioSource.volume, 0, duration));
-        StartCoroutine(FadeAudioSource(_drumAndBassAudioSource, _drumAndBassAudioSource.volume, 0, duration));
+        StartCoroutine(FadeAudioSource(_fullAudioSource, _fullAudioSource.volume, 0, duration, true));
+        StartCoroutine(FadeAudioSource(_drumAndBassAudioSource, _drumAndBassAudioSource.volume, 0, duration, true));
     }
 
     private IEnumerator FadeAudioSource(AudioSource source, float startVolume, float endVolume, float duration, bool stopAtEnd = false)
