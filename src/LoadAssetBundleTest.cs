@@ -13,6 +13,19 @@ public class LoadAssetBundleTest : MonoBehaviour
     private GameObject _child;
 
     private Dictionary<string, AssetBundle> _loadedBundles = new Dictionary<string, AssetBundle>();
+
+    private void OnDestroy()
+    {
+        foreach (var loaded in _loadedBundles.Values)
+        {
+            if (loaded != null)
+            {
+                loaded.Unload(false);
+            }
+        }
+        _loadedBundles.Clear();
+    }
+
     private void Awake()
     {
         var b = GetAssetBundle("test");
