@@ -320,7 +320,7 @@ public class LocalPlayDubPlayback : MonoBehaviour {
             }
         }
         _videoAudioSource.volume = 0f;
-        StartCoroutine(PlaySubmittedDub(dub));
+        _dubPlaybackRoutine = StartCoroutine(PlaySubmittedDub(dub));
         Singleton<VideoPlaybackSubtitles>.Instance.SetText($"\"{dub}\"");
         StartCoroutine(AlignTtsAndVideo(endTime));
     }
