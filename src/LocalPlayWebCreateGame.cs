@@ -60,6 +60,7 @@ public class LocalPlayWebCreateGame : MonoBehaviourPunCallbacks
     {
         if (PhotonNetwork.InRoom)
         {
+            _isConnecting = true;
             PhotonNetwork.LeaveRoom();
             return;
         }

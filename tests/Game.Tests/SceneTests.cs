@@ -192,4 +192,16 @@ public class SceneTests : GameRun
         Assert.Contains("\"text\":\"static starts late\"", System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "wtd_clip_review.json")));
         Assert.Empty(Errors);
     }
+
+    [Fact]
+    public void LocalPlayWebCreateGameStartedAgainInARoomCreatesANewRoom()
+    {
+        bool RoomShown() => PhotonNetwork.InRoom && Object.FindObjectsOfType<TMP_Text>().Any(t => t.text == PhotonNetwork.CurrentRoom.Name);
+        Assert.True(SceneManager.Open("LocalPlayWebCreateGame"));
+        Assert.True(Engine.RunUntil(RoomShown, 20f), "no first room");
+        string first = PhotonNetwork.CurrentRoom.Name;
+        SceneManager.LoadScene("LocalPlayWebCreateGame");   // started again from the first room's lobby
+        Assert.True(Engine.RunUntil(() => RoomShown() && PhotonNetwork.CurrentRoom.Name != first, 20f), "no new room after leaving " + first);
+        Assert.Empty(Errors);
+    }
 }
