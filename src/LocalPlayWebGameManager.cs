@@ -1625,13 +1625,17 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
 
         if (www.error != null)
         {
+            www.Dispose();
             RaiseRequireTwitchLoginEvent(player);
             yield break;
         }
 
+        string responseText = www.text;
+        www.Dispose();
+
         try
         {
-            var userData = JsonUtility.FromJson<TwitchUserData>(www.text);
+            var userData = JsonUtility.FromJson<TwitchUserData>(responseText);
             string twitchDisplayName = userData.data[0].display_name;
             if (twitchDisplayName.Length > 10)
             {
@@ -1643,6 +1647,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
         {
             Debug.LogException(e);
             RaiseRequireTwitchLoginEvent(player);
+            yield break;
         }
 
         OnPlayerEnteredRoom(player, checkTwitchLogin: false);
