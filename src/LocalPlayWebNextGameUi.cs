@@ -74,7 +74,7 @@ public class LocalPlayWebNextGameUi : MonoBehaviour
             yield return null;
         }
 
-        _canAcceptInput = true;
+        _canAcceptInput = false;
     }
 
     public void StartGameNewPlayers()
