@@ -179,7 +179,7 @@ public class LocalPlayWebPauseGame : MonoBehaviour
         _kickPlayerRemoteVsPlayerGraphics = Utils.GetAlphaChangingGraphics(_kickPlayerRemoteVsPlayerPanel.gameObject);
         _kickPlayerConfirmGraphics = Utils.GetAlphaChangingGraphics(_kickPlayerConfirmUi);
         _kickRemoteViewerGraphics = Utils.GetAlphaChangingGraphics(_kickRemoteViewerUi);
-        _kickRemoteViewerConfirmGraphics = Utils.GetAlphaChangingGraphics(_kickRemoteViewerPanel.gameObject);
+        _kickRemoteViewerConfirmGraphics = Utils.GetAlphaChangingGraphics(_kickRemoteViewerConfirmUi);
 
         _optionsMenu.SetEnterExitCrossFadeTime(_optionsOpenTime);
 
@@ -535,6 +535,8 @@ public class LocalPlayWebPauseGame : MonoBehaviour
     public void Pause(bool playAnimation = true)
     {
         onPause?.Invoke();
+
+        _cursorWasVisible = Cursor.visible;
 
         if(playAnimation)
             FadeOnOverlay();
