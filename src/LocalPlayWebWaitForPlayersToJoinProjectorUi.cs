@@ -102,6 +102,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         }
 
         bool atMax = GameDataHelper.Instance.HasMaxStreamingClientUsers();
+        _friendInviteButton.gameObject.SetActive(!atMax);
         ResetMenuButtonGroup();
     }
 
