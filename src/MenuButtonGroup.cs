@@ -86,9 +86,9 @@ public class MenuButtonGroup : MonoBehaviour
             }
         }
 
-        UpdateDisplay();
-
         _buttons = activeAndEnabledButtonsList.ToArray();
+
+        UpdateDisplay();
         return _buttons;
     }
 
@@ -143,8 +143,9 @@ public class MenuButtonGroup : MonoBehaviour
             {
                 _buttons[_selectedIndex].Selected();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Debug.LogException(e);
             }
         }
         else if (InputDeviceManager.Input.GetButton(_decreaseIndexAction)
@@ -252,7 +253,7 @@ public class MenuButtonGroup : MonoBehaviour
             {
                 rt.anchoredPosition = new Vector2(offset, 0);
             }
-            offset += tempSize + innerGap;
+            offset += (tempSize + innerGap) * sign;
         }
     }
 
