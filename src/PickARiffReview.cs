@@ -74,7 +74,7 @@ public class PickARiffReview : MonoBehaviour {
     private IEnumerator PlayCurrentRiff() {
         _audioSource.Stop();
         var path = _audioClipPaths[_index];
-        _titleText.text = path.Substring(path.LastIndexOf('/') + 1);
+        _titleText.text = Path.GetFileName(path);
         _playingCount.text = "Playing " + (_index + 1) + " of " +
                              _audioClipPaths.Count;
         var preamblePath = path.Replace(".wav", ".txt");
