@@ -116,7 +116,6 @@ public class PlayGameVhsOptionsUi : Singleton<PlayGameVhsOptionsUi>
     
     public void FindSelected()
     {
-        AudioManager.Instance.PlayUiSfx(AudioManager.UiSfx.MenuSelect);
         ShowGameModeSelection(false);
     }
 
@@ -134,13 +133,11 @@ public class PlayGameVhsOptionsUi : Singleton<PlayGameVhsOptionsUi>
 
     public void WriteARiffSelected()
     {
-        AudioManager.Instance.PlayUiSfx(AudioManager.UiSfx.MenuSelect);
         GameModeSelected(GameMode.EnterRiff);
     }
     
     public void PickARiffSelected()
     {
-        AudioManager.Instance.PlayUiSfx(AudioManager.UiSfx.MenuSelect);
         GameModeSelected(GameMode.PickARiff);
     }
 
