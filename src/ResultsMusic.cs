@@ -5,6 +5,7 @@ public class ResultsMusic : Singleton<ResultsMusic>
 {
     private AudioSource _audioSource;
     private float _maxVolume;
+    private bool _isFadingOut;
 
     private void Awake()
     {
@@ -27,7 +28,7 @@ public class ResultsMusic : Singleton<ResultsMusic>
     public void Play()
     {
         // Sometimes the game is quitting and this is being played.
-        if (_audioSource == null || _audioSource.isPlaying)
+        if (_audioSource == null || (_audioSource.isPlaying && !_isFadingOut))
             return;
     
         StopAllCoroutines();
@@ -56,6 +57,7 @@ public class ResultsMusic : Singleton<ResultsMusic>
     private IEnumerator FadeMusic(bool play, float time = 0.3f)
     {
         float elapsed = 0;
+        _isFadingOut = !play;
         var currentVolume = _audioSource.volume;
         var endVolume = play ? _maxVolume : 0;
 
