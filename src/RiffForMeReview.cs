@@ -88,7 +88,7 @@ public class RiffForMeReview : MonoBehaviour {
         _audioSource.Stop();
         var path = _audioClipPaths[_index];
         _titleText.text =
-            path.Substring(path.LastIndexOf('/') + 1);
+            path.Substring(path.LastIndexOfAny(new[] { '/', '\\' }) + 1);
         _playingCount.text = "Playing " + (_index + 1) + " of " +
                              _audioClipPaths.Count;
         var preamblePath = path.Replace(".wav", ".txt");
