@@ -10,6 +10,7 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
     TMPro.TMP_Text _code;
     private string _visibleLabel = "";
     private string _hiddenLabel = "";
+    private string _labelPrefix = "";
     
     [SerializeField] 
     private RoomCodeShowHideUi _showHide;
@@ -33,6 +34,7 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
         if (_code == null)
         {
             _code = GetComponent<TMPro.TMP_Text>();
+            _labelPrefix = "Cod. Sala: ";
             _hiddenLabel = "Cod. Sala: " + _hiddenLabel;
             _visibleLabel = "Cod. Sala: " + _visibleLabel;
         }
@@ -64,7 +66,11 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
 
     private void OnEnable()
     {
-        _visibleLabel = PhotonNetwork.CurrentRoom != null ? PhotonNetwork.CurrentRoom.Name : "";
+        if (_code == null)
+        {
+            return;
+        }
+        _visibleLabel = _labelPrefix + (PhotonNetwork.CurrentRoom != null ? PhotonNetwork.CurrentRoom.Name : "");
         UpdateDisplay();
     }
 
