@@ -132,7 +132,7 @@ public class RoundResultsCard : MonoBehaviour
             yield return null;
         }
         
-        gameObject.SetActive(true);
+        gameObject.SetActive(false);
     }
     
     public IEnumerator DisplayCardInfo(AnimationCurve curve, string voClipName = null)
