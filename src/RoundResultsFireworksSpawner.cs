@@ -52,15 +52,24 @@ public class RoundResultsFireworksSpawner : MonoBehaviour
 
     private IEnumerator FadeAudio(float time = 2)
     {
+        var source = _sfxAudioSource;
+        float startVolume = source.volume;
         float elapsed = 0;
         while(elapsed <= time)
         {
             elapsed += UnityEngine.Time.deltaTime;
-            _sfxAudioSource.volume = Mathf.Lerp(1, 0, elapsed / time);
+            source.volume = Mathf.Lerp(startVolume, 0, elapsed / time);
             yield return null;
         }
 
-        DisposeAudioSource();
+        if (_sfxAudioSource == source)
+        {
+            DisposeAudioSource();
+        }
+        else
+        {
+            source.Stop();
+        }
     }
     
     private void OnDisable()
