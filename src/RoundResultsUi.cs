@@ -346,7 +346,7 @@ public class RoundResultsUi : MonoBehaviour
             cardRect.SetRotation(Mathf.Lerp(originalRotation, 0, elapsed / FEATURE_CARD_MOVEMENT_TIME));
             yield return null;
         }
-        cardRect.SetRotation(0);
+        cardRect.SetRotation(originalRotation);
         cardRect.anchoredPosition = initialPosition;
         cardRect.localScale = Vector3.one;
         card.transform.SetParent(_cardHolder);
