@@ -220,7 +220,7 @@ public class SaveDataGameSettings
         this.pickARiffIq = RiffBotIq.Hi;
         this.allowRiffForMe = true;
         this.allowRemotePlay = true;
-        this.kickInactiveAudienceMembers = true;
+        this.kickInactiveAudienceMembers = false;
         this.requireTwitchLogin = false;
         this.allowAudience = true;
         this.allowClientManagement = true;
