@@ -41,8 +41,8 @@ public class SaveDataManager
     private ISaveDataFileHandler _saveDataFileHandler;
 
     /// <summary>
-    /// The Steam handler calls back before LoadData returns and passes save true, so loading at
-    /// once writes the normalised data back. The check after it covers a handler that never calls
+    /// The Steam handler calls back before LoadData returns and passes save true unless the file
+    /// failed to parse, so loading at once writes the normalised data back. The check after it covers a handler that never calls
     /// back.
     /// </summary>
     private SaveDataManager()
@@ -187,6 +187,7 @@ public class SteamSaveDataFileManager : SaveDataManager.ISaveDataFileHandler
     public void LoadData(SaveDataManager.SaveDataLoadedEvent callback)
     {
         RtSaveData data = new RtSaveData();
+        bool save = true;
 
         string path = GetSaveDataPath();
 
@@ -201,6 +202,7 @@ public class SteamSaveDataFileManager : SaveDataManager.ISaveDataFileHandler
             catch (System.Exception ex)
             {
                 Debug.LogError(ex);
+                save = false;
             }
         }
         else
@@ -208,7 +210,7 @@ public class SteamSaveDataFileManager : SaveDataManager.ISaveDataFileHandler
             FixAspectRatioCamera.SetInitialStandaloneResolution();
         }
 
-        callback(data, true);
+        callback(data, save);
     }
 
     public void Save(RtSaveData data)
@@ -217,8 +219,9 @@ public class SteamSaveDataFileManager : SaveDataManager.ISaveDataFileHandler
         {
             File.WriteAllText(GetSaveDataPath(), JsonConvert.SerializeObject(data));
         }
-        catch(System.Exception)
+        catch(System.Exception ex)
         {
+            Debug.LogError(ex);
         }
     }
 }

@@ -47,5 +47,20 @@ public class BootTests : GameRun
         Assert.Empty(Errors);
     }
 
+    [Fact]
+    public void ASaveFileThatDoesNotParseIsKeptAsItIs()
+    {
+        BootToMainMenu();
+        string file = Directory.GetFiles(Application.persistentDataPath, "save_data.sav", SearchOption.AllDirectories).Single();
+        string broken = File.ReadAllText(file).Substring(0, 20);   // cut short, as a write stopped halfway leaves it
+        File.WriteAllText(file, broken);
+
+        Restart();
+        BootToMainMenu();
+        Engine.RunFrames(60);
+        Assert.Equal(broken, File.ReadAllText(file));
+        Assert.Contains("JsonReaderException", Assert.Single(Errors));   // the parse error, logged
+    }
+
     private static MenuButtonGroup MenuGroup() => LocalPlayWebMenu.Instance.transform.Find("Buttons").GetComponent<MenuButtonGroup>();
 }
