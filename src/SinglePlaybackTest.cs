@@ -148,6 +148,8 @@ public class SinglePlaybackTest : MonoBehaviour
             this._videoAudioSource.volume = 0;
         }
 
+        this._staticAudioSource.Play();
+
         // With no end time, the video stays muted until the clip ends, when LoopPointReached stops
         // the static.
         if (endTime == null)
