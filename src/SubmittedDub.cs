@@ -385,10 +385,10 @@ public class SubmittedDub
             this.dub = dub;
             this.gender = gender;
 
-            cutOffEndAmount = WtdTtsManager.Instance.GetTtsEndOfClipCutOffTime(languageCode);
+            cutOffEndAmount = WtdTtsManager.Instance.GetTtsEndOfClipCutOffTime(this.languageCode);
 
             // don't setup the audio clip for download yet, we wait for requests to be made in order.
-            WtdTtsManager.Instance.GenerateAudioClip(dub, gender, UpdateAudioClip, languageCode);
+            WtdTtsManager.Instance.GenerateAudioClip(dub, gender, UpdateAudioClip, this.languageCode);
         }
 
         public bool IsSfx()
