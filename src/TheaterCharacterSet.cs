@@ -174,9 +174,14 @@ public class TheaterCharacterSet : MonoBehaviour
                     continue;
                 }
 
-                // Only do new players if that param is passed
+                // Only do new players if that param is passed; existing ones are just moved to the new spacing
                 if (updateNewPlayersOnly && players[i].characterIndex >= 0)
                 {
+                    if (_playerCharacterMap.TryGetValue(players[i].playerId, out TheaterCharacter existingCharacter))
+                    {
+                        existingCharacter.SetXPosition(positions[i]);
+                        _orderedNameList[i].GetComponent<RectTransform>().SetXPosition(positions[i]);
+                    }
                     continue;
                 }
                 
