@@ -139,7 +139,7 @@ public class TheaterTransitionAnimator : MonoBehaviour
             yield return null;
         }
 
-        if (!on)
+        if (!on && !_hasShownAudienceText)
             _waitingForAudienceText.text = "";
 
         _fadingAudienceText = false;
