@@ -35,6 +35,7 @@ public class TwitchIntegrationModal : MonoBehaviour
     private const float _bgAlpha = 0.75f;
     private List<Graphic> _graphics;
     private string _originalConnectedChannel;
+    private bool _originalUseIntegration;
 
     private void StoreAlphaChangingGraphics()
     {
@@ -136,6 +137,7 @@ public class TwitchIntegrationModal : MonoBehaviour
         // Active first: the button group finds only the options of an active hierarchy.
         gameObject.SetActive(true);
         _originalConnectedChannel = SaveDataManager.Instance.GetGameSettings().twitchIntegrationChannel;
+        _originalUseIntegration = SaveDataManager.Instance.GetGameSettings().useTwitchIntegration;
         _menuGroup.enabled = false;
         _accessCodeInput.text = "";
         ResetPlaceholderText();
@@ -172,6 +174,7 @@ public class TwitchIntegrationModal : MonoBehaviour
         if (_originalConnectedChannel != null)
         {
             SaveDataManager.Instance.GetGameSettings().twitchIntegrationChannel = _originalConnectedChannel;
+            SaveDataManager.Instance.GetGameSettings().useTwitchIntegration = _originalUseIntegration;
         }
         
         enabled = false;
