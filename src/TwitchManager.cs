@@ -149,6 +149,7 @@ public class TwitchManager : Singleton<TwitchManager>
         if (webRequest.result != UnityWebRequest.Result.Success)
         {
             Debug.Log(webRequest.error);
+            webRequest.Dispose();
             yield break;
         }
 
@@ -156,6 +157,7 @@ public class TwitchManager : Singleton<TwitchManager>
         // is saved, then used directly through ConnectToChannelInternal, so the retry count is not
         // reset.
         string newToken = webRequest.downloadHandler.text;
+        webRequest.Dispose();
         if (!String.IsNullOrWhiteSpace(newToken))
         {
             _botAccessToken = newToken;
@@ -269,6 +271,7 @@ public class TwitchManager : Singleton<TwitchManager>
 
         if (www.error != null)
         {
+            www.Dispose();
             callback(null);
             yield break;
         }
@@ -284,6 +287,7 @@ public class TwitchManager : Singleton<TwitchManager>
             callback(null);
         }
 
+        www.Dispose();
         yield break;
     }
 }
