@@ -40,22 +40,24 @@ public class TwitchTokenVerificationTest : MonoBehaviour
     {
         Debug.Log("Checking for updated token");
 
-        UnityWebRequest webRequest = UnityWebRequest.Get("https://twitch-tokens.example/bot-access-token.txt");
-        yield return webRequest.SendWebRequest();
-        if (webRequest.result != UnityWebRequest.Result.Success)
+        using (UnityWebRequest webRequest = UnityWebRequest.Get("https://twitch-tokens.example/bot-access-token.txt"))
         {
-            Debug.Log(webRequest.error);
-            yield break;
-        }
+            yield return webRequest.SendWebRequest();
+            if (webRequest.result != UnityWebRequest.Result.Success)
+            {
+                Debug.Log(webRequest.error);
+                yield break;
+            }
 
-        // An empty or whitespace download is ignored and no further attempt is made; only a
-        // non-blank body triggers the retry, with the same username and channel.
-        string botAccessToken = webRequest.downloadHandler.text;
-        if (!String.IsNullOrWhiteSpace(botAccessToken))
-        {
-            Debug.Log("Got S3 Token");
-            TwitchConnectConfig config = new TwitchConnectConfig(_initTwitchConnectData.TwitchConnectConfig.Username, "oauth:" + botAccessToken, "samplechannel");
-            TwitchChatClient.instance.Init(config, S3TokenConnected, S3TokenError);
+            // An empty or whitespace download is ignored and no further attempt is made; only a
+            // non-blank body triggers the retry, with the same username and channel.
+            string botAccessToken = webRequest.downloadHandler.text;
+            if (!String.IsNullOrWhiteSpace(botAccessToken))
+            {
+                Debug.Log("Got S3 Token");
+                TwitchConnectConfig config = new TwitchConnectConfig(_initTwitchConnectData.TwitchConnectConfig.Username, "oauth:" + botAccessToken, "samplechannel");
+                TwitchChatClient.instance.Init(config, S3TokenConnected, S3TokenError);
+            }
         }
     }
 
