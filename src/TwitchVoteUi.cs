@@ -108,6 +108,7 @@ public class TwitchVoteUi : MonoBehaviour
     public void Show(float fadeTime, float delay)
     {
         _isVisible = true;
+        StopAllCoroutines();
         StartCoroutine(Fade(0f, 1f, fadeTime, delay));
     }
 
