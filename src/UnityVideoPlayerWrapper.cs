@@ -36,7 +36,7 @@ public class UnityVideoPlayerWrapper : IVideoPlayerWrapper {
         _videoPlayer.EnableAudioTrack(1, true);
 		
 		_videoPlayer.playOnAwake = false;
-		_videoPlayer.aspectRatio = VideoAspectRatio.FitInside;
+		_videoPlayer.aspectRatio = aspectRatio;
 		
 		_videoPlayer.prepareCompleted += VideoPrepareCompleted;
 		_videoPlayer.loopPointReached += LoopPointReached;
@@ -108,7 +108,9 @@ public class UnityVideoPlayerWrapper : IVideoPlayerWrapper {
 		
 		var clipSize = GetClipDimensions();
 		
-		float scale = _maxHeight/clipSize.y;
+		float scale = _videoPlayer.aspectRatio == VideoAspectRatio.FitOutside
+			? Mathf.Max(_maxWidth/clipSize.x, _maxHeight/clipSize.y)
+			: Mathf.Min(_maxWidth/clipSize.x, _maxHeight/clipSize.y);
 		rt.sizeDelta = clipSize * scale;
 
 		_videoPlayer.Play();
