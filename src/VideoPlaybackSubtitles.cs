@@ -29,6 +29,8 @@ public class VideoPlaybackSubtitles : Singleton<VideoPlaybackSubtitles>
 
     private Color _dubTextColor = Color.white;
 
+    private Coroutine _resizeRoutine;
+
     private void Awake()
     {
         SetText("");
@@ -51,13 +53,17 @@ public class VideoPlaybackSubtitles : Singleton<VideoPlaybackSubtitles>
         
         _sizingText.text = _text.text;
 
+        if (_resizeRoutine != null)
+            StopCoroutine(_resizeRoutine);
+        _resizeRoutine = null;
+
         if (string.IsNullOrWhiteSpace(text))
         {
             _overlayRect.gameObject.SetActive(false);
         }
         else
         {
-            StartCoroutine(ResizeOverlayRoutine());
+            _resizeRoutine = StartCoroutine(ResizeOverlayRoutine());
         }
     }
 
