@@ -239,10 +239,11 @@ public class VoiceChatManager : MonoBehaviour
             {
                 LoginSession.EndLogin(ar);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                VivoxLogError("e");
+                VivoxLogError("Login failed: " + e.Message);
                 LoginSession.PropertyChanged -= OnLoginSessionPropertyChanged;
+                LoginState = LoginState.LoggedOut;
             }
         });
     }
@@ -265,18 +266,24 @@ public class VoiceChatManager : MonoBehaviour
         _currentChannel.Participants.BeforeKeyRemoved += OnParticipantRemoved;
         _currentChannel.Participants.AfterValueUpdated += OnParticipantValueUpdated;
         _currentChannel.MessageLog.AfterItemAdded += OnMessageLogReceived;
+        var channel = _currentChannel;
 
         _currentChannel.BeginConnect(chatCapability != ChatCapability.TextOnly, chatCapability != ChatCapability.AudioOnly, switchTransmission, _currentChannel.GetConnectToken(_tokenKey, _tokenExpiration), result =>
         {
             try
             {
+                _currentChannel.EndConnect(result);
                 VoiceChatSpeakersUi.INSTANCE.gameObject.SetActive(true);
                 OnConnectedToChannel?.Invoke();
-                _currentChannel.EndConnect(result);
             }
             catch (Exception e)
             {
                 VivoxLogError("Could not connect to voice channel: " + e.Message);
+                channel.PropertyChanged -= OnChannelPropertyChanged;
+                channel.Participants.AfterKeyAdded -= OnParticipantAdded;
+                channel.Participants.BeforeKeyRemoved -= OnParticipantRemoved;
+                channel.Participants.AfterValueUpdated -= OnParticipantValueUpdated;
+                channel.MessageLog.AfterItemAdded -= OnMessageLogReceived;
                 _currentChannel = null;
             }
         });
@@ -603,7 +610,7 @@ public class VoiceChatManager : MonoBehaviour
         ValidateArgs(new object[] { sender, valueEventArg });
         _ = ((IReadOnlyDictionary<string, IParticipant>)sender)[valueEventArg.Key];
 
-        string username = valueEventArg.Value.Account.DisplayName;
+        string username = valueEventArg.Value.Account.Name;
         var channelId = valueEventArg.Value.ParentChannelSession.Key;
         switch (valueEventArg.PropertyName)
         {
