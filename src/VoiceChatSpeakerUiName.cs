@@ -20,7 +20,7 @@ public class VoiceChatSpeakerUiName : MonoBehaviour
     }
     public void UpdateDisplay(string displayName)
     {
-        var wasEmpty = _nameText.text != name;
+        var wasEmpty = _nameText.text != displayName;
 
         if(_arabicText == null) {
             _arabicText = _plainText.gameObject.AddComponent<ArabicText>();
