@@ -135,7 +135,8 @@ public class VoteOnDubsUi : MonoBehaviour
 
         videoPlayer.Play(_videoPlaybackTarget);
 
-        StartCoroutine(WaitAndPlayDub());
+        if (_dubPlaybackIndex < _dubs.Count)
+            StartCoroutine(WaitAndPlayDub());
     }
 
     private IEnumerator WaitAndPlayDub()
@@ -265,6 +266,9 @@ public class VoteOnDubsUi : MonoBehaviour
 
     private void UserVotedForDub(int index)
     {
+        if (index >= _dubs.Count)
+            return;
+
         GameManagerOld.INSTANCE.SubmitVote(_dubs[index].userId);
         WaitForVotes();
     }

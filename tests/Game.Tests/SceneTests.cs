@@ -27,13 +27,13 @@ public class SceneTests : GameRun
         public readonly HashSet<string> Spoken = new HashSet<string>();
         public int HostDubs;
         public string List;
-        public bool Ended;
+        public bool Ended, NoneClicked;
     }
 
     [Fact]
     public void OlderFlowPlaysARoundWithTwoPhonesToTheVotesResult()
     {
-        var round = PlayOlderFlowRound("Ann", "Bob");
+        var round = PlayOlderFlowRound(new[] { "Ann", "Bob" });
         Assert.True(round.Ended, "no end of game; the list shows: " + round.List);
         Assert.Equal(2, round.HostDubs);
         Assert.Equal(6, round.Spoken.Count);   // each clip's two riffs spoken over it, with their subtitle
@@ -52,7 +52,7 @@ public class SceneTests : GameRun
     [Fact]
     public void OlderFlowGivesEachOfFivePlayersTwoClipsAndEndsTheRound()
     {
-        var round = PlayOlderFlowRound("Ann", "Bob", "Cid", "Dee");
+        var round = PlayOlderFlowRound(new[] { "Ann", "Bob", "Cid", "Dee" });
         // Five clips, each riffed by two: two for each player, so the round does not wait on anyone's second riff.
         Assert.Equal(5, round.Clips.Count);
         Assert.All(round.Clips.Values, n => Assert.Equal(2, n));
@@ -61,10 +61,22 @@ public class SceneTests : GameRun
         Assert.Empty(Errors);
     }
 
+    [Fact]
+    public void OlderFlowVoteOnAClipWithOneRiffTakesTheVoteForIt()
+    {
+        // Ann's riff for the clip she shares with the host goes out twice, none for her clip with Bob: that clip has
+        // Bob's riff alone, and the host's second button shows <None>.
+        var round = PlayOlderFlowRound(new[] { "Ann", "Bob" }, firstPhoneSendsOneRiffTwice: true);
+        Assert.True(round.NoneClicked);
+        Assert.True(round.Ended, "no end of game; the list shows: " + round.List);
+        Assert.Contains(round.Results, r => r.Contains("Bob\n\"Bob riff") && r.Contains("Votes: 1") && !r.Contains("Ann") && !r.Contains("Host"));
+        Assert.Empty(Errors);
+    }
+
     /// <summary>The Launcher's Remote game → the main menu → a room created as "Host" with the phones joined; each
     /// phone riffs its clips when the round starts and votes for the host's riff; the host types its riffs and votes
-    /// Riff 1; runs until the end of game scores (200 s at most).</summary>
-    private OlderRound PlayOlderFlowRound(params string[] names)
+    /// Riff 1 (first trying Riff 2 where it shows &lt;None&gt;); runs until the end of game scores (200 s at most).</summary>
+    private OlderRound PlayOlderFlowRound(string[] names, bool firstPhoneSendsOneRiffTwice = false)
     {
         Assert.True(SceneManager.Open("Launcher"));
         Engine.RunFrames(2);
@@ -99,11 +111,17 @@ public class SceneTests : GameRun
                         foreach (var command in (string[])args[0])
                             round.Clips[command.Split('|')[0]] = round.Clips.GetValueOrDefault(command.Split('|')[0]) + 1;
                     if ((string)rpc[1] == "StartGameRPC" && ownDubs[phone].Count == 0)
-                        foreach (var command in ((string[])args[0]).Where(c => c.StartsWith(phone.UserId + "|")))
+                    {
+                        var commands = (string[])args[0];
+                        var clips = commands.Where(c => c.StartsWith(phone.UserId + "|")).Select(c => c.Split('|')[1]).ToList();
+                        if (firstPhoneSendsOneRiffTwice && phone == phones[0])
+                            clips = Enumerable.Repeat(clips.Single(c => commands.Contains(hostId + "|" + c)), 2).ToList();
+                        foreach (var clip in clips)
                         {
                             ownDubs[phone].Add(System.Guid.NewGuid().ToString());
-                            phone.RPC(1, "SubmitDubRPC", ownDubs[phone].Last(), command.Split('|')[1], phone.LocalPlayer.NickName + " riff " + ownDubs[phone].Count, null);
+                            phone.RPC(1, "SubmitDubRPC", ownDubs[phone].Last(), clip, phone.LocalPlayer.NickName + " riff " + ownDubs[phone].Count, null);
                         }
+                    }
                     if ((string)rpc[1] == "ShowDubsAndVoteRPC" && !((string[])args[0]).Any(ownDubs[phone].Contains))
                         voters.Add(phone);
                 }
@@ -124,6 +142,12 @@ public class SceneTests : GameRun
             }
             var subtitle = GameObject.Find("Game/Canvas/Vote/Subtitle");
             if (subtitle != null && Crosstales.RTVoice.Speaker.Instance.isSpeaking) round.Spoken.Add(subtitle.GetComponent<TMP_Text>().text);
+            var none = GameObject.Find("Game/Canvas/Vote/Buttons/Riff2");
+            if (none != null && none.activeInHierarchy && none.GetComponentInChildren<TMP_Text>().text == "<None>")
+            {
+                none.GetComponent<Button>().onClick.Invoke();
+                round.NoneClicked = true;
+            }
             var vote = GameObject.Find("Game/Canvas/Vote/Buttons/Riff1");
             if (vote != null && vote.activeInHierarchy) vote.GetComponent<Button>().onClick.Invoke();
             if (list.text.StartsWith("Voting Results:") && !round.Results.Contains(list.text)) round.Results.Add(list.text);
