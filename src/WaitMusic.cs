@@ -34,12 +34,14 @@ public class WaitMusic : Singleton<WaitMusic>
 
         _playing = true;
         StopAllCoroutines();
-        _audioSource.Play();
+        if (!_audioSource.isPlaying)
+            _audioSource.Play();
         StartCoroutine(FadeAudioSource(1));
     }
 
     public void ForcePlayFullVolume()
     {
+        _playing = true;
         StopAllCoroutines();
 
         if (!_audioSource.isPlaying)
