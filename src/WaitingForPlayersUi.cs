@@ -294,7 +294,7 @@ public class WaitingForPlayersUi : Singleton<WaitingForPlayersUi>
 
 		// The emptied text marks it as hidden for UpdateAudienceText and
 		// ShowWaitingForModeratorText.
-		if (!on)
+		if (!on && !_hasShownAudienceText)
 			_waitingForAudienceText.text = "";
 
 		_fadingAudienceText = false;
