@@ -1603,7 +1603,7 @@ public class GameDataHelper
 
         bool tts = SaveDataManager.Instance.GetGameSettings().riffForMeTts && _gameMode == GameMode.EnterRiff;
         DubForMeManager.DubForMeData? dubForMeData = null;
-        PickARiffHelper.PickARiffData dubForMeData2 = null;
+        PickARiffHelper.PickARiffData pickARiffData = null;
         string subtitle = string.Empty;
         string audioClipPath = string.Empty;
 
@@ -1614,9 +1614,9 @@ public class GameDataHelper
                 _pickARiffHelper = new PickARiffHelper();
             }
 
-            dubForMeData2 = _pickARiffHelper.GetRandomPickARiff();
-            subtitle = dubForMeData2.subtitleText;
-            audioClipPath = dubForMeData2.audioFilePath;
+            pickARiffData = _pickARiffHelper.GetRandomPickARiff();
+            subtitle = pickARiffData.subtitleText;
+            audioClipPath = pickARiffData.audioFilePath;
 
             if (playerID == "RIFF_BOT")
             {
@@ -1638,10 +1638,10 @@ public class GameDataHelper
         sub.isRiffForMe = true;
         if (!tts)
         {
-            if (dubForMeData2 != null)
+            if (pickARiffData != null)
             {
-                DubForMeManager.Instance.StoreDub(sub, dubForMeData2.audioFilePath,
-                    dubForMeData2.subtitleText);
+                DubForMeManager.Instance.StoreDub(sub, pickARiffData.audioFilePath,
+                    pickARiffData.subtitleText);
             }
             else
             {

@@ -1302,16 +1302,16 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
             {
                 return;
             }
-            string videOverlay = _theEndVideo.PrepareVideo();
+            string theEndClip = _theEndVideo.PrepareVideo();
             if (_gameDataHelper.HasStreamingClientUsers())
             {
                 RaiseEvent(LocalPlayEventType.PrepareTheEndClip, new Dictionary<string, object>
                 {
-                    { "clip", videOverlay }
+                    { "clip", theEndClip }
                 });
             }
 
-            Utils.SetRoomProperty("theEndClip", videOverlay);
+            Utils.SetRoomProperty("theEndClip", theEndClip);
         }
         else
         {
@@ -2691,10 +2691,10 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
 
         if (PhotonNetwork.CurrentRoom.GetLocalPlayGameManager() == playerId)
         {
-            string photonGui = PhotonNetwork.CurrentRoom.ComputeGameManager(_gameDataHelper.GetBannedPlayers());
-            if (photonGui != null)
+            string gameManagerId = PhotonNetwork.CurrentRoom.ComputeGameManager(_gameDataHelper.GetBannedPlayers());
+            if (gameManagerId != null)
             {
-                SetRoomProperty(GAME_MANAGER_ROOM_PROP, photonGui);
+                SetRoomProperty(GAME_MANAGER_ROOM_PROP, gameManagerId);
             }
         }
         SetRoomProperty(PLAYER_AND_COLOR_PROP, PlayerAndColor.Serialize(_gameDataHelper.GetPlayers()));

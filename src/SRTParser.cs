@@ -122,7 +122,7 @@ public class SRTParser
 		// Each block is read in three states: an index line, a "from --> to" timing line, then
 		// text until a blank line. A line that doesn't fit the current state is skipped without
 		// leaving that state.
-		eReadState antyFucki = eReadState.Index;
+		eReadState readState = eReadState.Index;
 
 		_subtitles = new List<SubtitleBlock>();
 
@@ -135,7 +135,7 @@ public class SRTParser
 		{
 			string line = allLines[i].Replace("\r", string.Empty).Replace("\n", string.Empty);
 
-			switch (antyFucki)
+			switch (readState)
 			{
 				case eReadState.Index:
 					float parsedIndex;
@@ -143,7 +143,7 @@ public class SRTParser
 					{
 						tmpIndex = Mathf.FloorToInt(parsedIndex);
 
-						antyFucki = eReadState.Time;
+						readState = eReadState.Time;
 					}
 					break;
 				case eReadState.Time:
@@ -160,7 +160,7 @@ public class SRTParser
 						tmpFrom = ts0.TotalSeconds;
 						tmpTo = ts1.TotalSeconds;
 
-						antyFucki = eReadState.Text;
+						readState = eReadState.Text;
 					}
 
 					break;
@@ -184,7 +184,7 @@ public class SRTParser
 						}
 
 						tmpText = string.Empty;
-						antyFucki = eReadState.Index;
+						readState = eReadState.Index;
 					}
 					break;
 			}
