@@ -262,12 +262,12 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
 
                 if (SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers())
                 {
-                    maxPlayers += 12;
+                    maxPlayers += RtConstants.MAX_AUDIENCE;
                 }
 
                 if (GameDataHelper.Instance.AllowStreamingClients())
                 {
-                    maxPlayers += 5;
+                    maxPlayers += RtConstants.MAX_STREAMING_USERS;
                 }
 
                 _needCreateRoomAsHost = false;
@@ -305,7 +305,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
 
         _createGameAttemptCount += 1;
 
-        if (_createGameAttemptCount > 50)
+        if (_createGameAttemptCount > RtConstants.MAX_CREATE_ROOM_ATTEMPTS)
         {
             OnCheckedNetworkState(AlertUi.AlertType.CouldNotConnect);
             return;
@@ -436,8 +436,8 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
         if (GameDataHelper.Instance.IsRemoteClient())
         {
 
-            int remotePlayerVersion = (int)PhotonNetwork.CurrentRoom.CustomProperties.Get("remote_play_version", 2);
-            if (remotePlayerVersion != 2)
+            int remotePlayerVersion = (int)PhotonNetwork.CurrentRoom.CustomProperties.Get("remote_play_version", RtConstants.REMOTE_PLAY_VERSION);
+            if (remotePlayerVersion != RtConstants.REMOTE_PLAY_VERSION)
             {
                 if (JoiningCurrentRoomFailed())
                 {
@@ -445,7 +445,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
                 }
 
                 // remote player only supports one version of the remote play protocol, this client supports both.  We need to disconnect since there is a remote player version mismatch.
-                AlertUi.AlertType alertType = (remotePlayerVersion > 2) ? AlertUi.AlertType.ClientVersionTooOld : AlertUi.AlertType.HostVersionTooOld;
+                AlertUi.AlertType alertType = (remotePlayerVersion > RtConstants.REMOTE_PLAY_VERSION) ? AlertUi.AlertType.ClientVersionTooOld : AlertUi.AlertType.HostVersionTooOld;
                 AlertUi.Instance.Open(alertType);
                 LocalPlayWebGameManager.Instance.Quit(false);
             }
@@ -501,22 +501,22 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
                 {"repeat_clip", gameSettings.repeatClip },
                 {"profanity_filter", (int) profanityFilterType},
                 {"bad_word_filter", profanityFilterType == ProfanityFilterType.Strict},
-                {"min_players", 2},
+                {"min_players", RtConstants.MIN_PLAYERS},
                 {"client_can_manage", gameSettings.allowClientManagement},
                 {"js_version", "1"},
                 {"inline_sfx", AudioManager.Instance.GetInlineSfxForFrontEnd()},
                 {"requires_twitch", Utils.RequireTwitchLogin()},
                 {"unity_version", Application.version},
-                {"max_dub_length", 150},
+                {"max_dub_length", RtConstants.MAX_DUB_LENGTH_CHARACTERS},
                 {"languages", WtdTtsManager.Instance.GetLanguageOptionsForFrontEnd()},
                 {"allow_no_score_mode", RtConstants.ALLOW_NO_SCORE_MODE},
                 {"game_mode", (int) LocalPlayWebGameManager.Instance.GetGameMode()},
-                {"remote_play_version", 2},
-                {"cp", 8},
+                {"remote_play_version", RtConstants.REMOTE_PLAY_VERSION},
+                {"cp", VideoClipPatchHelper.CURRENT_CLIP_VERSION},
                 {"mmdv", MatchMakingManager.MATCHMAKING_DEV_MODE},
                 {"max_refresh_hand_count", GameDataHelper.Instance.GetMaxRefreshCount()},
                 {"host_platform", "STEAM"},
-                {"riff_for_me_penalty", 0.75f},
+                {"riff_for_me_penalty", RtConstants.RIFF_FOR_ME_PENALTY},
                 {"auto_refresh_par", gameSettings.refreshHandEachRound },
                 {"can_join_mid_game", gameSettings.allowJoinMidGame && RtConstants.AllowRandomMatchmaking()}, // ALLOW_RANDOM_MATCHMAKING is honored for canJoinMidGame
                 {"ams", GameDataHelper.Instance.GetAvailableMatchmakingSpots() },
@@ -695,7 +695,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
     {
         List<RoomInfo> list = _rooms.Where(x =>
             x.CustomProperties.GetGameMode() == SaveDataManager.Instance.GetGameSettings().gameMode
-            && x.CustomProperties.GetRemotePlayVersion() == 2
+            && x.CustomProperties.GetRemotePlayVersion() == RtConstants.REMOTE_PLAY_VERSION
             && !MatchMakingManager.GetRecentlyQuitGamesToBlock().Contains(x.Name)
             && !_failedToJoinRandomRooms.Contains(x.Name)
             && x.CustomProperties.GetMatchMakingAvailableSlots() > 0
@@ -709,7 +709,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
 
         ProfanityFilterType myProfanityFilterType = SaveDataManager.Instance.GetGameSettings().profanityFilterType;
         _roomName = list
-            .OrderByDescending(x => x.CustomProperties.GetClipPackVersion() <= 8) // host clip pack version this client supports
+            .OrderByDescending(x => x.CustomProperties.GetClipPackVersion() <= VideoClipPatchHelper.CURRENT_CLIP_VERSION) // host clip pack version this client supports
             .ThenByDescending(x => x.CustomProperties.GetRemainingRounds() >= 2)
             .ThenByDescending(x => myProfanityFilterType == ProfanityFilterType.Strict && x.CustomProperties.GetProfanityFilter() == ProfanityFilterType.Strict) // match strictness to make two groups
             .ThenByDescending(x => x.CustomProperties.GetRemainingRounds()) // Prefer games with more riffs remaining.
@@ -731,7 +731,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
     {
         _noRandomRoomRetryCount++;
 
-        if (_noRandomRoomRetryCount <= 30)
+        if (_noRandomRoomRetryCount <= RtConstants.MATCHMAKING_NO_ROOM_RETRY_COUNT)
         {
             StartCoroutine(DelayedLookForRoom()); // temp try to solve back to back failure issue
         }
@@ -745,7 +745,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
 
     private IEnumerator DelayedLookForRoom()
     {
-        yield return Yielders.Get(1f);
+        yield return Yielders.Get(RtConstants.MATCHMAKING_NO_ROOM_FOUND_DELAY);
         TryJoinNextRandomRoom();
     }
 }

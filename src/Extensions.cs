@@ -146,7 +146,7 @@ public static class Extensions {
         propHash[PLATFORM_PROPERTY] = "STEAM";
         propHash[VOICE_CHAT_DISPLAY_NAME] = VoiceChatManager.Instance.GetVoiceChatDisplayName();
         propHash[VOICE_CHAT_ID] = VoiceChatManager.Instance.GetVoiceChatId();
-        propHash[CLIP_PATCH_VERSION] = 8;
+        propHash[CLIP_PATCH_VERSION] = VideoClipPatchHelper.CURRENT_CLIP_VERSION;
         player.SetCustomProperties(propHash);
     }
 
@@ -400,7 +400,7 @@ public static class Extensions {
     }
 
     public static int GetRemotePlayVersion(this ExitGames.Client.Photon.Hashtable customProperties) {
-        return (int)customProperties.Get("remote_play_version", 2);
+        return (int)customProperties.Get("remote_play_version", RtConstants.REMOTE_PLAY_VERSION);
     }
     
     public static int GetRemainingRounds(this ExitGames.Client.Photon.Hashtable customProperties) {
@@ -420,7 +420,7 @@ public static class Extensions {
     }
     
     public static int GetClipPackVersion(this ExitGames.Client.Photon.Hashtable customProperties) {
-        return (int) customProperties.Get("cp", 8);
+        return (int) customProperties.Get("cp", VideoClipPatchHelper.CURRENT_CLIP_VERSION);
     }
     
 }

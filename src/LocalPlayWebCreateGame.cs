@@ -67,7 +67,7 @@ public class LocalPlayWebCreateGame : MonoBehaviourPunCallbacks
         byte maxPlayers = 7;
         if (SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers())
         {
-            maxPlayers = (byte) (maxPlayers + 12);
+            maxPlayers = (byte) (maxPlayers + RtConstants.MAX_AUDIENCE);
         }
 
         PhotonNetwork.CreateRoom(_roomName, new RoomOptions { PublishUserId = true, MaxPlayers = maxPlayers });
@@ -77,7 +77,7 @@ public class LocalPlayWebCreateGame : MonoBehaviourPunCallbacks
     {
         Debug.LogError("OnCreateRoomFailed " + message);
         _createGameAttemptCount++;
-        if (_createGameAttemptCount > 50)
+        if (_createGameAttemptCount > RtConstants.MAX_CREATE_ROOM_ATTEMPTS)
         {
             Debug.Log("Error creating new game, please try again.");
             SceneManager.LoadScene("LocalPlayWebMenu");
@@ -112,7 +112,7 @@ public class LocalPlayWebCreateGame : MonoBehaviourPunCallbacks
         Debug.Log("Joined room " + PhotonNetwork.CurrentRoom.Name);
 
         var customRoomProps = new Hashtable();
-        customRoomProps.Add("min_players", 2);
+        customRoomProps.Add("min_players", RtConstants.MIN_PLAYERS);
         customRoomProps.Add("client_can_manage", SaveDataManager.Instance.GetGameSettings().allowClientManagement);
         PhotonNetwork.CurrentRoom.SetCustomProperties(customRoomProps);
 

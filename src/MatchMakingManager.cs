@@ -35,7 +35,7 @@ public class MatchMakingManager
     {
         if (_recentlyQuitGames.Count == 0) return;
 
-        _recentlyQuitGames = _recentlyQuitGames.Where(x => x.lastQuitTime + 300 > UnityEngine.Time.time).ToList();
+        _recentlyQuitGames = _recentlyQuitGames.Where(x => x.lastQuitTime + RtConstants.MATCHMAKING_QUIT_ROOM_TIMEOUT > UnityEngine.Time.time).ToList();
     }
 
     public static System.Collections.Generic.List<string> GetRecentlyQuitGamesToBlock()
@@ -43,7 +43,7 @@ public class MatchMakingManager
         CleanupRecentlyQuit();
 
         return _recentlyQuitGames
-            .Where(x => x.count >= 2 || x.lastQuitTime + 60 > UnityEngine.Time.time)
+            .Where(x => x.count >= RtConstants.QUIT_ROOM_BLOCK_MATCHMAKING_COUNT || x.lastQuitTime + RtConstants.MATCHMAKING_QUIT_ROOM_IMMEDIATE_TIMEOUT > UnityEngine.Time.time)
             .Select(x => x.roomName)
             .ToList();
     }
