@@ -350,7 +350,7 @@ public class GameDataHelper
             _lifetimeAudienceIds.Add(userId);
         }
 
-        if (CanTwitchPlay() && totalPlayerCount < 6)
+        if (CanTwitchPlay() && totalPlayerCount < RtConstants.MAX_LOCAL_PLAYERS)
         {
             prevMaxColorCount++;
             totalPlayerCount++;
@@ -395,7 +395,7 @@ public class GameDataHelper
         //2 non-Riff Bot players -> always add Riff Bot
         //or Riff Bot game setting set
         if (totalPlayerCount == 2 ||
-            (totalPlayerCount < 6 && totalPlayerCount != 1 && SaveDataManager.Instance.GetGameSettings()
+            (totalPlayerCount < RtConstants.MAX_LOCAL_PLAYERS && totalPlayerCount != 1 && SaveDataManager.Instance.GetGameSettings()
                 .includeRiffBotPlayer))
         {
             var riffBotId = "RIFF_BOT";
@@ -486,7 +486,7 @@ public class GameDataHelper
     {
         if (IsHost())
         {
-            return _playerUserIds.Count < 2 && RtConstants.ALLOW_NO_SCORE_MODE;
+            return _playerUserIds.Count < RtConstants.MIN_PLAYERS && RtConstants.ALLOW_NO_SCORE_MODE;
         }
         
         PhotonNetwork.CurrentRoom.CustomProperties.TryGetValue("skip_score_and_voting", out var skip);
@@ -506,7 +506,7 @@ public class GameDataHelper
         Singleton<HeaderRoomInfo>.Instance.UpdateWebsiteLabel(
             !SkipScoreAndVoting()
             && SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers()
-            && _audienceUserIds.Count < 12);
+            && _audienceUserIds.Count < RtConstants.MAX_AUDIENCE);
     }
 
     private void InitDisconnectedAtWaitingForInputPlayerIds()
@@ -955,7 +955,7 @@ public class GameDataHelper
 
             if (dub.isRiffForMe)
             {
-                score = Mathf.RoundToInt(score * 0.75f);
+                score = Mathf.RoundToInt(score * RtConstants.RIFF_FOR_ME_PENALTY);
             }
 
             var fullVotes = votesPerDub[dub.id];
@@ -1405,9 +1405,9 @@ public class GameDataHelper
         var languageCode = submission.languageCode;
         
         dub = dub.Replace('\n', ' ');
-        if (dub.Length > 150 + AudioManager.MAX_SFX_REPLACEMENT_LENGTH + 2)
+        if (dub.Length > RtConstants.MAX_DUB_LENGTH_CHARACTERS + AudioManager.MAX_SFX_REPLACEMENT_LENGTH + 2)
         {
-            dub = dub.Substring(0, 150 + AudioManager.MAX_SFX_REPLACEMENT_LENGTH + 2);
+            dub = dub.Substring(0, RtConstants.MAX_DUB_LENGTH_CHARACTERS + AudioManager.MAX_SFX_REPLACEMENT_LENGTH + 2);
         }
 
         dub = Utils.SanitizeDubInput(dub);
@@ -1902,7 +1902,7 @@ public class GameDataHelper
         if (_riffBotPlaying)
         {
             var newExpectedPlayerCount = _playerUserIds.Count + _joinMidGameToProcessPlayers.Count;
-            if (newExpectedPlayerCount > 6)
+            if (newExpectedPlayerCount > RtConstants.MAX_LOCAL_PLAYERS)
             {
                 RemoveRiffBotAsPlayer();
             }
@@ -1912,7 +1912,7 @@ public class GameDataHelper
             }
         }
 
-        if (_riffBotPlaying && _playerUserIds.Count >= 6)
+        if (_riffBotPlaying && _playerUserIds.Count >= RtConstants.MAX_LOCAL_PLAYERS)
         {
             RemoveRiffBotAsPlayer();
         }
@@ -1930,7 +1930,7 @@ public class GameDataHelper
         List<string> newPlayerIds = new List<string>();
         foreach (var photonPlayer in _joinMidGameToProcessPlayers)
         {
-            if (_playerUserIds.Count >= 6)
+            if (_playerUserIds.Count >= RtConstants.MAX_LOCAL_PLAYERS)
             {
                 CheckAddAudienceMember(photonPlayer, false);
                 continue;
@@ -2033,7 +2033,7 @@ public class GameDataHelper
             return false;
         }
 
-        var maxPlayersMinChattersMinRiffBot = 6;
+        var maxPlayersMinChattersMinRiffBot = RtConstants.MAX_LOCAL_PLAYERS;
         if (_twitchChatPlaying)
         {
             maxPlayersMinChattersMinRiffBot -= 1;
@@ -2098,7 +2098,7 @@ public class GameDataHelper
             SaveDataGameSettings settings = SaveDataManager.Instance.GetGameSettings();
             if (settings.ShouldAllowAudiencePlayers() && !SkipScoreAndVoting())
             {
-                if (_audienceUserIds.Count >= 12)
+                if (_audienceUserIds.Count >= RtConstants.MAX_AUDIENCE)
                 {
                     LocalPlayWebGameManager.RaiseEvent(LocalPlayWebGameManager.LocalPlayEventType.AudienceFullKickUser,
                         userId);
@@ -2263,13 +2263,13 @@ public class GameDataHelper
 
     public bool HasMaxStreamingClientUsers()
     {
-        return GetStreamingClientUserIds().Count >= 5;
+        return GetStreamingClientUserIds().Count >= RtConstants.MAX_STREAMING_USERS;
     }
 
     public int GetAvailableStreamingClientSlots()
     {
         var remoteClients = PhotonNetwork.CurrentRoom.Players.Values.Count(x => x.IsUnityAppPlayer() && !x.IsServer());
-        return 5 - remoteClients;
+        return RtConstants.MAX_STREAMING_USERS - remoteClients;
     }
 
     public void SetStreamingClientUsers(string[] ids)
@@ -2700,8 +2700,8 @@ public class GameDataHelper
 
     public int GetAvailableMatchmakingSpots()
     {
-        var totalPlayerSpots = 5 - _streamingClientUserIds.Count;
-        var matchmakingSpots = 6 -
+        var totalPlayerSpots = RtConstants.MAX_STREAMING_USERS - _streamingClientUserIds.Count;
+        var matchmakingSpots = RtConstants.MAX_LOCAL_PLAYERS -
                                PunCallbackSingleton<LocalPlayWebGameManager>.Instance.GetPlayerIds()
                                    .Count(x => x != "RIFF_BOT");
 

@@ -225,7 +225,7 @@ public class LocalPlayDubPlayback : MonoBehaviour {
             .Sum(i => i.audioClip.length);
         
         for (int i = 0; i < dub.toPlayback.Count; i++) {
-            if (ttsLength > 15f) {
+            if (ttsLength > RtConstants.MAX_TTS_PLAYBACK_TIME) {
                 break;
             }
             SubmittedDub.DubPlaybackHelper playback = dub.toPlayback[i];

@@ -175,7 +175,7 @@ public class LocalPlayVideoToDub : MonoBehaviour {
         if (widthScale > heightScale) {
             currentWidth = clipDimensions.x * heightScale;
         }
-        Singleton<VideoPlaybackSubtitles>.Instance.UpdateTextWidth(currentWidth - 60f - Utils.GetAdditionalSubtitlePadding(_clipName));
+        Singleton<VideoPlaybackSubtitles>.Instance.UpdateTextWidth(currentWidth - RtConstants.SUBTITLE_PADDING - Utils.GetAdditionalSubtitlePadding(_clipName));
     }
 
     private IEnumerator DubPlaybackSubtitles(SRTParser srtParser) {

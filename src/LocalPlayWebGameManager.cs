@@ -878,7 +878,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
 
             _canSubmitRiffForModeration = false;
 
-            _waitingForPlayerCountdown = 20;
+            _waitingForPlayerCountdown = RtConstants.SUBMISSION_MODERATION_COUNTDOWN;
             lastCountdownTime = -1;
             while
             (
@@ -1129,7 +1129,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
 
                 _waitingForPlayerCountdown -= Time.deltaTime;
 
-                if (audienceCheckKick == null && _waitingForPlayerCountdown <= 15)
+                if (audienceCheckKick == null && _waitingForPlayerCountdown <= RtConstants.MIN_VOTE_TIME_KICK_AUDIENCE)
                 {
                     audienceCheckKick = _gameDataHelper.GetAudienceUserIds();
                 }
@@ -1637,9 +1637,9 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
         {
             var userData = JsonUtility.FromJson<TwitchUserData>(responseText);
             string twitchDisplayName = userData.data[0].display_name;
-            if (twitchDisplayName.Length > 10)
+            if (twitchDisplayName.Length > RtConstants.MAX_PLAYER_NAME_LENGTH)
             {
-                twitchDisplayName = twitchDisplayName.Substring(0, 10);
+                twitchDisplayName = twitchDisplayName.Substring(0, RtConstants.MAX_PLAYER_NAME_LENGTH);
             }
             player.NickName = twitchDisplayName;
         }

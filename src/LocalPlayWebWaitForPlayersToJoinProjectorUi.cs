@@ -302,11 +302,11 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         {
             UpdateTitle("Esperando a que empiece la partida");
         }
-        else if(_playerJoinOrder.Count < 6)
+        else if(_playerJoinOrder.Count < RtConstants.MAX_LOCAL_PLAYERS)
         {
             UpdateTitle("Esperando que se unan jugadores...");
         }
-        else if (SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers() && _audienceJoinOrder.Count < 12)
+        else if (SaveDataManager.Instance.GetGameSettings().ShouldAllowAudiencePlayers() && _audienceJoinOrder.Count < RtConstants.MAX_AUDIENCE)
         {
             UpdateTitle("Unete al publico");
         }
@@ -343,7 +343,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         }
 
         AudioClip chosenClip;
-        if (_playerJoinOrder.Count < 6)
+        if (_playerJoinOrder.Count < RtConstants.MAX_LOCAL_PLAYERS)
         {
             _playersMap[internalId] = newPlayer;
             _playerJoinOrder.Add(internalId);
@@ -634,7 +634,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
             ResetMenuButtonGroup();
             return;
         }
-        _haveEnoughPlayers = _playerJoinOrder.Count >= 2 || (RtConstants.ALLOW_NO_SCORE_MODE && _playerJoinOrder.Count > 0);
+        _haveEnoughPlayers = _playerJoinOrder.Count >= RtConstants.MIN_PLAYERS || (RtConstants.ALLOW_NO_SCORE_MODE && _playerJoinOrder.Count > 0);
 
         _startGameButtonHolder.gameObject.SetActive(_haveEnoughPlayers && GameDataHelper.Instance.IsHost());
         _startGameButton.gameObject.SetActive(_haveEnoughPlayers && GameDataHelper.Instance.IsHost());
@@ -697,7 +697,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
         _countingDownToPlay = true;
         UpdateUi();
 
-        var countdownTime = 3.0f;
+        var countdownTime = RtConstants.START_GAME_COUNTDOWN_TIME;
         var prevTimeString = Mathf.CeilToInt(countdownTime).ToString();
 
         UpdateCountdown(prevTimeString);
@@ -825,7 +825,7 @@ public class LocalPlayWebWaitForPlayersToJoinProjectorUi : ILocalPlayWebWaitForP
 
     private void PlayerRemovedCheckStopGameCountdown()
     {
-        if (_countingDownToPlay && _playerJoinOrder.Count < 2)
+        if (_countingDownToPlay && _playerJoinOrder.Count < RtConstants.MIN_PLAYERS)
         {
             CancelStartGameCountdown();
             UpdateUi();

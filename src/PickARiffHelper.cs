@@ -146,9 +146,9 @@ public class PickARiffHelper {
                     Utils.GetSubtitlesForPickARiffTextFile(
                         data.textFilePath);
 
-                if (data.subtitleText is {Length: > 150}) {
+                if (data.subtitleText is {Length: > RtConstants.MAX_DUB_LENGTH_CHARACTERS}) {
                     data.subtitleText =
-                        data.subtitleText.Substring(0, 150);
+                        data.subtitleText.Substring(0, RtConstants.MAX_DUB_LENGTH_CHARACTERS);
                 }
 
                 data.audioFilePath =

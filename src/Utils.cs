@@ -607,8 +607,8 @@ public class Utils : MonoBehaviour {
 
     if (shouldReplaceName == true) {
       nickname = GetCensoredNameReplacement();
-    } else if (nickname.Length > 10) {
-      nickname = nickname.Substring(0, 10).Trim();
+    } else if (nickname.Length > RtConstants.MAX_PLAYER_NAME_LENGTH) {
+      nickname = nickname.Substring(0, RtConstants.MAX_PLAYER_NAME_LENGTH).Trim();
     }
 
     // Just in case bozos mess with it
