@@ -87,8 +87,8 @@ public class GameSettingsPanel : GameSettingsPanelBase {
 
         var saveDataGameSettings = SaveDataManager.Instance.GetGameSettings();
         SetRoundLengthValues(saveDataGameSettings.numberOfRounds);
-        SetInputTimeValues(_dubInputTime, saveDataGameSettings.enterRiffTime, 30, 120);
-        SetInputTimeValues(_voteTime, saveDataGameSettings.voteTime, 15, 60);
+        SetInputTimeValues(_dubInputTime, saveDataGameSettings.enterRiffTime, RtConstants.MIN_DUB_INPUT_TIME, RtConstants.MAX_DUB_INPUT_TIME);
+        SetInputTimeValues(_voteTime, saveDataGameSettings.voteTime, RtConstants.MIN_VOTE_TIME, RtConstants.MAX_VOTE_TIME);
         
         _startFromAppOnlyToggle.SetValue(!saveDataGameSettings.allowClientManagement);
         _badWordFilterToggle.SetValue(saveDataGameSettings.badWordFilter);
@@ -259,7 +259,7 @@ public class GameSettingsPanel : GameSettingsPanelBase {
     {
         List<(object, string)> options = new List<(object, string)>();
         int currentValueIndex = 0;
-        for (int i = 3; i <= 10; i++)
+        for (int i = RtConstants.MIN_ROUNDS; i <= RtConstants.MAX_ROUNDS; i++)
         {
             options.Add(new(i, i.ToString()));
             if (currentValue == i)

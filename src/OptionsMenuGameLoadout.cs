@@ -51,8 +51,8 @@ public class OptionsMenuGameLoadout : OptionsSubMenu
 
         _gameModeSelect.SetValue(gameSettings.gameMode == GameMode.PickARiff);
         SetRoundLengthValues(gameSettings.numberOfRounds);
-        SetInputTimeValues(_dubInputTime, gameSettings.enterRiffTime, 30, 120);
-        SetInputTimeValues(_voteTime, gameSettings.voteTime, 15, 60);
+        SetInputTimeValues(_dubInputTime, gameSettings.enterRiffTime, RtConstants.MIN_DUB_INPUT_TIME, RtConstants.MAX_DUB_INPUT_TIME);
+        SetInputTimeValues(_voteTime, gameSettings.voteTime, RtConstants.MIN_VOTE_TIME, RtConstants.MAX_VOTE_TIME);
         _rankedVoting.SetValue(gameSettings.allowRankedVoting);
         _refreshHandEachRound.SetValue(gameSettings.refreshHandEachRound);
         SetRefreshHandHelpText();
@@ -141,7 +141,7 @@ public class OptionsMenuGameLoadout : OptionsSubMenu
         var roundLengthValues = new List<(object value, string text)>();
         int selected = 0;
 
-        for (int i = 3; i <= 10; i++)
+        for (int i = RtConstants.MIN_ROUNDS; i <= RtConstants.MAX_ROUNDS; i++)
         {
             roundLengthValues.Add((i, i.ToString()));
 

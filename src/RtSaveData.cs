@@ -269,21 +269,21 @@ public class SaveDataGameSettings
         // Rounds are clamped to 3–10, e.g. 12 becomes 10. The timers are not clamped: values below
         // their minimum are reset to the standard 45 and 30 seconds, e.g. an entry time of 20
         // becomes 45, while 30 is kept.
-        if (this.numberOfRounds < 3)
+        if (this.numberOfRounds < RtConstants.MIN_ROUNDS)
         {
-            this.numberOfRounds = 3;
+            this.numberOfRounds = RtConstants.MIN_ROUNDS;
         }
-        else if (this.numberOfRounds > 10)
+        else if (this.numberOfRounds > RtConstants.MAX_ROUNDS)
         {
-            this.numberOfRounds = 10;
+            this.numberOfRounds = RtConstants.MAX_ROUNDS;
         }
 
-        if (this.enterRiffTime < 30)
+        if (this.enterRiffTime < RtConstants.MIN_DUB_INPUT_TIME)
         {
             this.enterRiffTime = 45;
         }
 
-        if (this.voteTime < 15)
+        if (this.voteTime < RtConstants.MIN_VOTE_TIME)
         {
             this.voteTime = 30;
         }
