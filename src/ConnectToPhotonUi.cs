@@ -594,7 +594,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
             StopConnectingRoutine();
             _text.text = "UNIRSE AL JUEGO EN CURSO\n\nPUEDE TARDAR UN MINUTO";
 
-            HeaderRoomInfo.Instance.Show(0.4f);
+            HeaderRoomInfo.Instance.Show(HeaderRoomInfo.HEADER_FULL_ALPHA);
         }
         else
         {

@@ -244,12 +244,12 @@ public class LivingRoomUi : Singleton<LivingRoomUi> {
 
     private void FadeOnHeaderBlackBar()
     {
-        FadeHeaderBlackBar(0, 0.4f);
+        FadeHeaderBlackBar(0, HeaderRoomInfo.HEADER_FULL_ALPHA);
     }
 
     private void FadeOffHeaderBlackBar()
     {
-        FadeHeaderBlackBar(0.4f, 0);
+        FadeHeaderBlackBar(HeaderRoomInfo.HEADER_FULL_ALPHA, 0);
     }
 
     private void FadeHeaderBlackBar(float startAlpha, float endAlpha)

@@ -67,7 +67,7 @@ public class LocalPlayVideoToDub : MonoBehaviour {
         gameObject.SetActive(true);
         StartCoroutine(WaitForPrepare());
         _repeatClip = GameDataHelper.Instance.ShouldRepeatClip();
-        Singleton<HeaderRoomInfo>.Instance.SetBlackBarAlpha(0.4f);
+        Singleton<HeaderRoomInfo>.Instance.SetBlackBarAlpha(HeaderRoomInfo.HEADER_FULL_ALPHA);
     }
     
     private IEnumerator WaitForPrepare() {

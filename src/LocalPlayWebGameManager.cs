@@ -656,7 +656,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
     private IEnumerator PlayVideoToDub()
     {
         _gameIntro.Hide();
-        HeaderRoomInfo.Instance.Show(0.4f);
+        HeaderRoomInfo.Instance.Show(HeaderRoomInfo.HEADER_FULL_ALPHA);
         UpdateState(GameState.PlayingVideoToDub);
 
         if (_gameDataHelper.IsHost())
@@ -969,7 +969,7 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
 
     private IEnumerator PlaybackDubs(string currentPlaybackId = null)
     {
-        HeaderRoomInfo.Instance.Show(0.4f);
+        HeaderRoomInfo.Instance.Show(HeaderRoomInfo.HEADER_FULL_ALPHA);
         Singleton<WaitMusic>.Instance.Stop();
         UpdateState(GameState.PlayingBackSubmittedDubs);
         if (_gameDataHelper.IsHost())
