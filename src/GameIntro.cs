@@ -141,7 +141,7 @@ public class GameIntro : MonoBehaviour
 		_voxSource.Play();
 		Singleton<JoinGameMusic>.Instance.FadeOut(0.5f);
 		_videoPlaybackTarget.SetAlpha(1f);
-		_checkSyncCountdown = 1f;
+		_checkSyncCountdown = _checkSyncInterval;
 		while (!_introComplete && !_skipIntro)
 		{
 			CheckSync();
