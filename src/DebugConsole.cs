@@ -131,11 +131,11 @@ public class DebugConsole : Singleton<DebugConsole>
     }
 
     private void Update() {
-        if(InputDeviceManager.Input.GetButtonDown(9)) {
+        if(InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.ShowDebugConsole)) {
             _canvas.enabled = !_canvas.enabled;
         }
 
-        if(_canvas.enabled && InputDeviceManager.Input.GetButtonDown(10)) {
+        if(_canvas.enabled && InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.ClearDebugConsole)) {
             _logItems.Clear();
             UpdateConsoleDisplay();
         }

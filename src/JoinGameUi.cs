@@ -26,7 +26,7 @@ public class JoinGameUi : MonoBehaviour
 
     public void Update()
     {
-        if (InputDeviceManager.Input.GetButtonDown(0))
+        if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuBack))
         {
             ExitMenu();
         }

@@ -4,8 +4,8 @@ using UnityEngine.UI;
 
 public class LivingRoomPosterSelector : MonoBehaviour
 {
-    private const int LeftButtonInput = 13;
-    private const int RightButtonInput = 14;
+    private const int LeftButtonInput = RewiredConsts.Action.SwitchLeftPoster;
+    private const int RightButtonInput = RewiredConsts.Action.SwitchRightPoster;
 
     [SerializeField] private Sprite[] _rightPosters;
     [SerializeField] private Sprite[] _leftPosters;

@@ -87,13 +87,13 @@ public class LivingRoomUiExpansion : Singleton<LivingRoomUiExpansion>
 
     private void Update()
     {
-        if (InputDeviceManager.Input.GetButtonDown(15))
+        if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.SwitchLeftPicture))
         {
             UpdateLeftImage();
             return;
         }
 
-        if (InputDeviceManager.Input.GetButtonDown(16))
+        if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.SwitchRightPicture))
         {
             UpdateRightImage();
             return;

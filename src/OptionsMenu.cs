@@ -81,7 +81,7 @@ public class OptionsMenu : MonoBehaviour
         if (_isCrossFading)
             return;
 
-        if (InputDeviceManager.Input.GetButtonDown(0))
+        if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuBack))
             BackPressed();
     }
 

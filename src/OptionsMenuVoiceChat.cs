@@ -81,7 +81,7 @@ public class OptionsMenuVoiceChat : OptionsSubMenu
     {
         if (_openedViaDirectLink)
         {
-            if (InputDeviceManager.Input.GetButtonDown(12))
+            if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.ViewVoiceChatOptions))
             {
                 _menuGroup.enabled = false;
                 LocalPlayWebPauseGame.Instance.SkipBackFromVoiceChatToGame();

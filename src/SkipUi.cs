@@ -39,7 +39,7 @@ public class SkipUi : MonoBehaviour
             return;
         }
         
-        if (InputDeviceManager.Input.GetButton(11))
+        if (InputDeviceManager.Input.GetButton(RewiredConsts.Action.Skip))
         {
             _heldTime += Time.deltaTime;
             // Taps shorter than 0.1 s don't start the skip animation. Releasing the button resets

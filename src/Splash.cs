@@ -140,7 +140,7 @@ public class Splash : Singleton<Splash>
 
         // Pressing confirm, back or button 11 this frame latches the skip. It stays set until
         // ShowLogos clears it.
-        if (InputDeviceManager.MenuConfirmDown() || InputDeviceManager.MenuBackDown() || InputDeviceManager.Input.GetButtonDown(11))
+        if (InputDeviceManager.MenuConfirmDown() || InputDeviceManager.MenuBackDown() || InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.Skip))
         {
             _skipLoad = true;
         }

@@ -28,7 +28,7 @@ public class TestLoopVideos : MonoBehaviour
 
     private void Update()
     {
-        if ( InputDeviceManager.Input.GetButtonDown( 4 ) ) // rIndexMinus
+        if ( InputDeviceManager.Input.GetButtonDown( RewiredConsts.Action.MenuLeft ) ) // rIndexMinus
         {
             _index--;
             if (_index < 0)
@@ -36,7 +36,7 @@ public class TestLoopVideos : MonoBehaviour
                 _index = _clips.Count - 1;
             }
         }
-        else if (InputDeviceManager.Input.GetButtonDown( 5 ) ) // rIndexPlus
+        else if (InputDeviceManager.Input.GetButtonDown( RewiredConsts.Action.MenuRight ) ) // rIndexPlus
         {
             _index++;
             if (_index >= _clips.Count)
@@ -44,7 +44,7 @@ public class TestLoopVideos : MonoBehaviour
                 _index = 0;
             }
         }
-        else if (InputDeviceManager.Input.GetButtonDown( 1 )) // rConfirm
+        else if (InputDeviceManager.Input.GetButtonDown( RewiredConsts.Action.MenuConfirm )) // rConfirm
         {
             DisposeVideoPlayer();
             return;
