@@ -374,12 +374,12 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
 
     public override void OnJoinRoomFailed(short returnCode, string message)
     {
-        if (returnCode == 32746 && !PhotonNetwork.InRoom && _alreadyInRoomRejoinAttemptCount < _maxAlreadyInRoomRejoinAttempts)
+        if (returnCode == ErrorCode.JoinFailedFoundActiveJoiner && !PhotonNetwork.InRoom && _alreadyInRoomRejoinAttemptCount < _maxAlreadyInRoomRejoinAttempts)
         {
             _alreadyInRoomRejoinAttemptCount++;
             StartCoroutine(DelayJoinRoom());
         }
-        else if (returnCode == 32758)
+        else if (returnCode == ErrorCode.GameDoesNotExist)
         {
             if (JoiningCurrentRoomFailed())
             {
@@ -389,7 +389,7 @@ public class ConnectToPhotonUi : MonoBehaviourPunCallbacks
             
             AlertUi.Instance.Open(AlertUi.AlertType.RoomNotFound, Disconnect, _roomName);
         }
-        else if (returnCode == 32765)
+        else if (returnCode == ErrorCode.GameFull)
         {
             if (JoiningCurrentRoomFailed())
             {

@@ -22,7 +22,7 @@ public class ModerationEvent
 
     public void RaiseEvent(RaiseEventOptions raiseEventOptions = null, SendOptions? sendOptions = null)
     {
-        PhotonNetwork.RaiseEvent(151, JsonUtility.ToJson(this),
+        PhotonNetwork.RaiseEvent((byte)LocalPlayWebGameManager.LocalPlayEventType.ModerationEvent, JsonUtility.ToJson(this),
             raiseEventOptions ?? LocalPlayWebGameManager.DEFAULT_EVENT_OPTIONS,
             sendOptions ?? SendOptions.SendReliable);
     }

@@ -72,7 +72,7 @@ public class StreamingClientEvent
 
         // Every wrapper goes out under the same event code, so receivers tell events apart only by
         // eventType; missing options fall back to the default target and reliable sending.
-        PhotonNetwork.RaiseEvent((byte)150, JsonUtility.ToJson(this)
+        PhotonNetwork.RaiseEvent((byte)LocalPlayWebGameManager.LocalPlayEventType.StreamingClientEvent, JsonUtility.ToJson(this)
             , raiseEventOptions ?? LocalPlayWebGameManager.DEFAULT_EVENT_OPTIONS
             , sendOptions ?? SendOptions.SendReliable);
     }
