@@ -233,7 +233,7 @@ public class LocalPlayWebPauseGame : MonoBehaviour
         _spamOpenVoiceChatTimeout -= Time.unscaledDeltaTime;
 
 
-        if(InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.Pause) || (_paused && InputDeviceManager.Input.GetButtonDown((int) RewiredConsts.Action.MenuBack)))
+        if(InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.Pause) || (_paused && InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuBack)))
         {
             if (!_optionsMenu.gameObject.activeSelf)
             {
@@ -282,7 +282,7 @@ public class LocalPlayWebPauseGame : MonoBehaviour
             }
         }
 
-        if(!_paused && _spamOpenVoiceChatTimeout <= 0f && InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.ViewVoiceChatOptions) && GameDataHelper.Instance != null)
+        if(!_paused && _spamOpenVoiceChatTimeout <= 0f && InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.ViewVoiceChatOptions) && GameDataHelper.Instance != null)
         {
             if (GameDataHelper.Instance.IsHostWithStreamingClients() || GameDataHelper.Instance.IsRemoteClient())
             {

@@ -22,8 +22,8 @@ public class MenuButtonGroup : MonoBehaviour
 
     private void Awake()
     {
-        _decreaseIndexAction = _isVertical ? (int)RewiredConsts.Action.MenuUp : (int)RewiredConsts.Action.MenuLeft;
-        _increaseIndexAction = _isVertical ? (int)RewiredConsts.Action.MenuDown : (int)RewiredConsts.Action.MenuRight;
+        _decreaseIndexAction = _isVertical ? RewiredConsts.Action.MenuUp : RewiredConsts.Action.MenuLeft;
+        _increaseIndexAction = _isVertical ? RewiredConsts.Action.MenuDown : RewiredConsts.Action.MenuRight;
 
         StoreButtons();
         if (_autoLayout)
@@ -150,8 +150,8 @@ public class MenuButtonGroup : MonoBehaviour
         }
         else if (InputDeviceManager.Input.GetButton(_decreaseIndexAction)
             || InputDeviceManager.Input.GetButton(_increaseIndexAction)
-            || InputDeviceManager.Input.GetButton((int)RewiredConsts.Action.MenuLeft)
-            || InputDeviceManager.Input.GetButton((int)RewiredConsts.Action.MenuRight))
+            || InputDeviceManager.Input.GetButton(RewiredConsts.Action.MenuLeft)
+            || InputDeviceManager.Input.GetButton(RewiredConsts.Action.MenuRight))
         {
             _holdDownCountdown -= Time.unscaledDeltaTime;
         }
@@ -186,8 +186,8 @@ public class MenuButtonGroup : MonoBehaviour
             _holdDownCountdown = _holdDownTimeout;
             UpdateDisplay();
         }
-        else if (InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.MenuLeft)
-                    || (InputDeviceManager.Input.GetButton((int)RewiredConsts.Action.MenuLeft) && _holdDownCountdown <= 0))
+        else if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuLeft)
+                    || (InputDeviceManager.Input.GetButton(RewiredConsts.Action.MenuLeft) && _holdDownCountdown <= 0))
         {
             if (_selectedIndex >= _buttons.Length)
             {
@@ -196,8 +196,8 @@ public class MenuButtonGroup : MonoBehaviour
             _holdDownCountdown = _holdDownTimeout;
             _buttons[_selectedIndex].MenuLeftPressed();
         }
-        else if (InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.MenuRight)
-                || (InputDeviceManager.Input.GetButton((int)RewiredConsts.Action.MenuRight) && _holdDownCountdown <= 0))
+        else if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuRight)
+                || (InputDeviceManager.Input.GetButton(RewiredConsts.Action.MenuRight) && _holdDownCountdown <= 0))
         {
             if (_selectedIndex >= _buttons.Length)
             {

@@ -35,7 +35,7 @@ public class PlayGameVhsOptionsMenu : MonoBehaviour
 
         int index = _selected;
             
-        if (InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.MenuUp)) // Up
+        if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuUp)) // Up
         {
             index--;
             if (index < 0)
@@ -45,7 +45,7 @@ public class PlayGameVhsOptionsMenu : MonoBehaviour
             
             UpdateSelectedIndex(index);
         }
-        else if (InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.MenuDown)) //Down
+        else if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuDown)) //Down
         {
             index++;
             if (index >= _tapes.Length)
@@ -55,7 +55,7 @@ public class PlayGameVhsOptionsMenu : MonoBehaviour
                 
             UpdateSelectedIndex(index);
         }
-        else if (InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.MenuBack) ||
+        else if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.MenuBack) ||
             Input.GetMouseButtonDown(1)) //Action
         {
             AudioManager.Instance.PlayUiSfx(AudioManager.UiSfx.MenuSelect);

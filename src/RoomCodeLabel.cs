@@ -51,7 +51,7 @@ public class RoomCodeLabel : MonoBehaviour, IPointerClickHandler
 
     private void Update()
     {
-        if (InputDeviceManager.Input.GetButtonDown((int)RewiredConsts.Action.ToggleHideRoomCode))
+        if (InputDeviceManager.Input.GetButtonDown(RewiredConsts.Action.ToggleHideRoomCode))
         {
             float buttonTime = Time.time;
             if (Mathf.Abs(buttonTime - _lastButtonToggle) < 0.03)
