@@ -890,7 +890,7 @@ public class AudioManager : MonoBehaviour
             return GetVoiceOverAudioClip(null, defaultFunction);
         }
 
-        return GetVoiceOverAudioClip((PhotonNetwork.CurrentRoom as RoomInfo).CustomProperties.GetOrElse(propertyName, null) as string, defaultFunction);
+        return GetVoiceOverAudioClip(PhotonNetwork.CurrentRoom.CustomProperties.GetOrElse(propertyName, null) as string, defaultFunction);
     }
 
     public AudioClip GetHowToPlayVox(GameMode mode)

@@ -215,7 +215,7 @@ public class CreditsUi : MonoBehaviour
 			_cast.gameObject.SetActive(value: false);
 			return;
 		}
-		float num = (float)(_creditsCastNames.Count - 1) * 192f;
+		float num = (_creditsCastNames.Count - 1) * 192f;
 		_postCastRect.SetYPosition(-500f - num);
 		_cast.SetActive(value: true);
 		_castNamesText.text = "";

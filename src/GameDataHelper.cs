@@ -1084,7 +1084,7 @@ public class GameDataHelper
     {
         if (totalVotes > 11)
         {
-            return Mathf.CeilToInt((((float) votes) / ((float) totalVotes)) * 2500f);
+            return Mathf.CeilToInt((((float) votes) / totalVotes) * 2500f);
         }
 
         return GetScoreForVotes(votes) / 2;

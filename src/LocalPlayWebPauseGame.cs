@@ -640,7 +640,7 @@ public class LocalPlayWebPauseGame : MonoBehaviour
         }
         else
         {
-            _topLevelQuitButtonRect.SetYPosition((float)_topLeveKickPlayerButtonRect.anchoredPosition.y);
+            _topLevelQuitButtonRect.SetYPosition(_topLeveKickPlayerButtonRect.anchoredPosition.y);
             _topLeveKickPlayerButtonRect.gameObject.SetActive(false);
         }
 

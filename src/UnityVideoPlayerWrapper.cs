@@ -311,7 +311,7 @@ public class UnityVideoPlayerWrapper : IVideoPlayerWrapper {
 			return 0;
 		}
 
-		return (ulong)_videoPlayer.frameCount;
+		return _videoPlayer.frameCount;
 	}
 
 
