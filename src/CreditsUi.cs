@@ -221,10 +221,8 @@ public class CreditsUi : MonoBehaviour
 		_castNamesText.text = "";
 		for (int i = 0; i < _creditsCastNames.Count; i++)
 		{
-			TMP_Text castNamesText = _castNamesText;
-			castNamesText.text = castNamesText.text + "<size=80%>" + _creditsCastNames[i].role.ToUpper() + "</size>\n";
-			TMP_Text castNamesText2 = _castNamesText;
-			castNamesText2.text = castNamesText2.text + "<size=100%>" + _creditsCastNames[i].name.ToUpper() + "</size>\n";
+			_castNamesText.text += "<size=80%>" + _creditsCastNames[i].role.ToUpper() + "</size>\n";
+			_castNamesText.text += "<size=100%>" + _creditsCastNames[i].name.ToUpper() + "</size>\n";
 			_castNamesText.text += "\n";
 		}
 	}

@@ -2499,10 +2499,8 @@ public class GameDataHelper
 
         _moderator = player;
 
-        var hostType1 = ModerationEventType.ValidLogin;
-        var sendEvent1 = new ModerationPlayerEvent() {playerId = player.GetInternalPlayerID()};
-
-        new ModerationEvent(hostType1, sendEvent1).RaiseEvent();
+        new ModerationEvent(ModerationEventType.ValidLogin,
+            new ModerationPlayerEvent() {playerId = player.GetInternalPlayerID()}).RaiseEvent();
     }
 
     public void CheckRemoveModerator(Photon.Realtime.Player player)

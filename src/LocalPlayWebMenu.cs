@@ -142,7 +142,6 @@ public class LocalPlayWebMenu : Singleton<LocalPlayWebMenu>
 
     private void InitPrefabs()
     {
-        PrefabHolder prefabHolder = FindObjectOfType<PrefabHolder>();
     }
 
     private void OnEnable()

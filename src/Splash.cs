@@ -412,7 +412,7 @@ public class Splash : Singleton<Splash>
                 Debug.LogError("Could not find " + prefabName + " in " + bundleName);
                 continue;
             }
-            Object instantiate = Instantiate(prefab, parent);
+            Instantiate(prefab, parent);
             StopWatch("instantiate " + prefabName);
 
             yield return null;
