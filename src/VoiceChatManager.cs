@@ -266,7 +266,6 @@ public class VoiceChatManager : MonoBehaviour
         _currentChannel.Participants.BeforeKeyRemoved += OnParticipantRemoved;
         _currentChannel.Participants.AfterValueUpdated += OnParticipantValueUpdated;
         _currentChannel.MessageLog.AfterItemAdded += OnMessageLogReceived;
-        var channel = _currentChannel;
 
         _currentChannel.BeginConnect(chatCapability != ChatCapability.TextOnly, chatCapability != ChatCapability.AudioOnly, switchTransmission, _currentChannel.GetConnectToken(_tokenKey, _tokenExpiration), result =>
         {
@@ -279,11 +278,6 @@ public class VoiceChatManager : MonoBehaviour
             catch (Exception e)
             {
                 VivoxLogError("Could not connect to voice channel: " + e.Message);
-                channel.PropertyChanged -= OnChannelPropertyChanged;
-                channel.Participants.AfterKeyAdded -= OnParticipantAdded;
-                channel.Participants.BeforeKeyRemoved -= OnParticipantRemoved;
-                channel.Participants.AfterValueUpdated -= OnParticipantValueUpdated;
-                channel.MessageLog.AfterItemAdded -= OnMessageLogReceived;
                 _currentChannel = null;
             }
         });
