@@ -1620,22 +1620,18 @@ public class LocalPlayWebGameManager : PunCallbackSingleton<LocalPlayWebGameMana
         headers.Add("Authorization", "Bearer " + accessToken);
         headers.Add("Client-Id", "TWITCH_CLIENT_ID");
 
-        WWW www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
+        using var www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
         yield return www;
 
         if (www.error != null)
         {
-            www.Dispose();
             RaiseRequireTwitchLoginEvent(player);
             yield break;
         }
 
-        string responseText = www.text;
-        www.Dispose();
-
         try
         {
-            var userData = JsonUtility.FromJson<TwitchUserData>(responseText);
+            var userData = JsonUtility.FromJson<TwitchUserData>(www.text);
             string twitchDisplayName = userData.data[0].display_name;
             if (twitchDisplayName.Length > RtConstants.MAX_PLAYER_NAME_LENGTH)
             {

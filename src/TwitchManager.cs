@@ -144,12 +144,11 @@ public class TwitchManager : Singleton<TwitchManager>
         Debug.Log("Checking for updated token");
         _checkedS3Token = true;
 
-        UnityWebRequest webRequest = UnityWebRequest.Get("https://tokens.example/access.txt");
+        using var webRequest = UnityWebRequest.Get("https://tokens.example/access.txt");
         yield return webRequest.SendWebRequest();
         if (webRequest.result != UnityWebRequest.Result.Success)
         {
             Debug.Log(webRequest.error);
-            webRequest.Dispose();
             yield break;
         }
 
@@ -157,7 +156,6 @@ public class TwitchManager : Singleton<TwitchManager>
         // is saved, then used directly through ConnectToChannelInternal, so the retry count is not
         // reset.
         string newToken = webRequest.downloadHandler.text;
-        webRequest.Dispose();
         if (!String.IsNullOrWhiteSpace(newToken))
         {
             _botAccessToken = newToken;
@@ -265,13 +263,12 @@ public class TwitchManager : Singleton<TwitchManager>
         Hashtable headers = new Hashtable();
         headers.Add("Authorization", "Bearer " + token.ToLower());
         headers.Add("Client-Id", "YOUR_TWITCH_CLIENT_ID");      // Twitch App Client Id
-        WWW www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
+        using var www = new WWW("https://api.twitch.tv/helix/users/", null, headers);
 
         yield return www;
 
         if (www.error != null)
         {
-            www.Dispose();
             callback(null);
             yield break;
         }
@@ -287,7 +284,6 @@ public class TwitchManager : Singleton<TwitchManager>
             callback(null);
         }
 
-        www.Dispose();
         yield break;
     }
 }
